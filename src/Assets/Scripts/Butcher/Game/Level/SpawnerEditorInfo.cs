@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Butcher.Game.Level
+{
+	public class SpawnerEditorInfo : MonoBehaviour
+	{
+
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+namespace Butcher.Game.Components
+{
+	public class ParticleDelayAwake : MonoBehaviour
+	{
+		private void OnEnable()
+		{
+			GetComponent<ParticleSystem>().Play();
+		}
+	}
+}

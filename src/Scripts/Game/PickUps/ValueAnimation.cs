@@ -1,0 +1,11 @@
+using UnityEngine;
+using Butcher.Game.Components;
+
+namespace Assets.Scripts.Game.PickUps
+{
+	[System.Serializable]
+	public class ValueAnimation
+	{
+        public Sprite[] frames;
+    }
+}
