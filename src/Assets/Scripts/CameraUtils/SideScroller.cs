@@ -44,7 +44,7 @@ namespace Butcher.CameraUtils {
         float shakeAngle;
         float shakeRnd;
         float originalZ;
-        public void UpdateOffset(int newXOffset)
+        public void UpdateOffset(int newXOffset = 0)
         {
             offset.x = newXOffset;
             Vector3 localPosition = gameView.transform.localPosition;

@@ -280,13 +280,13 @@ namespace Butcher.Game {
         }
 
         IEnumerator ShowSkullsUnlockPopup() {
-            while(GameInput.GetActiveKey() != KeyCode.None) {
+            while(GameInput.GetActiveKey() != GameKeyCode.None) {
                 yield return null;
             }
 
             yield return new WaitForSeconds(0.5f);
 
-            while(GameInput.GetActiveKey() == KeyCode.None) {
+            while(GameInput.GetActiveKey() == GameKeyCode.None) {
                 yield return null;
             }
         }

@@ -86,15 +86,15 @@ namespace Butcher.Game.Components
 
 		public static string ItemToDisplayString(InventoryItem item)
 		{
-			return item switch
+			switch (item)
 			{
-				InventoryItem.BLUE_KEY => "<color=#3582c3ff>Blue Keycard</color>", 
-				InventoryItem.RED_KEY => "<color=#d9412dff>Red Keycard</color>", 
-				InventoryItem.GREEN_KEY => "<color=#5dba25ff>Green Keycard</color>", 
-				InventoryItem.YELLOW_KEY => "<color=#d9ae1aff>Yellow Keycard</color>", 
-				InventoryItem.VIOLET_KEY => "<color=#f216efff>Violet Keycard</color>", 
-				_ => string.Empty, 
-			};
+				case InventoryItem.BLUE_KEY: return "<color=#3582c3ff>Blue Keycard</color>";
+				case InventoryItem.RED_KEY: return "<color=#d9412dff>Red Keycard</color>";
+				case InventoryItem.GREEN_KEY: return "<color=#5dba25ff>Green Keycard</color>";
+				case InventoryItem.YELLOW_KEY: return "<color=#d9ae1aff>Yellow Keycard</color>";
+				case InventoryItem.VIOLET_KEY: return "<color=#f216efff>Violet Keycard</color>";
+				default: return string.Empty;
+			}
 		}
 	}
 }

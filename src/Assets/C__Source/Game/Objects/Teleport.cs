@@ -169,7 +169,7 @@ namespace Butcher.Game.Objects
 					Random.Range(50, 70),
 					true,
 					ConstSettingsManager.GetBloodColor(),
-					outline: Random.value > 0.7f);
+					background: Random.value > 0.7f);
 			}
 		}
 	}

@@ -230,14 +230,14 @@ namespace Butcher.Game.Particles
 		void Emit()
 		{
 			Flame flame = flamePrefabs[UnityEngine.Random.Range(0, flamePrefabs.Length)];
-			Flame realInstance = flame.Next<Flame>();
+			Flame realInstance = ObjectPool.Next<Flame>(flame);
 			realInstance.owner = owner;
 			realInstance.physical.RealPosition = physical.RealPosition;
 			realInstance.physical.velocity = physical.velocity * 0.5f;
 			realInstance.life = (int)(UnityEngine.Random.Range(20, 40) * flameParticleLifeMul);
 			realInstance.childFlameLifeMul = childFlameParticleLifeMul;
 			realInstance.childFlamesDelay = childFlameInterval;
-			realInstance.Done();
+			ObjectPool.Done(realInstance);
 		}
 	}
 }

@@ -3,9 +3,9 @@ using UnityEngine;
 
 namespace UnityShared.Common
 {
-    public class MathExt
+    public static class MathExt
     {
-        public static Vector3 SnapToGrid(Vector3 pos, int grid)
+        public static Vector3 SnapToGrid(this Vector3 pos, int grid)
         {
             pos.x = ((int)pos.x / grid) * grid;
             pos.y = ((int)pos.y / grid) * grid;
@@ -14,7 +14,7 @@ namespace UnityShared.Common
 
         #region Closest choosing algorithms
 
-        public static int ChooseClosest(List<Vector2> points, Vector2 position, float minDistance)
+        public static int ChooseClosest(this List<Vector2> points, Vector2 position, float minDistance)
         {
             float closest = Mathf.Infinity;
             int selected = -1;
@@ -29,7 +29,7 @@ namespace UnityShared.Common
             return selected;
         }
 
-        public static int ChooseClosest(List<Vector3> points, Vector3 position, float minDistance)
+        public static int ChooseClosest(this List<Vector3> points, Vector3 position, float minDistance)
         {
             float closest = Mathf.Infinity;
             int selected = -1;

@@ -209,7 +209,7 @@ namespace UnityShared.Input
         {
             if (isEnabled)
             {
-                return IsAxis(keyCode) ? GetAxis(keyCode) : UnityEngine.Input.GetKey(keyCode);
+                return IsAxis(keyCode) ? GetAxis(keyCode) : UnityEngine.Input.GetKey((KeyCode)keyCode);
             }
 
             return false;
@@ -219,7 +219,7 @@ namespace UnityShared.Input
         {
             if (isEnabled)
             {
-                return IsAxis(keyCode) ? GetRawAxis(keyCode) : (UnityEngine.Input.GetKey(keyCode) ? 1 : 0);
+                return IsAxis(keyCode) ? GetRawAxis(keyCode) : (UnityEngine.Input.GetKey((KeyCode)keyCode) ? 1 : 0);
             }
 
             return 0;
@@ -240,7 +240,7 @@ namespace UnityShared.Input
                     v = Mathf.Max(v, GetRawAxis(keyCode));
                 }
                 else {
-                    v = Mathf.Max(v, UnityEngine.Input.GetKey(keyCode) ? 1 : 0);
+                    v = Mathf.Max(v, UnityEngine.Input.GetKey((KeyCode)keyCode) ? 1 : 0);
                 }
             }
 
@@ -251,7 +251,7 @@ namespace UnityShared.Input
         {
             if (isEnabled)
             {
-                return IsAxis(keyCode) ? GetAxis(keyCode) : UnityEngine.Input.GetKeyDown(keyCode);
+                return IsAxis(keyCode) ? GetAxis(keyCode) : UnityEngine.Input.GetKeyDown((KeyCode)keyCode);
             }
 
             return false;
@@ -261,7 +261,7 @@ namespace UnityShared.Input
         {
             if (isEnabled)
             {
-                return IsAxis(keyCode) ? GetAxis(keyCode) : UnityEngine.Input.GetKeyUp(keyCode);
+                return IsAxis(keyCode) ? GetAxis(keyCode) : UnityEngine.Input.GetKeyUp((KeyCode)keyCode);
             }
 
             return false;

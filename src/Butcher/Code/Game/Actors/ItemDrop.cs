@@ -32,7 +32,7 @@ namespace Butcher.Game.Actors
 		
 		private void OnKill(EventObject sender, object data)
 		{
-			ItemPickUp itemObj = itemPickUp.Create(LevelManager.Instance.ObjectsContainer);
+			ItemPickUp itemObj = Utils.Create(itemPickUp, LevelManager.Instance.ObjectsContainer);
             itemObj.Item = Item;
 			itemObj.transform.position = new Vector3(actor.SightPosition.x, actor.SightPosition.y,
 				itemObj.transform.position.z);

@@ -43,7 +43,7 @@ namespace Butcher.Game.Particles
 
         private PaintSystem() { }
 
-        public void Spawn(Vector2 pos, Vector2 vel, int life, bool child, Color32 visualColor, int stainType, bool background)
+        public void Spawn(Vector2 pos, Vector2 vel, int life, bool child, Color32 visualColor, int stainType = 0, bool background = false)
         {
             Paint p = paint[nextIndex];
             p.speed = vel;

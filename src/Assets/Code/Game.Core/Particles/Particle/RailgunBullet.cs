@@ -78,7 +78,7 @@ namespace Butcher.Game.Particles
             killedCounter = 0;
             hitHistory.Clear();
             levelLayer = LevelManager.Instance.Foreground;
-            inGameMask = destructionMask | (this.owner == null ? (int) HostilityRelations.GetHostileLayer(HostilityClass.WORLD) : this.owner.hostileLayer);
+            inGameMask = destructionMask | (this.owner == null ? (int) HostilityRelations.GetHostileLayer(HostilityClass.WORLD) : (int)this.owner.hostileLayer);
             StopAllCoroutines();
             StartCoroutine(AfterEffects());
         }

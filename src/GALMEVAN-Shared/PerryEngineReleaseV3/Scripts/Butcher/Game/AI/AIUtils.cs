@@ -102,7 +102,7 @@ namespace Butcher.Game.AI {
 								var pa = c.attachedRigidbody.GetComponent<PlatformerActor>();
 								if (pa != ownActor && !pa.isHiding) {
 									if (!pa.IsCorpse || canAttackCorpses) {
-										if ((pa.Hostility & ownActor.hostilityRelation) > 0) {
+										if (((int)pa.Hostility & ownActor.hostilityRelation) > 0) {
 											float realDist = (pa.SightPosition3 - sightPos).magnitude;
 											RaycastHit hit;
 											if (IsVictimVisible(sightPos, out hit, pa, realDist)) {

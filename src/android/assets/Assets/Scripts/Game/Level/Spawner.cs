@@ -5,7 +5,6 @@ using UnityShared.Common;
 using System.IO;
 using System;
 using System.Xml.Serialization;
-using Item = Butcher.Game.Items.Item;
 using SpawnEffect = Butcher.Game.SpawnEffects.SpawnEffect;
 
 namespace Butcher.Game.Level
@@ -835,7 +834,7 @@ namespace Butcher.Game.Level
             }
 
 			// Remove spawner if destroy on hardcore and in hardcore or above!
-			if (spawn.destroyOnHardcore && SaveGame.saveData.storyDifficulty >= Butcher.Game.StoryDifficulty.Hardcore) {
+			if (spawn.destroyOnHardcore && SaveGame.saveData.storyDifficulty >= Difficulty.HARDEST) {
 				GameObject.Destroy(spawn.gameObject);
 			}
             

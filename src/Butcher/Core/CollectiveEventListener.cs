@@ -1,0 +1,10 @@
+namespace Butcher.Core {
+    /// <summary>
+    /// Called by Events.Collect once every observed object has sent the event.
+    /// </summary>
+    public delegate void CollectiveEventListener();
+}
+
+// Named by `using` in SharedParticleSystem, SpecialParticleEmitter and PaintSystem; no type of the game lives there.
+namespace Butcher.Core.Extensions { }
+namespace Butcher.Core.Pooling.MonoBehaviours { }

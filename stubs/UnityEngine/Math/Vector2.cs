@@ -1,0 +1,106 @@
+// Stand-in for UnityEngine's Vector2 (engine is not here): real math, only the members the game calls.
+using System;
+
+namespace UnityEngine {
+	[Serializable]
+	public struct Vector2 {
+		public float x;
+		public float y;
+
+		public Vector2(float x, float y) {
+			this.x = x;
+			this.y = y;
+		}
+
+		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
+		public static Vector2 one { get { return new Vector2(1f, 1f); } }
+		public static Vector2 up { get { return new Vector2(0f, 1f); } }
+		public static Vector2 down { get { return new Vector2(0f, -1f); } }
+		public static Vector2 left { get { return new Vector2(-1f, 0f); } }
+		public static Vector2 right { get { return new Vector2(1f, 0f); } }
+
+		public float sqrMagnitude { get { return x * x + y * y; } }
+		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
+
+		// Same direction, length 1; zero for a (nearly) zero vector.
+		public Vector2 normalized {
+			get {
+				float m = magnitude;
+				if (m > 1e-5f) {
+					return new Vector2(x / m, y / m);
+				}
+				return zero;
+			}
+		}
+
+		public static float Dot(Vector2 a, Vector2 b) {
+			return a.x * b.x + a.y * b.y;
+		}
+
+		// Unsigned angle between the two directions, in degrees (0..180).
+		public static float Angle(Vector2 from, Vector2 to) {
+			float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+			if (d < 1e-15f) {
+				return 0f;
+			}
+			float cos = Mathf.Clamp(Dot(from, to) / d, -1f, 1f);
+			return (float)Math.Acos(cos) * Mathf.Rad2Deg;
+		}
+
+		// The vector shortened to maxLength when it is longer.
+		public static Vector2 ClampMagnitude(Vector2 vector, float maxLength) {
+			float sq = vector.sqrMagnitude;
+			if (sq > maxLength * maxLength) {
+				float f = maxLength / (float)Math.Sqrt(sq);
+				return new Vector2(vector.x * f, vector.y * f);
+			}
+			return vector;
+		}
+
+		// t is clamped to 0..1.
+		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) {
+			t = Mathf.Clamp01(t);
+			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+		}
+
+		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
+		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
+		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
+		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
+		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
+		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
+
+		// Equal when closer than 1e-5 (squared distance under 1e-10).
+		public static bool operator ==(Vector2 a, Vector2 b) {
+			return (a - b).sqrMagnitude < 1e-10f;
+		}
+
+		public static bool operator !=(Vector2 a, Vector2 b) {
+			return !(a == b);
+		}
+
+		public static implicit operator Vector2(Vector3 v) {
+			return new Vector2(v.x, v.y);
+		}
+
+		public static implicit operator Vector3(Vector2 v) {
+			return new Vector3(v.x, v.y, 0f);
+		}
+
+		public override bool Equals(object other) {
+			if (!(other is Vector2)) {
+				return false;
+			}
+			Vector2 v = (Vector2)other;
+			return x.Equals(v.x) && y.Equals(v.y);
+		}
+
+		public override int GetHashCode() {
+			return x.GetHashCode() ^ (y.GetHashCode() << 2);
+		}
+
+		public override string ToString() {
+			return "(" + x.ToString("F1") + ", " + y.ToString("F1") + ")";
+		}
+	}
+}

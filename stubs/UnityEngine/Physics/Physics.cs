@@ -1,0 +1,228 @@
+// Stand-in for UnityEngine.Physics (the engine is not here): ray, sphere-cast and overlap queries against the colliders' shapes
+// filtered by layer mask (triggers are hit too, as in Unity by default); the fixed step moves rigidbodies by velocity and gravity
+// (no contact solving) and sends OnTriggerEnter/Stay/Exit and OnCollisionEnter/Exit for the pairs that start, keep or stop overlapping.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine {
+	public static class Physics {
+		// What Unity's queries use when the caller gives no mask: all layers but "Ignore Raycast".
+		const int DefaultRaycastLayers = ~(1 << 2);
+		const int AllLayers = ~0;
+
+		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+
+		class Contact {
+			public Collider a, b;
+			public bool trigger;
+			public Collision forA, forB;
+			public bool seen;
+		}
+
+		static List<Contact> contacts = new List<Contact>();
+		static Dictionary<long, Contact> contactIndex = new Dictionary<long, Contact>();
+
+		// ---- Queries ----
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) {
+			RaycastHit hit;
+			return Raycast(origin, direction, out hit, maxDistance, layerMask);
+		}
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) {
+			return Nearest(Cast(origin, direction, 0f, maxDistance, layerMask, false), out hitInfo);
+		}
+
+		public static bool Raycast(Ray ray, float maxDistance, int layerMask) {
+			return Raycast(ray.origin, ray.direction, maxDistance, layerMask);
+		}
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) {
+			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+		}
+
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) {
+			return Cast(origin, direction, 0f, maxDistance, layerMask, false).ToArray();
+		}
+
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) {
+			return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
+		}
+
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) {
+			return RaycastAll(ray.origin, ray.direction, maxDistance, DefaultRaycastLayers);
+		}
+
+		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) {
+			return Nearest(Cast(origin, direction, radius, maxDistance, layerMask, false), out hitInfo);
+		}
+
+		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask) {
+			return SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask);
+		}
+
+		// Colliders that the sphere already touches at the start come first, at distance 0, with a zero point and the normal against the sweep.
+		public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask) {
+			return Cast(origin, direction, radius, maxDistance, layerMask, true).ToArray();
+		}
+
+		public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance, int layerMask) {
+			return SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask);
+		}
+
+		public static Collider[] OverlapSphere(Vector3 position, float radius) {
+			return OverlapSphere(position, radius, AllLayers);
+		}
+
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) {
+			var found = new List<Collider>();
+			foreach (Collider c in Candidates(layerMask)) {
+				if (c.Shape().OverlapsSphere(position, radius)) found.Add(c);
+			}
+			return found.ToArray();
+		}
+
+		public static bool CheckSphere(Vector3 position, float radius, int layerMask) {
+			foreach (Collider c in Candidates(layerMask)) {
+				if (c.Shape().OverlapsSphere(position, radius)) return true;
+			}
+			return false;
+		}
+
+		static List<Collider> Candidates(int layerMask) {
+			var list = new List<Collider>();
+			foreach (Collider c in Collider.all) {
+				if (c.Live && ((1 << c.gameObject.layer) & layerMask) != 0) list.Add(c);
+			}
+			return list;
+		}
+
+		// Every collider that a sphere of this radius (0: a ray) meets along the way, nearest first.
+		static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, bool withStartOverlaps) {
+			var hits = new List<RaycastHit>();
+			if (direction.sqrMagnitude < 1e-12f || maxDistance < 0f) return hits;
+			direction = direction.normalized;
+			foreach (Collider c in Candidates(layerMask)) {
+				Shape shape = c.Shape();
+				if (shape.OverlapsSphere(origin, radius)) {
+					if (withStartOverlaps) hits.Add(new RaycastHit(Vector3.zero, -direction, 0f, c));
+					continue;
+				}
+				float distance;
+				Vector3 point, normal;
+				if (shape.Cast(origin, direction, radius, maxDistance, out distance, out point, out normal)) {
+					hits.Add(new RaycastHit(point, normal, distance, c));
+				}
+			}
+			// Stable: equal distances keep the colliders' order.
+			var order = new List<KeyValuePair<int, RaycastHit>>();
+			for (int i = 0; i < hits.Count; i++) order.Add(new KeyValuePair<int, RaycastHit>(i, hits[i]));
+			order.Sort((x, y) => x.Value.distance != y.Value.distance ? x.Value.distance.CompareTo(y.Value.distance) : x.Key.CompareTo(y.Key));
+			return order.ConvertAll(kv => kv.Value);
+		}
+
+		static bool Nearest(List<RaycastHit> hits, out RaycastHit hit) {
+			hit = hits.Count > 0 ? hits[0] : new RaycastHit();
+			return hits.Count > 0;
+		}
+
+		// ---- The fixed step ----
+
+		struct Item {
+			public Collider collider;
+			public Shape shape;
+			public Rigidbody body;
+		}
+
+		// Called by Host after FixedUpdate: moves the rigidbodies, then finds the touching pairs and sends their messages.
+		internal static void Simulate(float dt) {
+			Collider.all.RemoveAll(c => c.isDestroyed);
+			Rigidbody.all.RemoveAll(b => b.isDestroyed);
+			foreach (Rigidbody body in Rigidbody.all.ToArray()) {
+				if (body.Live) body.Integrate(dt, gravity);
+			}
+
+			var items = new List<Item>();
+			var moving = new List<int>();
+			foreach (Collider c in Collider.all) {
+				if (!c.Live) continue;
+				Rigidbody body = c.attachedRigidbody;
+				if (body != null) moving.Add(items.Count);
+				items.Add(new Item { collider = c, shape = c.Shape(), body = body });
+			}
+
+			foreach (Contact contact in contacts) contact.seen = false;
+			var events = new List<KeyValuePair<Contact, string>>();
+			foreach (int i in moving) {
+				for (int j = 0; j < items.Count; j++) {
+					if (j == i || (items[j].body != null && j < i)) continue;
+					Item a = items[Math.Min(i, j)], b = items[Math.Max(i, j)];
+					if (a.body == b.body) continue;
+					bool trigger = a.collider.isTrigger || b.collider.isTrigger;
+					if (!trigger && !Pushes(a.body) && !Pushes(b.body)) continue;
+					if (!a.shape.Overlaps(b.shape)) continue;
+					long key = ((long)a.collider.GetInstanceID() << 32) | (uint)b.collider.GetInstanceID();
+					Contact contact;
+					if (contactIndex.TryGetValue(key, out contact) && contact.trigger == trigger) {
+						contact.seen = true;
+						if (trigger) events.Add(new KeyValuePair<Contact, string>(contact, "Stay"));
+						continue;
+					}
+					if (contact != null) Forget(contact, key);
+					contact = new Contact { a = a.collider, b = b.collider, trigger = trigger, seen = true };
+					if (!trigger) MakeCollisions(contact, a, b);
+					contacts.Add(contact);
+					contactIndex[key] = contact;
+					events.Add(new KeyValuePair<Contact, string>(contact, "Enter"));
+				}
+			}
+			foreach (Contact contact in contacts.ToArray()) {
+				if (contact.seen) continue;
+				Forget(contact, ((long)contact.a.GetInstanceID() << 32) | (uint)contact.b.GetInstanceID());
+				// A collider that was destroyed, disabled or deactivated leaves without a message, as in Unity.
+				if (contact.a.Live && contact.b.Live) events.Add(new KeyValuePair<Contact, string>(contact, "Exit"));
+			}
+			foreach (var e in events) Dispatch(e.Key, e.Value);
+		}
+
+		static bool Pushes(Rigidbody body) {
+			return body != null && !body.isKinematic;
+		}
+
+		static void Forget(Contact contact, long key) {
+			contacts.Remove(contact);
+			contactIndex.Remove(key);
+		}
+
+		static void MakeCollisions(Contact contact, Item a, Item b) {
+			Bounds ba = a.shape.bounds, bb = b.shape.bounds;
+			Vector3 lo = new Vector3(Math.Max(ba.min.x, bb.min.x), Math.Max(ba.min.y, bb.min.y), Math.Max(ba.min.z, bb.min.z));
+			Vector3 hi = new Vector3(Math.Min(ba.max.x, bb.max.x), Math.Min(ba.max.y, bb.max.y), Math.Min(ba.max.z, bb.max.z));
+			Vector3 point = (lo + hi) * 0.5f;
+			Vector3 va = a.body != null ? a.body.GetPointVelocity(point) : Vector3.zero;
+			Vector3 vb = b.body != null ? b.body.GetPointVelocity(point) : Vector3.zero;
+			contact.forA = new Collision(b.collider, va - vb, new[] { new ContactPoint(point, a.collider) });
+			contact.forB = new Collision(a.collider, vb - va, new[] { new ContactPoint(point, b.collider) });
+		}
+
+		static void Dispatch(Contact contact, string phase) {
+			if (contact.trigger) {
+				if (phase == "Stay" && !(contact.a.Live && contact.b.Live)) return;
+				Send(contact.a, "OnTrigger" + phase, contact.b);
+				Send(contact.b, "OnTrigger" + phase, contact.a);
+			} else {
+				Send(contact.a, "OnCollision" + phase, contact.forA);
+				Send(contact.b, "OnCollision" + phase, contact.forB);
+			}
+		}
+
+		// To the collider's object and, when the rigidbody it belongs to is on another object, to that one too.
+		static void Send(Collider receiver, string message, object argument) {
+			if (receiver.isDestroyed) return;
+			GameObject go = receiver.gameObject;
+			Messages.Send(go, message, argument);
+			Rigidbody body = receiver.attachedRigidbody;
+			if (body != null && body.gameObject != go) Messages.Send(body.gameObject, message, argument);
+		}
+	}
+}

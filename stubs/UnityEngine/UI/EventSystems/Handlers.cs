@@ -1,0 +1,50 @@
+// Stand-in for the handler interfaces of UnityEngine.EventSystems (the engine is not here): a component that implements one gets
+// that event from the EventSystem (see EventSystem.cs) through ExecuteEvents.
+namespace UnityEngine.EventSystems {
+	public interface IEventSystemHandler {
+	}
+
+	public interface IPointerEnterHandler : IEventSystemHandler {
+		void OnPointerEnter(PointerEventData eventData);
+	}
+
+	public interface IPointerExitHandler : IEventSystemHandler {
+		void OnPointerExit(PointerEventData eventData);
+	}
+
+	public interface IPointerDownHandler : IEventSystemHandler {
+		void OnPointerDown(PointerEventData eventData);
+	}
+
+	public interface IPointerUpHandler : IEventSystemHandler {
+		void OnPointerUp(PointerEventData eventData);
+	}
+
+	public interface IPointerClickHandler : IEventSystemHandler {
+		void OnPointerClick(PointerEventData eventData);
+	}
+
+	public interface IScrollHandler : IEventSystemHandler {
+		void OnScroll(PointerEventData eventData);
+	}
+
+	public interface ISelectHandler : IEventSystemHandler {
+		void OnSelect(BaseEventData eventData);
+	}
+
+	public interface IDeselectHandler : IEventSystemHandler {
+		void OnDeselect(BaseEventData eventData);
+	}
+
+	public interface IMoveHandler : IEventSystemHandler {
+		void OnMove(AxisEventData eventData);
+	}
+
+	public interface ISubmitHandler : IEventSystemHandler {
+		void OnSubmit(BaseEventData eventData);
+	}
+
+	public interface ICancelHandler : IEventSystemHandler {
+		void OnCancel(BaseEventData eventData);
+	}
+}
