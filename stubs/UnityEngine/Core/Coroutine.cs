@@ -73,6 +73,7 @@ namespace UnityEngine {
 					Stop();
 					return;
 				}
+				if (done) return;
 				if (!more) {
 					stack.Pop();
 					continue;

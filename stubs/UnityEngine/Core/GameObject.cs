@@ -7,6 +7,7 @@ namespace UnityEngine {
 		[NonSerialized] internal List<Component> components = new List<Component>();
 		[NonSerialized] internal bool activeSelfValue = true;
 		[NonSerialized] internal bool registered;
+		[NonSerialized] internal bool isAsset;
 		public string tag = "Untagged";
 		public int layer;
 		public bool isStatic;

@@ -34,6 +34,19 @@ namespace UnityEngine {
 			resources[path] = asset;
 		}
 
+		/// <summary>A new GameObject that is an asset (a prefab), not in the scene: its scripts do not run; Instantiate puts copies of it in the scene.</summary>
+		public static GameObject CreatePrefab(string name, Transform parent = null) {
+			GameObject go = new GameObject(name, false);
+			go.isAsset = true;
+			if (parent != null) go.transform.SetParent(parent, false);
+			return go;
+		}
+
+		/// <summary>True for a prefab made by CreatePrefab and its children.</summary>
+		public static bool IsPrefab(GameObject go) {
+			return go.isAsset;
+		}
+
 		/// <summary>Empties the scene and the engine's clocks and input, for a fresh start.</summary>
 		public static void Reset() {
 			foreach (GameObject go in objects.ToArray()) {
@@ -84,7 +97,7 @@ namespace UnityEngine {
 		}
 
 		internal static void Activate(GameObject root) {
-			if (!root.activeInHierarchy) return;
+			if (!root.activeInHierarchy || root.isAsset) return;
 			var subtree = new List<GameObject>();
 			Collect(root, subtree, true);
 			foreach (GameObject go in subtree) {
@@ -94,7 +107,7 @@ namespace UnityEngine {
 
 		internal static void Awaken(Component c) {
 			MonoBehaviour mb = c as MonoBehaviour;
-			if (mb == null || mb.isDestroyed) return;
+			if (mb == null || mb.isDestroyed || mb.gameObject.isAsset || !mb.gameObject.activeInHierarchy) return;
 			if (!mb.awoken) {
 				mb.awoken = true;
 				Call(mb, "Awake");

@@ -45,7 +45,7 @@ namespace UnityEngine {
 		}
 
 		internal static bool Send(GameObject go, string name, object arg) {
-			if (!go.activeInHierarchy) return false;
+			if (go.isAsset || !go.activeInHierarchy) return false;
 			bool received = false;
 			foreach (Component c in go.components.ToArray()) {
 				if (!(c is MonoBehaviour) || c.isDestroyed) continue;

@@ -58,7 +58,7 @@ namespace UnityEngine {
 		static Object Placeholder(string path, Type type) {
 			Object blank = null;
 			if (type == typeof(Sprite)) {
-				blank = Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f));
+				blank = Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f), 1f);
 			} else if (type.IsAssignableFrom(typeof(Texture2D))) {
 				blank = new Texture2D(16, 16);
 			}

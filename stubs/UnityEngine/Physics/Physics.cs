@@ -89,12 +89,10 @@ namespace UnityEngine {
 			return false;
 		}
 
-		static List<Collider> Candidates(int layerMask) {
-			var list = new List<Collider>();
+		static IEnumerable<Collider> Candidates(int layerMask) {
 			foreach (Collider c in Collider.all) {
-				if (c.Live && ((1 << c.gameObject.layer) & layerMask) != 0) list.Add(c);
+				if (((1 << c.gameObject.layer) & layerMask) != 0 && c.Live) yield return c;
 			}
-			return list;
 		}
 
 		// Every collider that a sphere of this radius (0: a ray) meets along the way, nearest first.
@@ -128,12 +126,6 @@ namespace UnityEngine {
 
 		// ---- The fixed step ----
 
-		struct Item {
-			public Collider collider;
-			public Shape shape;
-			public Rigidbody body;
-		}
-
 		// Called by Host after FixedUpdate: moves the rigidbodies, then finds the touching pairs and sends their messages.
 		internal static void Simulate(float dt) {
 			Collider.all.RemoveAll(c => c.isDestroyed);
@@ -142,26 +134,33 @@ namespace UnityEngine {
 				if (body.Live) body.Integrate(dt, gravity);
 			}
 
-			var items = new List<Item>();
+			var colliders = new List<Collider>();
+			var bodies = new List<Rigidbody>();
 			var moving = new List<int>();
 			foreach (Collider c in Collider.all) {
 				if (!c.Live) continue;
 				Rigidbody body = c.attachedRigidbody;
-				if (body != null) moving.Add(items.Count);
-				items.Add(new Item { collider = c, shape = c.Shape(), body = body });
+				if (body != null) moving.Add(colliders.Count);
+				colliders.Add(c);
+				bodies.Add(body);
 			}
+			var shapes = new Shape[colliders.Count];
+			for (int i = 0; i < colliders.Count; i++) shapes[i] = colliders[i].Shape();
 
 			foreach (Contact contact in contacts) contact.seen = false;
 			var events = new List<KeyValuePair<Contact, string>>();
 			foreach (int i in moving) {
-				for (int j = 0; j < items.Count; j++) {
-					if (j == i || (items[j].body != null && j < i)) continue;
-					Item a = items[Math.Min(i, j)], b = items[Math.Max(i, j)];
-					if (a.body == b.body) continue;
-					bool trigger = a.collider.isTrigger || b.collider.isTrigger;
-					if (!trigger && !Pushes(a.body) && !Pushes(b.body)) continue;
-					if (!a.shape.Overlaps(b.shape)) continue;
-					long key = ((long)a.collider.GetInstanceID() << 32) | (uint)b.collider.GetInstanceID();
+				for (int j = 0; j < colliders.Count; j++) {
+					if (j == i || (bodies[j] != null && j < i)) continue;
+					if (!shapes[i].BoundsIntersect(shapes[j])) continue;
+					int ia = Math.Min(i, j), ib = Math.Max(i, j);
+					Collider a = colliders[ia], b = colliders[ib];
+					Rigidbody bodyA = bodies[ia], bodyB = bodies[ib];
+					if (bodyA == bodyB) continue;
+					bool trigger = a.isTrigger || b.isTrigger;
+					if (!trigger && !Pushes(bodyA) && !Pushes(bodyB)) continue;
+					if (!shapes[ia].Overlaps(shapes[ib])) continue;
+					long key = ((long)a.GetInstanceID() << 32) | (uint)b.GetInstanceID();
 					Contact contact;
 					if (contactIndex.TryGetValue(key, out contact) && contact.trigger == trigger) {
 						contact.seen = true;
@@ -169,8 +168,8 @@ namespace UnityEngine {
 						continue;
 					}
 					if (contact != null) Forget(contact, key);
-					contact = new Contact { a = a.collider, b = b.collider, trigger = trigger, seen = true };
-					if (!trigger) MakeCollisions(contact, a, b);
+					contact = new Contact { a = a, b = b, trigger = trigger, seen = true };
+					if (!trigger) MakeCollisions(contact, shapes[ia], shapes[ib], bodyA, bodyB);
 					contacts.Add(contact);
 					contactIndex[key] = contact;
 					events.Add(new KeyValuePair<Contact, string>(contact, "Enter"));
@@ -194,15 +193,14 @@ namespace UnityEngine {
 			contactIndex.Remove(key);
 		}
 
-		static void MakeCollisions(Contact contact, Item a, Item b) {
-			Bounds ba = a.shape.bounds, bb = b.shape.bounds;
-			Vector3 lo = new Vector3(Math.Max(ba.min.x, bb.min.x), Math.Max(ba.min.y, bb.min.y), Math.Max(ba.min.z, bb.min.z));
-			Vector3 hi = new Vector3(Math.Min(ba.max.x, bb.max.x), Math.Min(ba.max.y, bb.max.y), Math.Min(ba.max.z, bb.max.z));
+		static void MakeCollisions(Contact contact, Shape sa, Shape sb, Rigidbody bodyA, Rigidbody bodyB) {
+			Vector3 lo = new Vector3(Math.Max(sa.min.x, sb.min.x), Math.Max(sa.min.y, sb.min.y), Math.Max(sa.min.z, sb.min.z));
+			Vector3 hi = new Vector3(Math.Min(sa.max.x, sb.max.x), Math.Min(sa.max.y, sb.max.y), Math.Min(sa.max.z, sb.max.z));
 			Vector3 point = (lo + hi) * 0.5f;
-			Vector3 va = a.body != null ? a.body.GetPointVelocity(point) : Vector3.zero;
-			Vector3 vb = b.body != null ? b.body.GetPointVelocity(point) : Vector3.zero;
-			contact.forA = new Collision(b.collider, va - vb, new[] { new ContactPoint(point, a.collider) });
-			contact.forB = new Collision(a.collider, vb - va, new[] { new ContactPoint(point, b.collider) });
+			Vector3 va = bodyA != null ? bodyA.GetPointVelocity(point) : Vector3.zero;
+			Vector3 vb = bodyB != null ? bodyB.GetPointVelocity(point) : Vector3.zero;
+			contact.forA = new Collision(contact.b, va - vb, new[] { new ContactPoint(point, contact.a) });
+			contact.forB = new Collision(contact.a, vb - va, new[] { new ContactPoint(point, contact.b) });
 		}
 
 		static void Dispatch(Contact contact, string phase) {

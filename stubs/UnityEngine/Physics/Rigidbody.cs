@@ -154,7 +154,7 @@ namespace UnityEngine {
 		}
 
 		internal bool Live {
-			get { return !isDestroyed && gameObjectRef != null && gameObjectRef.activeInHierarchy; }
+			get { return !isDestroyed && gameObjectRef != null && !gameObjectRef.isAsset && gameObjectRef.activeInHierarchy; }
 		}
 
 		internal void Integrate(float dt, Vector3 gravity) {

@@ -3,56 +3,77 @@
 using System;
 
 namespace UnityEngine {
-	struct Shape {
+	sealed class Shape {
 		const float Epsilon = 1e-4f;
 
 		public bool isCapsule;
-		// Box: its center, unit axes and half sizes along them.
+		// Box: its center, unit axes and half sizes along them; axisAligned when the axes are the world's.
 		public Vector3 center;
 		public Vector3 ax, ay, az;
 		public Vector3 half;
+		public bool axisAligned;
 		// Capsule: the segment between the centers of its end spheres, and their radius.
 		public Vector3 p0, p1;
 		public float radius;
-		public Bounds bounds;
+		// The world axis-aligned box around it.
+		public Vector3 min, max;
 
-		public static Shape Box(Transform t, Vector3 localCenter, Vector3 localSize) {
+		public Bounds bounds {
+			get {
+				var b = new Bounds();
+				b.SetMinMax(min, max);
+				return b;
+			}
+		}
+
+		public static Shape Box(Vector3 position, Quaternion rotation, Vector3 scale, Vector3 localCenter, Vector3 localSize) {
 			Shape s = new Shape();
-			Quaternion rotation = t.rotation;
-			Vector3 scale = t.lossyScale;
-			s.center = t.TransformPoint(localCenter);
+			s.half = new Vector3(Math.Abs(localSize.x * scale.x), Math.Abs(localSize.y * scale.y), Math.Abs(localSize.z * scale.z)) * 0.5f;
+			s.ax = Vector3.right;
+			s.ay = Vector3.up;
+			s.az = Vector3.forward;
+			if (rotation.x == 0f && rotation.y == 0f && rotation.z == 0f) {
+				s.axisAligned = true;
+				s.center = position + Vector3.Scale(scale, localCenter);
+				s.min = s.center - s.half;
+				s.max = s.center + s.half;
+				return s;
+			}
+			s.center = position + rotation * Vector3.Scale(scale, localCenter);
 			s.ax = rotation * Vector3.right;
 			s.ay = rotation * Vector3.up;
 			s.az = rotation * Vector3.forward;
-			s.half = new Vector3(Math.Abs(localSize.x * scale.x), Math.Abs(localSize.y * scale.y), Math.Abs(localSize.z * scale.z)) * 0.5f;
 			Vector3 e = new Vector3(
 				Math.Abs(s.ax.x) * s.half.x + Math.Abs(s.ay.x) * s.half.y + Math.Abs(s.az.x) * s.half.z,
 				Math.Abs(s.ax.y) * s.half.x + Math.Abs(s.ay.y) * s.half.y + Math.Abs(s.az.y) * s.half.z,
 				Math.Abs(s.ax.z) * s.half.x + Math.Abs(s.ay.z) * s.half.y + Math.Abs(s.az.z) * s.half.z);
-			s.bounds = new Bounds(s.center, e * 2f);
+			s.min = s.center - e;
+			s.max = s.center + e;
 			return s;
 		}
 
 		// direction: 0 = along x, 1 = along y, 2 = along z (local axes). The radius scales with the larger of the other two axes, as in Unity.
-		public static Shape Capsule(Transform t, Vector3 localCenter, float radius, float height, int direction) {
+		public static Shape Capsule(Vector3 position, Quaternion rotation, Vector3 scale, Vector3 localCenter, float radius, float height, int direction) {
 			Shape s = new Shape();
 			s.isCapsule = true;
-			Vector3 scale = t.lossyScale;
 			float sx = Math.Abs(scale.x), sy = Math.Abs(scale.y), sz = Math.Abs(scale.z);
 			float along = direction == 0 ? sx : direction == 2 ? sz : sy;
 			float across = direction == 0 ? Math.Max(sy, sz) : direction == 2 ? Math.Max(sx, sy) : Math.Max(sx, sz);
 			s.radius = Math.Abs(radius) * across;
 			float halfSegment = Math.Max(0f, Math.Abs(height) * along * 0.5f - s.radius);
-			Quaternion rotation = t.rotation;
 			Vector3 axis = rotation * (direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up);
-			s.center = t.TransformPoint(localCenter);
+			s.center = position + rotation * Vector3.Scale(scale, localCenter);
 			s.p0 = s.center - axis * halfSegment;
 			s.p1 = s.center + axis * halfSegment;
-			Vector3 lo = new Vector3(Math.Min(s.p0.x, s.p1.x), Math.Min(s.p0.y, s.p1.y), Math.Min(s.p0.z, s.p1.z)) - Vector3.one * s.radius;
-			Vector3 hi = new Vector3(Math.Max(s.p0.x, s.p1.x), Math.Max(s.p0.y, s.p1.y), Math.Max(s.p0.z, s.p1.z)) + Vector3.one * s.radius;
-			s.bounds = new Bounds();
-			s.bounds.SetMinMax(lo, hi);
+			s.min = new Vector3(Math.Min(s.p0.x, s.p1.x), Math.Min(s.p0.y, s.p1.y), Math.Min(s.p0.z, s.p1.z)) - Vector3.one * s.radius;
+			s.max = new Vector3(Math.Max(s.p0.x, s.p1.x), Math.Max(s.p0.y, s.p1.y), Math.Max(s.p0.z, s.p1.z)) + Vector3.one * s.radius;
 			return s;
+		}
+
+		public bool BoundsIntersect(Shape other) {
+			return min.x <= other.max.x && max.x >= other.min.x
+				&& min.y <= other.max.y && max.y >= other.min.y
+				&& min.z <= other.max.z && max.z >= other.min.z;
 		}
 
 		static Vector3 ClosestOnSegment(Vector3 a, Vector3 b, Vector3 p) {
@@ -71,6 +92,7 @@ namespace UnityEngine {
 				float d = v.magnitude;
 				return d <= radius ? p : s + v * (radius / d);
 			}
+			if (axisAligned) return new Vector3(Mathf.Clamp(p.x, min.x, max.x), Mathf.Clamp(p.y, min.y, max.y), Mathf.Clamp(p.z, min.z, max.z));
 			Vector3 local = p - center;
 			return center
 				+ ax * Mathf.Clamp(Vector3.Dot(local, ax), -half.x, half.x)
@@ -84,12 +106,13 @@ namespace UnityEngine {
 		}
 
 		public bool OverlapsSphere(Vector3 c, float r) {
+			if (c.x < min.x - r || c.x > max.x + r || c.y < min.y - r || c.y > max.y + r || c.z < min.z - r || c.z > max.z + r) return false;
 			return Distance(c) <= r;
 		}
 
 		public bool Overlaps(Shape other) {
-			if (!bounds.Intersects(other.bounds)) return false;
-			if (!isCapsule && !other.isCapsule) return BoxesOverlap(this, other);
+			if (!BoundsIntersect(other)) return false;
+			if (!isCapsule && !other.isCapsule) return (axisAligned && other.axisAligned) || BoxesOverlap(this, other);
 			if (isCapsule) return SegmentDistance(other, p0, p1) <= radius;
 			return SegmentDistance(this, other.p0, other.p1) <= other.radius;
 		}
@@ -144,12 +167,12 @@ namespace UnityEngine {
 			normal = Vector3.zero;
 			float tEnter, tExit;
 			Vector3 enterNormal;
-			if (isCapsule) {
-				Bounds b = bounds;
-				b.extents += Vector3.one * r;
-				if (!Slab(origin, direction, b.center, Vector3.right, Vector3.up, Vector3.forward, b.extents, out tEnter, out tExit, out enterNormal)) return false;
+			Vector3 grow = new Vector3(r, r, r);
+			if (isCapsule || axisAligned) {
+				Vector3 c = (min + max) * 0.5f, h = (max - min) * 0.5f + grow;
+				if (!Slab(origin, direction, c, Vector3.right, Vector3.up, Vector3.forward, h, out tEnter, out tExit, out enterNormal)) return false;
 			} else {
-				if (!Slab(origin, direction, center, ax, ay, az, half + Vector3.one * r, out tEnter, out tExit, out enterNormal)) return false;
+				if (!Slab(origin, direction, center, ax, ay, az, half + grow, out tEnter, out tExit, out enterNormal)) return false;
 			}
 			if (!isCapsule && r == 0f) {
 				if (tEnter < 0f || tEnter > maxDistance) return false;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator (the engine is not here): keeps its parameters (bools, floats, ints, triggers), its speed and the
+// Stand-in for UnityEngine's Animator (the engine is not here): keeps its parameters (bools, floats, triggers), its speed and the
 // state it is in. There are no animation clips or transitions here: the state changes only by Play. A controller (set by the start)
 // names the states of layer 0; the first is where the animator starts.
 using System;

@@ -60,16 +60,21 @@ namespace UnityEngine {
 
 		// Whether a world box meets the view rectangle (seen in the camera's own space).
 		internal bool Sees(Bounds world) {
-			Quaternion inverse = Quaternion.Inverse(transform.rotation);
+			Quaternion rotation = transform.rotation;
 			Vector3 origin = transform.position, lo = world.min, hi = world.max;
-			float minX = float.MaxValue, maxX = float.MinValue, minY = float.MaxValue, maxY = float.MinValue;
-			for (int i = 0; i < 8; i++) {
-				Vector3 corner = new Vector3((i & 1) == 0 ? lo.x : hi.x, (i & 2) == 0 ? lo.y : hi.y, (i & 4) == 0 ? lo.z : hi.z);
-				Vector3 local = inverse * (corner - origin);
-				minX = Math.Min(minX, local.x);
-				maxX = Math.Max(maxX, local.x);
-				minY = Math.Min(minY, local.y);
-				maxY = Math.Max(maxY, local.y);
+			float minX = lo.x - origin.x, maxX = hi.x - origin.x, minY = lo.y - origin.y, maxY = hi.y - origin.y;
+			if (rotation.x != 0f || rotation.y != 0f || rotation.z != 0f) {
+				Quaternion inverse = Quaternion.Inverse(rotation);
+				minX = minY = float.MaxValue;
+				maxX = maxY = float.MinValue;
+				for (int i = 0; i < 8; i++) {
+					Vector3 corner = new Vector3((i & 1) == 0 ? lo.x : hi.x, (i & 2) == 0 ? lo.y : hi.y, (i & 4) == 0 ? lo.z : hi.z);
+					Vector3 local = inverse * (corner - origin);
+					minX = Math.Min(minX, local.x);
+					maxX = Math.Max(maxX, local.x);
+					minY = Math.Min(minY, local.y);
+					maxY = Math.Max(maxY, local.y);
+				}
 			}
 			float halfHeight = orthographicSize, halfWidth = orthographicSize * Aspect;
 			return maxX >= -halfWidth && minX <= halfWidth && maxY >= -halfHeight && minY <= halfHeight;

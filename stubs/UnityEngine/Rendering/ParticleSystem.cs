@@ -139,7 +139,7 @@ namespace UnityEngine {
 		internal static void StepAll(float dt) {
 			all.RemoveAll(s => s.isDestroyed);
 			foreach (ParticleSystem s in all.ToArray()) {
-				if (!s.isDestroyed && !s.paused && s.gameObject.activeInHierarchy) s.Advance(dt);
+				if (!s.isDestroyed && !s.paused && !s.gameObject.isAsset && s.gameObject.activeInHierarchy) s.Advance(dt);
 			}
 		}
 	}

@@ -97,6 +97,12 @@ namespace UnityEngine {
 			Vector3 position = t.position, scale = t.lossyScale;
 			Quaternion rotation = t.rotation;
 			Vector3 lo = local.min, hi = local.max;
+			var world = new Bounds();
+			if (rotation.x == 0f && rotation.y == 0f && rotation.z == 0f) {
+				Vector3 a = position + Vector3.Scale(scale, lo), b = position + Vector3.Scale(scale, hi);
+				world.SetMinMax(new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)), new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)));
+				return world;
+			}
 			Vector3 min = Vector3.zero, max = Vector3.zero;
 			for (int i = 0; i < 8; i++) {
 				Vector3 corner = new Vector3((i & 1) == 0 ? lo.x : hi.x, (i & 2) == 0 ? lo.y : hi.y, (i & 4) == 0 ? lo.z : hi.z);
@@ -108,7 +114,6 @@ namespace UnityEngine {
 					max = new Vector3(Math.Max(max.x, corner.x), Math.Max(max.y, corner.y), Math.Max(max.z, corner.z));
 				}
 			}
-			var world = new Bounds();
 			world.SetMinMax(min, max);
 			return world;
 		}
@@ -120,7 +125,7 @@ namespace UnityEngine {
 			Camera main = Camera.main;
 			foreach (Renderer r in all.ToArray()) {
 				if (r.isDestroyed) continue;
-				bool live = r.enabledValue && r.gameObject.activeInHierarchy;
+				bool live = r.enabledValue && !r.gameObject.isAsset && r.gameObject.activeInHierarchy;
 				bool now = live && main != null && main.Sees(r.bounds);
 				if (now == r.visible) continue;
 				r.visible = now;

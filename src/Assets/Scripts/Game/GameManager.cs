@@ -477,7 +477,8 @@ namespace Butcher.Game {
             Config.contrast.onChange += value => {
                 Pixelation.Instance.SetContrast(Config.contrast.Value);
             };
-            this.State = GameState.INIT;
+            // the field starts as INIT already, and the State setter acts only on a change
+            PrepareNewState();
         }
 
         public static JoystickConfig GetPreferredJoystickConfig() {

@@ -68,10 +68,30 @@ namespace Butcher.Game
         private Dictionary<string, LevelStats> levelStats = new Dictionary<string, LevelStats>();
 
 
-        public List<KeyValuePair<string, bool>> savedCompletedHideouts = new List<KeyValuePair<string, bool>>();
-        public List<KeyValuePair<string, bool>> savedEnabledHideouts = new List<KeyValuePair<string, bool>>();
-        public List<KeyValuePair<Guid, bool>> savedSkullsTaken = new List<KeyValuePair<Guid, bool>>();
-        public List<KeyValuePair<string, LevelStats>> savedLevelStats = new List<KeyValuePair<string, LevelStats>>();
+        public List<SavedPair<string, bool>> savedCompletedHideouts = new List<SavedPair<string, bool>>();
+        public List<SavedPair<string, bool>> savedEnabledHideouts = new List<SavedPair<string, bool>>();
+        public List<SavedPair<Guid, bool>> savedSkullsTaken = new List<SavedPair<Guid, bool>>();
+        public List<SavedPair<string, LevelStats>> savedLevelStats = new List<SavedPair<string, LevelStats>>();
+
+        /// <summary>
+        /// A key and its value that XmlSerializer writes and reads back (it cannot set KeyValuePair's read-only Key and Value).
+        /// </summary>
+        [Serializable]
+        public struct SavedPair<K, V>
+        {
+            public K Key;
+            public V Value;
+        }
+
+        private static List<SavedPair<K, V>> ToSaved<K, V>(Dictionary<K, V> dict)
+        {
+            return Utils.DictionaryToList(dict).ConvertAll(p => new SavedPair<K, V> { Key = p.Key, Value = p.Value });
+        }
+
+        private static Dictionary<K, V> FromSaved<K, V>(List<SavedPair<K, V>> list)
+        {
+            return Utils.ListToDictionary(list.ConvertAll(p => new KeyValuePair<K, V>(p.Key, p.Value)));
+        }
 
         public XMLSaveData()
         {
@@ -111,18 +131,18 @@ namespace Butcher.Game
         
         public void BeforeSerialize()
         {
-            savedCompletedHideouts = Utils.DictionaryToList(completedHideouts);
-			savedEnabledHideouts = Utils.DictionaryToList(enabledHideouts);
-			savedLevelStats = Utils.DictionaryToList(levelStats);
-            savedSkullsTaken = Utils.DictionaryToList(skullsTaken);
+            savedCompletedHideouts = ToSaved(completedHideouts);
+			savedEnabledHideouts = ToSaved(enabledHideouts);
+			savedLevelStats = ToSaved(levelStats);
+            savedSkullsTaken = ToSaved(skullsTaken);
         }
 
 		public void AfterDeserialize()
 		{
-			completedHideouts = Utils.ListToDictionary(savedCompletedHideouts);
-			enabledHideouts = Utils.ListToDictionary(savedEnabledHideouts);
-			levelStats = Utils.ListToDictionary(savedLevelStats);
-            skullsTaken = Utils.ListToDictionary(savedSkullsTaken);
+			completedHideouts = FromSaved(savedCompletedHideouts);
+			enabledHideouts = FromSaved(savedEnabledHideouts);
+			levelStats = FromSaved(savedLevelStats);
+            skullsTaken = FromSaved(savedSkullsTaken);
             savedCompletedHideouts.Clear();
             savedEnabledHideouts.Clear();
             savedLevelStats.Clear();

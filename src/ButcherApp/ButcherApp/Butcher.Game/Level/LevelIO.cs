@@ -76,7 +76,7 @@ namespace Butcher.Game.Level
             var levelFullFilename = Utils.GetAbsoluteGamePath(levelPath + name);
             DoBackup(name, levelFullFilename + ".blv");
             levelName = name;
-            SaveLevel(levelFullFilename);
+            SaveLevel(levelFullFilename, CompressionMode.GZIP_FAST);
         }
 
         private static void DoBackup(string name, string fullFilename)

@@ -392,8 +392,8 @@ namespace Butcher.Game.Level
 			int chunkMask = this.chunkSize - 1;
 			for (int i = 0; i < this.totalChunks; i++)
 			{
-				Color32[] chunkColors = this.textureColors[i];
 				this.EnableChunk(i);
+				Color32[] chunkColors = this.textureColors[i];
 				for (int j = 0; j < this.chunkSize; j++)
 				{
 					for (int k = 0; k < this.chunkSize; k++)

@@ -1,0 +1,86 @@
+using Butcher.Game.Cutscenes;
+using Butcher.Game.Objects;
+using Butcher.Game.UI;
+using Butcher.Game.UI.HUDElements;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityShared.Sound;
+using static Start.Scene;
+
+namespace Start {
+	// The prefabs the scene names and the code instantiates or loads from Resources, each in its plainest working form:
+	// a GameObject with the game's own components and the children the code looks up. Art is a blank placeholder.
+	public static class Prefabs {
+		public static void Register() {
+			Host.RegisterResource("GUI/Minimal", new GUISkin());
+			SpawnPrefabs.Register();
+			ItemPrefabs.Register();
+		}
+
+		public static HUD Hud() {
+			GameObject hud = Prefab("HUD", typeof(HUD));
+			HUD component = hud.GetComponent<HUD>();
+			component.hudName = "player1";
+			component.entries = new[] { HudText(hud, "health"), HudText(hud, "armor"), HudText(hud, "ammo") };
+			component.messageBox = Child(hud, "Messages", typeof(Text), typeof(HUDMessages)).GetComponent<HUDMessages>();
+			component.largeMessageBox = Child(hud, "LargeMessages", typeof(Text), typeof(HUDMessages)).GetComponent<HUDMessages>();
+			return component;
+		}
+
+		static HUD.HUDEntry HudText(GameObject hud, string field) {
+			return new HUD.HUDEntry { fieldName = field, values = new HUDValue[] { Child(hud, field, typeof(Text), typeof(HUDTextValue)).GetComponent<HUDValue>() } };
+		}
+
+		public static Light2D Light() {
+			return Prefab("Light", typeof(SpriteRenderer), typeof(Light2D)).GetComponent<Light2D>();
+		}
+
+		public static Cutscene Intro() {
+			GameObject intro = Prefab("Intro", typeof(Cutscene), typeof(BloodTitle));
+			BloodTitle title = intro.GetComponent<BloodTitle>();
+			GameObject logo = Child(intro, "MelrilixLogo", typeof(Image));
+			Set(title, "melrilixLogo", logo);
+			Set(title, "melrilixLogoImage", logo.GetComponent<Image>());
+			GameObject burning = Child(intro, "BurningTitle", typeof(MeshRenderer));
+			Set(title, "burningTitlePart", burning);
+			Set(title, "burningTitlePaletteAnimation", burning.GetComponent<Renderer>());
+			GameObject blood = Child(intro, "BloodTitle", typeof(MeshRenderer));
+			Set(title, "bloodTitlePart", blood);
+			Set(title, "bloodCurtainPaletteAnimation", blood.GetComponent<Renderer>());
+			GameObject moving = Child(intro, "MovingTitle");
+			Set(title, "movingTitlePart", moving);
+			Set(title, "movingButcherTitle", Child(moving, "ButcherTitle", typeof(Image)).GetComponent<Image>());
+			Set(title, "lightningFlash", Child(intro, "LightningFlash", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>());
+			Set(title, "rain", Child(intro, "Rain", typeof(FMODAudioSource)).GetComponent<FMODAudioSource>());
+			Set(title, "thunder", Child(intro, "Thunder", typeof(FMODAudioSource)).GetComponent<FMODAudioSource>());
+			Set(title, "flameParticles", Child(intro, "Flames", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
+			Set(title, "bodyPartsParticles", Child(intro, "BodyParts", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
+			return intro.GetComponent<Cutscene>();
+		}
+
+		public static Cutscene GameIntro() {
+			return Prefab("GameIntro", typeof(Cutscene), typeof(GameIntro)).GetComponent<Cutscene>();
+		}
+
+		public static Cutscene Outro() {
+			GameObject outro = Prefab("Outro", typeof(Cutscene), typeof(OutroCredits));
+			Set(outro.GetComponent<OutroCredits>(), "part1", Child(outro, "Part1"));
+			Set(outro.GetComponent<OutroCredits>(), "part2", Child(outro, "Part2"));
+			return outro.GetComponent<Cutscene>();
+		}
+
+		public static Intermission Intermission() {
+			GameObject go = Prefab("Intermission", typeof(Canvas), typeof(Cutscene), typeof(Intermission));
+			Intermission intermission = go.GetComponent<Intermission>();
+			Set(intermission, "statsSounds", Child(go, "StatsSounds", typeof(FMODAudioSource)).GetComponent<FMODAudioSource>());
+			Set(intermission, "nextLevelSounds", Child(go, "NextLevelSounds", typeof(FMODAudioSource)).GetComponent<FMODAudioSource>());
+			Set(intermission, "background", Child(go, "Background", typeof(RawImage)).GetComponent<RawImage>());
+			intermission.levelCompleted = Child(go, "LevelCompleted", typeof(Text));
+			intermission.kills = Child(go, "Kills", typeof(Text)).GetComponent<Text>();
+			intermission.time = Child(go, "Time", typeof(Text)).GetComponent<Text>();
+			intermission.gameTime = Child(go, "GameTime", typeof(Text)).GetComponent<Text>();
+			intermission.secrets = Child(go, "Secrets", typeof(Text)).GetComponent<Text>();
+			return intermission;
+		}
+	}
+}

@@ -1,0 +1,75 @@
+using System.IO;
+using Butcher.Game;
+using Butcher.Game.Level;
+using Butcher.Game.Objects;
+using UnityEngine;
+using UnityShared.Common;
+using Xunit;
+
+namespace Butcher.Tests {
+	public class LevelTests : EngineTest {
+		[Fact]
+		public void SavedLevelLoadsBackWithItsTilesLightsSpawnersAndParallax() {
+			Start.Scene.Build();
+			Frames(1);
+			GameManager.Instance.EditEmptyLevel();
+			Frames(1);
+			LevelManager level = LevelManager.Instance;
+			level.TileMap.SetTile(3, 2, 0, 5);
+			level.TileMap.SetTile(7, 1, 2, 9);
+			Light2D light = level.CreateEmptyLight();
+			light.name = "lamp";
+			light.Intensity = 0.5f;
+			light.transform.position = new Vector3(40, 24, 0);
+			Spawner spawner = level.AddNewSpawner();
+			spawner.name = "door";
+			spawner.transform.position = new Vector3(16, 8, 0);
+			level.parallax1.gameObject.SetActive(true);
+			level.parallax1.AddTexture("clouds");
+			level.parallax1.Offset = new Vector2(2, 3);
+			level.isGate = true;
+			LevelIO.SaveLevel("test_roundtrip");
+			string file = Utils.GetAbsoluteGamePath("Levels/test_roundtrip.blv");
+			try {
+				Assert.True(LevelIO.LevelExists("test_roundtrip"));
+
+				level.TileMap.SetTile(3, 2, 0, -1);
+				level.RemoveAllSpawners();
+				level.isGate = false;
+				level.parallax1.Offset = Vector2.zero;
+				LevelIO.LoadLevel("test_roundtrip");
+				Frames(1);
+
+				Assert.Equal(5, level.TileMap.GetTile(3, 2, 0));
+				Assert.Equal(9, level.TileMap.GetTile(7, 1, 2));
+				Assert.Equal(-1, level.TileMap.GetTile(4, 2, 0));
+				Light2D loaded = level.FindLight(new System.Text.RegularExpressions.Regex("^lamp$"));
+				Assert.Equal(0.5f, loaded.Intensity);
+				Assert.Equal(new Vector3(40, 24, 0), loaded.transform.position);
+				Assert.Single(level.Spawners);
+				Assert.Equal("door", level.Spawners[0].name);
+				Assert.Equal(new Vector3(16, 8, 0), level.Spawners[0].transform.position);
+				Assert.Equal("clouds", level.parallax1.GetTextureName(level.parallax1.TexturesCount - 1));
+				Assert.Equal(new Vector2(2, 3), level.parallax1.Offset);
+				Assert.True(level.isGate);
+				Assert.Equal("test_roundtrip", LevelIO.LevelName);
+			} finally {
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void LoadingAFileThatIsNotALevelFails() {
+			Start.Scene.Build();
+			Frames(1);
+			string file = Utils.GetAbsoluteGamePath("Levels/not_a_level.blv");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+			try {
+				Assert.ThrowsAny<System.Exception>(() => LevelIO.LoadLevel("not_a_level"));
+			} finally {
+				File.Delete(file);
+			}
+		}
+	}
+}
