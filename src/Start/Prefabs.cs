@@ -2,8 +2,10 @@ using Butcher.Game.Cutscenes;
 using Butcher.Game.Objects;
 using Butcher.Game.UI;
 using Butcher.Game.UI.HUDElements;
+using Butcher.Game.UI.Menu;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityShared.Menu;
 using UnityShared.Sound;
 using static Start.Scene;
 
@@ -29,6 +31,33 @@ namespace Start {
 
 		static HUD.HUDEntry HudText(GameObject hud, string field) {
 			return new HUD.HUDEntry { fieldName = field, values = new HUDValue[] { Child(hud, field, typeof(Text), typeof(HUDTextValue)).GetComponent<HUDValue>() } };
+		}
+
+		public static HideoutSlide HideoutSlide() {
+			GameObject slide = Prefab("HideoutSlide", typeof(HideoutSlide));
+			HideoutSlide component = slide.GetComponent<HideoutSlide>();
+			Button name = MenuButton(slide, "HideoutName");
+			Set(component, "hideoutNameButton", name);
+			Set(component, "hideoutNameText", name.GetComponentInChildren<Text>());
+			Set(component, "buttonContainer", Child(slide, "Buttons").transform);
+			Set(component, "inactiveLevel", Child(slide, "InactiveLevel", typeof(Image)));
+			Set(component, "levelButtonPrefab", LevelButton());
+			return component;
+		}
+
+		static LevelButton LevelButton() {
+			GameObject button = Prefab("LevelButton", typeof(Image), typeof(MenuEventTriggers), typeof(ExposedButton), typeof(LevelButton));
+			LevelButton component = button.GetComponent<LevelButton>();
+			Set(component, "levelBackground", Child(button, "Background", typeof(Image)).GetComponent<Image>());
+			Set(component, "caption", Child(button, "Caption", typeof(Text)).GetComponent<Text>());
+			Set(component, "nextLevel", Child(button, "NextLevel"));
+			Set(component, "frame", button.GetComponent<Image>());
+			GameObject skulls = Child(button, "Skulls", typeof(RectTransform));
+			Set(component, "skullContainer", skulls);
+			Set(component, "skullRect", skulls.GetComponent<RectTransform>());
+			Set(component, "skullBgs", new Image[0]);
+			Set(component, "skullIcons", new Image[0]);
+			return component;
 		}
 
 		public static Light2D Light() {

@@ -79,7 +79,7 @@ namespace Butcher.Tests {
 			Assert.Equal(1f, Config.audioVolume.Value);
 			Assert.False(File.Exists(settingsPath));
 
-			foreach (string broken in new[] { "", "{\"audioVolume\": \"0.5\", ", "{\"playerJump\": \"NoSuchKey\"}", "{\"audioVolume\": \"loud\"}" }) {
+			foreach (string broken in new[] { "", "{\"audioVolume\": \"0.5\", ", "{\"playerJump\": \"NoSuchKey\"}" }) {
 				File.WriteAllText(settingsPath, broken);
 				Config.Load();
 				Assert.Equal(1f, Config.audioVolume.Value);

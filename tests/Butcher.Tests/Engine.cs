@@ -1,5 +1,10 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Butcher.Game;
+using Butcher.Game.Cutscenes;
+using Butcher.Game.Level;
+using UnityShared.Input;
 using UnityEngine;
 using Xunit;
 
@@ -13,10 +18,21 @@ namespace Butcher.Tests {
 
 		protected EngineTest() {
 			Host.Reset();
+			ResetStatics(typeof(MusicSystem), typeof(GameInput), typeof(Cutscene), typeof(LevelIO));
 			UnityEngine.Random.InitState(UnityEngine.Random.DefaultSeed);
 			dataPath = Path.Combine(Path.GetTempPath(), "butcher-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dataPath);
 			Environment.SetEnvironmentVariable(Application.PersistentDataVariable, dataPath);
+		}
+
+		/// <summary>Puts the static state that the game keeps for the whole process back to its first value, as in a new process.</summary>
+		static void ResetStatics(params Type[] types) {
+			foreach (Type t in types) {
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)) {
+					if (!f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+				}
+				if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
+			}
 		}
 
 		protected static void Frames(int count) {

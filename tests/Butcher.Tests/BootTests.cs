@@ -1,0 +1,43 @@
+using System.IO;
+using Butcher.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Butcher.Tests {
+	public class BootTests : EngineTest {
+		[Fact]
+		public void GameBootsThroughTheIntroToTheMainMenuAndSavesOnQuit() {
+			Start.Scene.Build();
+			Frames(120);
+			Assert.NotNull(GameManager.Instance.currentCutscene);
+			Assert.DoesNotContain("text: ", Device.Print());
+
+			Frames(800);
+			string menu = Device.Print();
+			Assert.Equal(GameState.MAIN_MENU, GameManager.Instance.State);
+			Assert.Contains("text: > NEW GAME", menu);
+			Assert.Contains("text: SETTINGS", menu);
+			Assert.Contains("text: QUIT", menu);
+
+			Input.SetKey(KeyCode.DownArrow, true);
+			Frames(1);
+			Input.SetKey(KeyCode.DownArrow, false);
+			Frames(1);
+			Assert.Contains("text: > LEVEL BROWSER", Device.Print());
+
+			Host.Quit();
+			Assert.True(File.Exists(Path.Combine(dataPath, "default-save.bin")));
+		}
+
+		[Fact]
+		public void TheIntroGivesWayToTheMenuWhenAKeyIsPressed() {
+			Start.Scene.Build();
+			Frames(60);
+			Input.SetKey(KeyCode.Escape, true);
+			Frames(2);
+			Input.SetKey(KeyCode.Escape, false);
+			Frames(2);
+			Assert.Equal(GameState.MAIN_MENU, GameManager.Instance.State);
+		}
+	}
+}
