@@ -12,12 +12,18 @@ namespace Start {
 			Directory.CreateDirectory(Utils.GetAbsoluteGamePath("Levels"));
 			LevelManager level = LevelManager.Instance;
 			level.EnableGame();
+			level.RemoveAllSpawners();
+			for (int i = 0; i < level.TileMap.Layers.Length; i++) {
+				for (int x = 0; x < level.TileMap.width; x++) {
+					for (int y = 0; y < level.TileMap.height; y++) level.TileMap.SetTile(x, y, i, -1);
+				}
+			}
 			level.Foreground.Clear();
 			level.Background.Clear();
 			LevelIO.SaveLevel("../empty_level");
 
 			Floor(level.TileMap, 0, Scene.LevelWidth, 4);
-			Player(level, new Vector2(64, 48));
+			Player(level, new Vector2(64, 40 - Scene.LevelHeight * 8));
 			LevelIO.SaveLevel("menu_demo");
 
 			Floor(level.TileMap, 20, 24, 8);
@@ -28,10 +34,12 @@ namespace Start {
 
 		static void Floor(tk2dTileMap map, int fromX, int toX, int height) {
 			for (int x = fromX; x < toX; x++) {
-				for (int y = 0; y < height; y++) map.SetTile(x, y, 0, 1);
+				for (int y = 0; y < height; y++) {
+					map.SetTile(x, y, 0, 1);
+					LevelManager.Instance.Foreground.UpdateTile(x, y, true);
+				}
 			}
 			map.Build();
-			LevelManager.Instance.RefreshLayers();
 		}
 
 		static void Player(LevelManager level, Vector2 position) {

@@ -6,5 +6,8 @@ namespace tk2dRuntime.TileMap {
 
 		// width * height tile ids, row after row from the bottom; -1: no tile.
 		internal int[] tiles;
+
+		// The boxes Build made for the tiles.
+		internal UnityEngine.GameObject colliders;
 	}
 }

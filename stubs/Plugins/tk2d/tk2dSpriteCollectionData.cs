@@ -31,6 +31,7 @@ public class tk2dSpriteCollectionData {
 				material = material,
 				uvs = new[] { new Vector2(u0, v0), new Vector2(u1, v0), new Vector2(u0, v1), new Vector2(u1, v1) },
 				positions = new[] { new Vector3(-halfW, -halfH, 0f), new Vector3(halfW, -halfH, 0f), new Vector3(-halfW, halfH, 0f), new Vector3(halfW, halfH, 0f) },
+				edgeCollider2D = new[] { new Vector2(-halfW, -halfH), new Vector2(halfW, -halfH), new Vector2(halfW, halfH), new Vector2(-halfW, halfH), new Vector2(-halfW, -halfH) },
 				regionW = tileWidth,
 				regionH = tileHeight
 			};

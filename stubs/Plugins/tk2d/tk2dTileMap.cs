@@ -1,6 +1,7 @@
 // Stand-in for tk2d's (2D Toolkit, not here) tk2dTileMap: a grid of width x height tiles in several layers, with real storage of the tile
 // ids, tile positions from the tile size and the map's position (tile 0, 0 has its lower left corner there), and a sprite collection of
-// blank placeholders. Nothing is drawn: the game paints the tiles itself (LevelLayer), so Build only lays out the storage.
+// blank placeholders. Nothing is drawn: the game paints the tiles itself (LevelLayer); Build makes each layer's colliders, a box for each
+// row of neighbouring tiles whose sprite has a collider, on the layer's object and its Unity layer.
 using tk2dRuntime.TileMap;
 using UnityEngine;
 
@@ -42,7 +43,32 @@ public class tk2dTileMap : MonoBehaviour {
 	// Sizes every layer's storage to the map (a layer whose size changed starts empty).
 	public void Build() {
 		for (int i = 0; i < Layers.Length; i++) {
-			Tiles(i);
+			BuildColliders(Layers[i], Tiles(i));
+		}
+	}
+
+	void BuildColliders(Layer layer, int[] tiles) {
+		if (layer.colliders != null) {
+			DestroyImmediate(layer.colliders);
+		}
+		layer.colliders = new GameObject("Colliders");
+		layer.colliders.layer = layer.gameObject.layer;
+		layer.colliders.transform.SetParent(layer.gameObject.transform, false);
+		tk2dSpriteDefinition[] definitions = SpriteCollectionInst.spriteDefinitions;
+		for (int y = 0; y < height; y++) {
+			int start = -1;
+			for (int x = 0; x <= width; x++) {
+				int tile = x < width ? tiles[x + y * width] : -1;
+				bool solid = tile >= 0 && tile < definitions.Length && definitions[tile].edgeCollider2D.Length > 0;
+				if (solid && start < 0) {
+					start = x;
+				} else if (!solid && start >= 0) {
+					BoxCollider box = layer.colliders.AddComponent<BoxCollider>();
+					box.size = new Vector3((x - start) * data.tileSize.x, data.tileSize.y, 16);
+					box.center = GetTilePosition(start, y) - transform.position + new Vector3(box.size.x, box.size.y, 0) * 0.5f;
+					start = -1;
+				}
+			}
 		}
 	}
 
