@@ -15,6 +15,13 @@ namespace Start {
 	public static class Prefabs {
 		public static void Register() {
 			Host.RegisterResource("GUI/Minimal", new GUISkin());
+			Texture2D levelTextures = new Texture2D(256, 256);
+			Host.RegisterResource("Textures/LevelTextures", levelTextures);
+			for (int i = 0; i < 4; i++) {
+				Sprite stain = Sprite.Create(levelTextures, new Rect(i * 8, 0, 8, 8), new Vector2(0.5f, 0.5f), 1f);
+				stain.name = "BloodStain" + i;
+				Host.RegisterResource("Textures/LevelTextures/" + stain.name, stain);
+			}
 			SpawnPrefabs.Register();
 			ItemPrefabs.Register();
 		}
@@ -24,9 +31,15 @@ namespace Start {
 			HUD component = hud.GetComponent<HUD>();
 			component.hudName = "player1";
 			component.entries = new[] { HudText(hud, "health"), HudText(hud, "armor"), HudText(hud, "ammo") };
-			component.messageBox = Child(hud, "Messages", typeof(Text), typeof(HUDMessages)).GetComponent<HUDMessages>();
-			component.largeMessageBox = Child(hud, "LargeMessages", typeof(Text), typeof(HUDMessages)).GetComponent<HUDMessages>();
+			component.messageBox = Messages(hud, "Messages");
+			component.largeMessageBox = Messages(hud, "LargeMessages");
 			return component;
+		}
+
+		static HUDMessages Messages(GameObject hud, string name) {
+			GameObject box = Child(hud, name, typeof(Text), typeof(HUDMessages));
+			Set(box.GetComponent<HUDMessages>(), "messageContainer", box.GetComponent<Text>());
+			return box.GetComponent<HUDMessages>();
 		}
 
 		static HUD.HUDEntry HudText(GameObject hud, string field) {

@@ -15,6 +15,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityShared.Sound;
 using static Start.Scene;
+using PickUpValue = Butcher.Game.PickUps.ValuePickUp.ValueType;
 
 namespace Start {
 	// The spawner the level editor and the level files place (Prefabs/Levels/Spawner) and the Spawn prefabs it makes (Prefabs/Spawns/<Name>):
@@ -23,15 +24,9 @@ namespace Start {
 	public static class SpawnPrefabs {
 		const float Tile = 8f;
 
-		/// <summary>The physic materials the code tells colliders apart by (PhysicsManager.materials): actors' bodies are flesh.</summary>
-		public static readonly PhysicsManager.MaterialSet Materials = new PhysicsManager.MaterialSet {
-			standard = new PhysicMaterial("Standard"),
-			flesh = new PhysicMaterial("Flesh"),
-			gib = new PhysicMaterial("Gib"),
-			lava = new PhysicMaterial("Lava")
+		static readonly string[] deathSoundNames = {
+			"Death", "DrownDeath", "Fatality", "Burn", "ExtremeAgony", "LavaScream", "Drowning", "AfterDrown", "Laugh"
 		};
-
-		static readonly string[] deathSoundNames = { "Death", "DrownDeath", "Fatality", "Burn", "ExtremeAgony", "LavaScream", "Drowning", "AfterDrown", "Laugh" };
 		static readonly InventoryItem[] keys = { InventoryItem.YELLOW_KEY, InventoryItem.BLUE_KEY, InventoryItem.RED_KEY, InventoryItem.GREEN_KEY, InventoryItem.VIOLET_KEY };
 		static readonly InventoryItem[] items = {
 			InventoryItem.BLUE_KEY, InventoryItem.RED_KEY, InventoryItem.YELLOW_KEY, InventoryItem.GREEN_KEY, InventoryItem.VIOLET_KEY, InventoryItem.DOUBLE_JUMP_UPGRADE
@@ -46,12 +41,12 @@ namespace Start {
 			foreach (GameObject spawn in new[] {
 				Player(),
 				Guard("Guard", typeof(AmmoDrop)), GuardWithKey(), Guard("GuardWithWeapon", typeof(WeaponDrop)), FlyingGuard(), ShieldGuard(),
-				Melee(), Worker(), Suicider(), Cougar(), Vulture(), MechWarrior(), SawMechWarrior(), Boss1(),
+				Melee(), Worker(), Suicider(), Cougar(), Vulture(), MechWarrior(), SawMechWarrior(), Boss1(), PoliceCar(),
 				Switch("Switch", false), Switch("KeySwitch", true), Trigger(), Wire(), Door(), ExitDoor(), Checkpoint(), Lamp("Lamp"), Neon(),
 				Window(), Teleport(), TrainCar(), SmelterPump(), AmbientSound(), GodRay(), Grass(), LevelText(), Destructible(), Spikes(), Hook(),
 				Liquid("Lava", true), Liquid("Water", false), Saw(), FlameTrap(), MissileTrap(), Piranhas(),
-				AmmoPickUp(), ValuePickUp("HealthPickUp", Butcher.Game.PickUps.ValuePickUp.ValueType.HEALTH), ValuePickUp("ArmorPickUp", Butcher.Game.PickUps.ValuePickUp.ValueType.ARMOR),
-				WeaponPickUp(), ItemPickUp(), SkullPickUp()
+				AmmoPickUp(), ValuePickUp("HealthPickUp", PickUpValue.HEALTH), ValuePickUp("ArmorPickUp", PickUpValue.ARMOR), WeaponPickUp(), ItemPickUp(),
+				SkullPickUp()
 			}) {
 				Host.RegisterResource("Prefabs/Spawns/" + spawn.name, spawn);
 			}
@@ -143,7 +138,7 @@ namespace Start {
 			CapsuleCollider capsule = collider.GetComponent<CapsuleCollider>();
 			capsule.radius = Tile * 0.6f;
 			capsule.height = capsule.radius * 2f;
-			capsule.sharedMaterial = Materials.flesh;
+			capsule.sharedMaterial = ItemPrefabs.Materials().flesh;
 
 			Platformer platformer = go.GetComponent<Platformer>();
 			platformer.collisionLayer = LayerMask.GetMask("LevelObstacle", "LevelOneWay", "ActorObstacle");
@@ -210,6 +205,8 @@ namespace Start {
 			actor.meleeStrength = 2f;
 			Set(go.GetComponent<Inventory>(), "amounts", new Inventory.AmountConfig[0]);
 			Set(go.GetComponent<PlayerController>(), "foeMask", (LayerMask)LayerMask.GetMask("Enemy", "Animal"));
+			go.GetComponent<PlayerController>().canTurnOff = false;
+			go.GetComponent<Platformer>().canTurnOff = false;
 			Default(go, "DefaultWeapon", WeaponName.NONE);
 			return go;
 		}
@@ -250,7 +247,8 @@ namespace Start {
 		/// <summary>A soldier behind a shield that stops bullets (the Shield layer).</summary>
 		static GameObject ShieldGuard() {
 			GameObject go = Guard("ShieldGuard", typeof(AmmoDrop));
-			GameObject shield = Child(go.transform.Find("Visual").gameObject, "Shield", typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider), typeof(Shield));
+			GameObject shield = Child(go.transform.Find("Visual").gameObject, "Shield", typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider),
+				typeof(Shield));
 			shield.layer = Layer("Shield");
 			shield.transform.localPosition = new Vector3(Tile * 0.75f, Tile * 0.75f, 0f);
 			shield.GetComponent<SpriteRenderer>().sprite = Blank(4, 12);
@@ -416,9 +414,84 @@ namespace Start {
 			return go;
 		}
 
+		/// <summary>
+		/// A flying police car actors get into (Interact, or autoMount from the level): its driver steers it and fires its missiles;
+		/// it runs over the actors in its way, takes shots on its own health bar and breaks into four burning pieces.
+		/// </summary>
+		static GameObject PoliceCar() {
+			GameObject go = Spawnable("PoliceCar", typeof(Rigidbody), typeof(BoxCollider), typeof(Vehicle));
+			go.layer = Layer("PhysicalNoOneWay");
+			go.GetComponent<Rigidbody>().useGravity = false;
+			Box(go, Tile * 6f, Tile * 2f, false).center = new Vector3(0f, Tile, 0f);
+			Vehicle vehicle = go.GetComponent<Vehicle>();
+			GameObject visuals = Child(go, "Visuals");
+			GameObject rotation = Child(visuals, "Rotation");
+			GameObject healthy = Child(rotation, "Healthy", typeof(SpriteRenderer));
+			healthy.GetComponent<SpriteRenderer>().sprite = Blank(48, 16);
+			GameObject engine = Child(rotation, "Engine", typeof(SpriteRenderer), typeof(Animator));
+			GameObject seat0 = Child(rotation, "Seat0");
+			GameObject seat1 = Child(rotation, "Seat1");
+			seat0.transform.localPosition = new Vector3(Tile, Tile / 2f, 0f);
+			seat1.transform.localPosition = new Vector3(-Tile, Tile / 2f, 0f);
+			GameObject door = Child(go, "Door");
+			door.transform.localPosition = new Vector3(0f, -Tile, 0f);
+			GameObject aim = Child(rotation, "WeaponAim");
+			aim.transform.localPosition = new Vector3(Tile * 3f, Tile, 0f);
+			GameObject weapon = Child(aim, "Weapon", typeof(Weapon), typeof(PoliceCarMissile));
+			Weapon gun = weapon.GetComponent<Weapon>();
+			gun.weaponName = WeaponName.SPECIAL_MECH_MISSILE;
+			gun.ammoType = InventoryItem.GRENADE;
+			gun.consumeAmmo = false;
+			gun.muzzle = weapon.transform;
+			gun.crosshair = new Texture2D(16, 16);
+			Set(weapon.GetComponent<PoliceCarMissile>(), "grenadePrefab", ItemPrefabs.Missile());
+			GameObject crusher = Child(go, "Crusher", typeof(BoxCollider), typeof(VehicleCrusher));
+			Box(crusher, Tile * 6f, Tile * 2f, true).center = new Vector3(0f, Tile, 0f);
+			GameObject pickUpArea = Child(go, "PickUpArea", typeof(BoxCollider), typeof(VehicleInteraction));
+			pickUpArea.layer = Layer("InteractiveObjects");
+			Box(pickUpArea, Tile * 6f, Tile * 3f, true).center = new Vector3(0f, Tile, 0f);
+			Set(pickUpArea.GetComponent<VehicleInteraction>(), "parent", vehicle);
+			Set(pickUpArea.GetComponent<VehicleInteraction>(), "actorLayer", (LayerMask)LayerMask.GetMask("Player", "Enemy"));
+			GameObject hud = Prefab("VehicleHUD", typeof(HUD));
+			hud.GetComponent<HUD>().hudName = string.Empty;
+			hud.GetComponent<HUD>().entries = new HUD.HUDEntry[0];
+			Set(vehicle, "hudPrefab", hud.GetComponent<HUD>());
+			Set(vehicle, "offset", new Vector2(0f, Tile * 3f));
+			Set(vehicle, "healthyVariant", healthy);
+			Set(vehicle, "sittingPlaces", new[] { seat0.transform, seat1.transform });
+			Set(vehicle, "doorPosition", door.transform);
+			vehicle.visuals = visuals.transform;
+			vehicle.rotation = rotation.transform;
+			Set(vehicle, "weaponAim", aim.transform);
+			Set(vehicle, "crushCollider", crusher);
+			Set(vehicle, "destroyedVariants", Wreck());
+			Set(vehicle, "weapon", gun);
+			Set(vehicle, "engineAnimator", engine.GetComponent<Animator>());
+			Set(vehicle, "playerPickUpArea", pickUpArea.GetComponent<BoxCollider>());
+			Set(vehicle, "engineSound", Sound(go, "EngineSound"));
+			Set(vehicle, "damageSound", Sound(go, "DamageSound"));
+			Set(vehicle, "sirenSound", Sound(go, "SirenSound"));
+			return go;
+		}
+
+		/// <summary>The four pieces a destroyed police car breaks into (a Destructible whose variant is the piece).</summary>
+		static Spawn Wreck() {
+			GameObject go = Spawnable("PoliceCarWreck", typeof(Rigidbody), typeof(SpriteRenderer), typeof(BoxCollider), typeof(Destructible));
+			go.layer = Layer("Destroyable");
+			go.GetComponent<SpriteRenderer>().sprite = Blank(24, 8);
+			Box(go, Tile * 3f, Tile, false);
+			Destructible wreck = go.GetComponent<Destructible>();
+			Set(wreck, "destructionCollider", go.GetComponent<BoxCollider>());
+			Set(wreck, "variants", Frames(4, 24, 8));
+			Set(wreck, "hpVariants", new Destructible.DestructibleHPVariant[0]);
+			Set(wreck, "life", 100f);
+			return go.GetComponent<Spawn>();
+		}
+
 		/// <summary>A part of the boss that flies on its chain, shoots at the player it detects, and takes the boss's hurt (Boss1SpikesShield).</summary>
 		static Boss1Spikes BossSpikes(GameObject boss, string name, Vector2 position, Vector2 direction) {
-			GameObject go = Child(boss, name, typeof(SpriteRenderer), typeof(Animator), typeof(Chain), typeof(BoxCollider), typeof(Boss1Spikes), typeof(Boss1SpikesShield));
+			GameObject go = Child(boss, name, typeof(SpriteRenderer), typeof(Animator), typeof(Chain), typeof(BoxCollider), typeof(Boss1Spikes),
+				typeof(Boss1SpikesShield));
 			go.layer = Layer("Destroyable");
 			go.transform.localPosition = position;
 			go.GetComponent<SpriteRenderer>().sprite = Blank(16, 16);
@@ -700,7 +773,7 @@ namespace Start {
 			GameObject go = Spawnable(name, typeof(BoxCollider), typeof(Buoyancy), typeof(Lava));
 			go.layer = harmful ? Layer("Dangers") : Layer("Default");
 			BoxCollider box = Box(go, 32f, 32f, true);
-			box.sharedMaterial = harmful ? Materials.lava : Materials.standard;
+			box.sharedMaterial = harmful ? ItemPrefabs.Materials().lava : ItemPrefabs.Materials().standard;
 			Lava lava = go.GetComponent<Lava>();
 			GameObject surface = Child(go, "Surface", typeof(MeshFilter), typeof(MeshRenderer));
 			GameObject splash = Child(go, "Splash", typeof(BoxCollider), typeof(LavaBulletCollider));
@@ -788,7 +861,7 @@ namespace Start {
 			return go;
 		}
 
-		static GameObject ValuePickUp(string name, Butcher.Game.PickUps.ValuePickUp.ValueType type) {
+		static GameObject ValuePickUp(string name, PickUpValue type) {
 			GameObject go = PickUp(name, typeof(ValuePickUp));
 			ValuePickUp pickUp = go.GetComponent<ValuePickUp>();
 			Set(pickUp, "type", type);

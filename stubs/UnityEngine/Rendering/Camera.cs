@@ -25,7 +25,7 @@ namespace UnityEngine {
 			get {
 				all.RemoveAll(c => c.isDestroyed);
 				foreach (Camera c in all) {
-					if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
+					if (c.isActiveAndEnabled && !c.gameObject.isAsset && c.CompareTag("MainCamera")) return c;
 				}
 				return null;
 			}

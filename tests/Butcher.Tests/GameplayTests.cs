@@ -1,0 +1,96 @@
+using System.Linq;
+using Butcher.Game;
+using Butcher.Game.Actors;
+using Butcher.Game.Components;
+using Butcher.Game.Level;
+using Butcher.Game.Objects;
+using Butcher.Game.Particles;
+using UnityEngine;
+using Xunit;
+
+namespace Butcher.Tests {
+	// The jobs of a level, played in gate1 as the game starts it, with the prefabs the start registers.
+	public class GameplayTests : EngineTest {
+		PlatformerActor player;
+
+		// A new game from the main menu: the game intro (skipped), the level browser's intermission, then gate1.
+		void PlayGate1() {
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("NEW GAME");
+			Frames(30);
+			Tap(KeyCode.Return);
+			Frames(300);
+			Assert.Equal(GameState.GAME, GameManager.Instance.State);
+			player = ScriptEnvironment.CurrentLevel.player;
+		}
+
+		static Spawn SpawnAt(string name, float x, float y) {
+			Spawner spawner = LevelManager.Instance.AddNewSpawner();
+			spawner.name = name.ToLower();
+			spawner.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/" + name);
+			spawner.transform.position = new Vector3(x, y, 0);
+			return spawner.SpawnNow();
+		}
+
+		static void Tap(KeyCode key) {
+			Input.SetKey(key, true);
+			Frames(2);
+			Input.SetKey(key, false);
+			Frames(1);
+		}
+
+		[Fact]
+		public void ThePlayerStandsOnTheFloorAndWalksWithItsKeys() {
+			PlayGate1();
+			Vector3 start = player.transform.position;
+			Assert.Equal(-480f, start.y);
+			Input.SetKey(KeyCode.D, true);
+			Frames(60);
+			Input.SetKey(KeyCode.D, false);
+			Assert.True(player.transform.position.x > start.x + 32);
+			Assert.Equal(-480f, player.transform.position.y);
+		}
+
+		[Fact]
+		public void AWeaponFiredByItsOwnerSendsOutItsProjectileAndCountsAmmo() {
+			PlayGate1();
+			player.GiveWeapon(WeaponName.PISTOL);
+			player.SwitchToWeapon(WeaponManager.GetWeaponRank(WeaponName.PISTOL));
+			Frames(10);
+			int ammo = player.inventory[InventoryItem.RIFLE_ROUND];
+			Input.SetKey(KeyCode.Mouse0, true);
+			Frames(3);
+			Input.SetKey(KeyCode.Mouse0, false);
+			Assert.Contains(Object.FindObjectsOfType<Bullet>(), b => b.gameObject.activeInHierarchy);
+			Assert.True(player.inventory[InventoryItem.RIFLE_ROUND] < ammo);
+		}
+
+		[Fact]
+		public void ASwitchsSignalOpensTheDoorItIsConnectedTo() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			Switch lever = SpawnAt("Switch", at.x, at.y).GetComponent<Switch>();
+			Door door = SpawnAt("Door", at.x + 56, at.y + 12).GetComponent<Door>();
+			lever.ConnectTo(door);
+			float closed = door.transform.position.y;
+			Frames(10);
+			Tap(KeyCode.Space);
+			Frames(60);
+			Assert.Equal(CircuitSignal.ON, lever.State);
+			Assert.True(door.transform.position.y > closed + 16);
+		}
+
+		[Fact]
+		public void PickUpsTakenByThePlayerChangeItsInventory() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			int ammo = player.inventory[InventoryItem.RIFLE_ROUND];
+			SpawnAt("AmmoPickUp", at.x, at.y);
+			SpawnAt("ItemPickUp", at.x, at.y);
+			Frames(10);
+			Assert.True(player.inventory[InventoryItem.RIFLE_ROUND] > ammo);
+			Assert.Equal(1, player.inventory[InventoryItem.BLUE_KEY]);
+		}
+	}
+}
