@@ -92,5 +92,29 @@ namespace Butcher.Tests {
 			Assert.True(player.inventory[InventoryItem.RIFLE_ROUND] > ammo);
 			Assert.Equal(1, player.inventory[InventoryItem.BLUE_KEY]);
 		}
+
+		[Fact]
+		public void AGuardSeesThePlayerAndShootsIt() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			PlatformerActor guard = SpawnAt("Guard", at.x + 60, at.y + 8).GetComponent<PlatformerActor>();
+			Frames(600);
+			Assert.NotNull(guard.weapon);
+			Assert.False(player.IsMaxHealth);
+		}
+
+		[Theory]
+		[InlineData("Saw")]
+		[InlineData("FlameTrap")]
+		[InlineData("Lava")]
+		public void ATrapHurtsThePlayerInIt(string trap) {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			Spawn spawn = SpawnAt(trap, at.x, trap == "FlameTrap" ? at.y + 1 : at.y + 6);
+			Frames(2);
+			if (trap == "FlameTrap") spawn.GetComponent<FlameTrap>().UpdateSignal(CircuitSignal.ON);
+			Frames(120);
+			Assert.True(player == null || !player.IsMaxHealth);
+		}
 	}
 }
