@@ -408,45 +408,13 @@ namespace Start {
 				typeof(Platformer), typeof(ActorAnimation), typeof(PlatformerActor), typeof(Corpse));
 			foreach (Type t in more) go.AddComponent(t);
 			go.GetComponent<Spawn>().defaultSettings = new Spawn.DefaultSettings();
-			Rigidbody body = go.GetComponent<Rigidbody>();
-			body.isKinematic = true;
-			body.useGravity = false;
-
-			GameObject visual = Child(go, "Visual");
-			GameObject legs = Child(visual, "Legs", typeof(SpriteRenderer), typeof(Animator), typeof(RelativeOrder));
-			GameObject torso = Child(visual, "Torso", typeof(SpriteRenderer), typeof(Animator), typeof(RelativeOrder));
-			legs.GetComponent<SpriteRenderer>().sprite = Blank(16, 16);
-			torso.GetComponent<SpriteRenderer>().sprite = Blank(16, 16);
-			GameObject weaponSpot = Child(visual, "WeaponSpot");
-			weaponSpot.transform.localPosition = new Vector3(0f, Tile / 2f, 0f);
-			GameObject collider = Child(go, "Collider", typeof(CapsuleCollider));
-			collider.transform.localPosition = new Vector3(0f, Tile / 2f, 0f);
-			CapsuleCollider capsule = collider.GetComponent<CapsuleCollider>();
-			capsule.radius = Tile / 2f;
-			capsule.height = Tile;
-			capsule.sharedMaterial = Materials().flesh;
-
-			Platformer platformer = go.GetComponent<Platformer>();
-			platformer.collisionLayer = LayerMask.GetMask("LevelObstacle", "LevelOneWay", "ActorObstacle");
-			Set(platformer, "jumpingOffLayer", (LayerMask)LayerMask.GetMask("LevelObstacle", "ActorObstacle"));
-			Set(platformer, "oneWayOnlyLayer", (LayerMask)LayerMask.GetMask("LevelOneWay"));
-			Set(platformer, "sweepCollider", capsule);
-
-			ActorAnimation animation = go.GetComponent<ActorAnimation>();
-			Set(animation, "legsAnim", legs.GetComponent<Animator>());
-			Set(animation, "torso", torso.GetComponent<SpriteRenderer>());
-			Set(animation, "torsoAnim", torso.GetComponent<Animator>());
-			Set(animation, "weaponSpot", weaponSpot.transform);
-			Set(animation, "torsoVariants", new Sprite[0]);
-
+			SpawnPrefabs.Body(go, Tile / 2f, Tile / 2f, Tile / 2f, Tile);
 			PlatformerActor actor = go.GetComponent<PlatformerActor>();
 			Set(actor, "isCorpse", true);
-			Set(actor, "visual", visual.transform);
-			Set(actor, "weaponSpot", weaponSpot.transform);
 			actor.DefaultWeapon = WeaponName.NONE;
 
 			Corpse corpse = go.GetComponent<Corpse>();
-			Set(corpse, "rotationalVisual", visual.transform);
+			Set(corpse, "rotationalVisual", go.transform.Find("Visual"));
 			Set(corpse, "bodyCollisionSounds", Sound(go, name + "BodyCollision"));
 			return go;
 		}

@@ -114,13 +114,10 @@ namespace Start {
 		// ---- Actors ----
 
 		/// <summary>
-		/// An actor: PlatformerActor on a Platformer with its animation, events, sight and weapon spot, a kinematic body whose flesh collider
-		/// is on the actor's layer, renderer bounds that wake it when the camera sees it, and what it leaves when it dies.
+		/// The body of an actor or a corpse: a kinematic rigidbody, the Visual with Legs, Torso and the WeaponSpot, a capsule collider of
+		/// flesh, the Platformer's collision layers, and the parts ActorAnimation and PlatformerActor move.
 		/// </summary>
-		static GameObject Actor(string name, HostilityClass hostility, params Type[] more) {
-			GameObject go = Spawnable(name, typeof(Rigidbody), typeof(EventObject), typeof(ComplexObject), typeof(ExtraBounds),
-				typeof(Platformer), typeof(ActorAnimation), typeof(PlatformerActor));
-			foreach (Type t in more) go.AddComponent(t);
+		internal static void Body(GameObject go, float weaponHeight, float colliderHeight, float radius, float height) {
 			Rigidbody body = go.GetComponent<Rigidbody>();
 			body.isKinematic = true;
 			body.useGravity = false;
@@ -130,14 +127,13 @@ namespace Start {
 			GameObject torso = Child(visual, "Torso", typeof(SpriteRenderer), typeof(Animator), typeof(RelativeOrder));
 			legs.GetComponent<SpriteRenderer>().sprite = Blank(16, 16);
 			torso.GetComponent<SpriteRenderer>().sprite = Blank(16, 16);
-			torso.GetComponent<RelativeOrder>().order = 1;
 			GameObject weaponSpot = Child(visual, "WeaponSpot");
-			weaponSpot.transform.localPosition = new Vector3(0f, Tile, 0f);
+			weaponSpot.transform.localPosition = new Vector3(0f, weaponHeight, 0f);
 			GameObject collider = Child(go, "Collider", typeof(CapsuleCollider));
-			collider.transform.localPosition = new Vector3(0f, Tile * 0.75f, 0f);
+			collider.transform.localPosition = new Vector3(0f, colliderHeight, 0f);
 			CapsuleCollider capsule = collider.GetComponent<CapsuleCollider>();
-			capsule.radius = Tile * 0.6f;
-			capsule.height = capsule.radius * 2f;
+			capsule.radius = radius;
+			capsule.height = height;
 			capsule.sharedMaterial = ItemPrefabs.Materials().flesh;
 
 			Platformer platformer = go.GetComponent<Platformer>();
@@ -145,7 +141,6 @@ namespace Start {
 			Set(platformer, "jumpingOffLayer", (LayerMask)LayerMask.GetMask("LevelObstacle", "ActorObstacle"));
 			Set(platformer, "oneWayOnlyLayer", (LayerMask)LayerMask.GetMask("LevelOneWay"));
 			Set(platformer, "sweepCollider", capsule);
-			Set(platformer, "stepSound", Sound(go, "StepSound"));
 
 			ActorAnimation animation = go.GetComponent<ActorAnimation>();
 			Set(animation, "legsAnim", legs.GetComponent<Animator>());
@@ -155,9 +150,24 @@ namespace Start {
 			Set(animation, "torsoVariants", new Sprite[0]);
 
 			PlatformerActor actor = go.GetComponent<PlatformerActor>();
-			Set(actor, "hostility", hostility);
 			Set(actor, "visual", visual.transform);
 			Set(actor, "weaponSpot", weaponSpot.transform);
+		}
+
+		/// <summary>
+		/// An actor: PlatformerActor on a Platformer with its animation, events, sight and weapon spot, a kinematic body whose flesh collider
+		/// is on the actor's layer, renderer bounds that wake it when the camera sees it, and what it leaves when it dies.
+		/// </summary>
+		static GameObject Actor(string name, HostilityClass hostility, params Type[] more) {
+			GameObject go = Spawnable(name, typeof(Rigidbody), typeof(EventObject), typeof(ComplexObject), typeof(ExtraBounds),
+				typeof(Platformer), typeof(ActorAnimation), typeof(PlatformerActor));
+			foreach (Type t in more) go.AddComponent(t);
+			Body(go, Tile, Tile * 0.75f, Tile * 0.6f, Tile * 1.2f);
+			go.transform.Find("Visual/Torso").GetComponent<RelativeOrder>().order = 1;
+			Set(go.GetComponent<Platformer>(), "stepSound", Sound(go, "StepSound"));
+
+			PlatformerActor actor = go.GetComponent<PlatformerActor>();
+			Set(actor, "hostility", hostility);
 			actor.deathSounds = Sounds(name + "DeathSounds", deathSoundNames);
 			Set(actor, "meleeSounds", Sounds(name + "MeleeSounds", "Hit", "Dry"));
 			Set(actor, "switchToWeaponClips", Sound(go, "SwitchWeaponSound"));

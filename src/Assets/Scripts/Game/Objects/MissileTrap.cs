@@ -12,7 +12,7 @@ namespace Butcher.Game.Objects
         private SignalModulator modulator;
         private CircuitSignal modState;
         [SerializeField] private Sprite[] sprites;
-        [Spawner(MissileTrapDirection.UP)] public MissileTrapDirection Direction;
+        [Spawner(FlameTrapDirection.UP)] public FlameTrapDirection Direction;
         [SerializeField] private Grenade missilePrefab;
         [Spawner(CircuitSignal.OFF)] public CircuitSignal InitState;
         [Spawner(false)] public bool isHoming;
