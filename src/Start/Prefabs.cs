@@ -17,10 +17,12 @@ namespace Start {
 			Host.RegisterResource("GUI/Minimal", new GUISkin());
 			Texture2D levelTextures = new Texture2D(256, 256);
 			Host.RegisterResource("Textures/LevelTextures", levelTextures);
-			for (int i = 0; i < 4; i++) {
-				Sprite stain = Sprite.Create(levelTextures, new Rect(i * 8, 0, 8, 8), new Vector2(0.5f, 0.5f), 1f);
-				stain.name = "BloodStain" + i;
-				Host.RegisterResource("Textures/LevelTextures/" + stain.name, stain);
+			// The level textures' sprites, by the name prefixes the code looks for (blood stains, the texture panel's groups).
+			string[] sprites = { "BloodStain0", "BloodStain1", "textures0", "stairs0", "city0", "decals0", "outdoor0", "lamps0", "door_and_windows0", "outline0", "key_area0" };
+			for (int i = 0; i < sprites.Length; i++) {
+				Sprite sprite = Sprite.Create(levelTextures, new Rect(i * 8, 0, 8, 8), new Vector2(0.5f, 0.5f), 1f);
+				sprite.name = sprites[i];
+				Host.RegisterResource("Textures/LevelTextures/" + sprite.name, sprite);
 			}
 			SpawnPrefabs.Register();
 			ItemPrefabs.Register();

@@ -116,5 +116,18 @@ namespace Butcher.Tests {
 			Frames(120);
 			Assert.True(player == null || !player.IsMaxHealth);
 		}
+
+		[Fact]
+		public void EscapePausesTheGameWithTheMenuAndResumeGoesOn() {
+			PlayGate1();
+			Tap(KeyCode.Escape);
+			Assert.True(GameManager.IsPaused);
+			string menu = Device.Print();
+			Assert.Contains("RESUME", menu);
+			Assert.DoesNotContain("NEW GAME", menu);
+			Input.Click("RESUME");
+			Frames(2);
+			Assert.False(GameManager.IsPaused);
+		}
 	}
 }

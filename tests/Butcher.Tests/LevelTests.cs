@@ -71,5 +71,28 @@ namespace Butcher.Tests {
 				File.Delete(file);
 			}
 		}
+
+		[Fact]
+		public void TheEditorsTilePanelEditsTheTileUnderTheMouseAndKeepsAnUndoStep() {
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("LEVEL EDITOR");
+			Frames(30);
+			Assert.Contains("text: [Undo] (disabled)", Device.Print());
+			Input.Click("Tile Maps");
+			Frames(5);
+			Input.MoveMouse(640, 100);
+			Frames(2);
+			int x, y;
+			tk2dTileMap map = LevelManager.Instance.TileMap;
+			map.GetTileAtPosition(Butcher.CameraUtils.Pixelation.Instance.EditorCursorPosition, out x, out y);
+			map.SetTile(x, y, 0, 3);
+			Input.SetKey(KeyCode.Mouse0, true);
+			Frames(2);
+			Input.SetKey(KeyCode.Mouse0, false);
+			Frames(2);
+			Assert.Equal(-1, map.GetTile(x, y, 0));
+			Assert.Contains("text: [Undo]\n", Device.Print());
+		}
 	}
 }
