@@ -57,6 +57,7 @@ namespace Start {
 			Set(component, "buttonContainer", Child(slide, "Buttons").transform);
 			Set(component, "inactiveLevel", Child(slide, "InactiveLevel", typeof(Image)));
 			Set(component, "levelButtonPrefab", LevelButton());
+			slide.SetActive(false);
 			return component;
 		}
 
