@@ -129,5 +129,14 @@ namespace Butcher.Tests {
 			Frames(2);
 			Assert.False(GameManager.IsPaused);
 		}
+
+		[Fact]
+		public void TheHudShowsThePlayersHealthAsItIsHurt() {
+			PlayGate1();
+			Assert.Contains("text: 100\n", Device.Print());
+			player.HurtMessage(30, player.CenterPosition, Vector2.up);
+			Frames(5);
+			Assert.Contains("text: 070\n", Device.Print());
+		}
 	}
 }
