@@ -21,10 +21,6 @@ namespace UnityEngine {
 			get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets"); }
 		}
 
-		public static string dataPath {
-			get { return AppDomain.CurrentDomain.BaseDirectory; }
-		}
-
 		public static string persistentDataPath {
 			get {
 				string path = Environment.GetEnvironmentVariable(PersistentDataVariable);
@@ -38,10 +34,6 @@ namespace UnityEngine {
 
 		public static bool isEditor {
 			get { return false; }
-		}
-
-		public static bool isPlaying {
-			get { return true; }
 		}
 
 		public static RuntimePlatform platform {

@@ -32,12 +32,12 @@ namespace UnityEngine {
 			return gameObjectRef.GetComponent(type);
 		}
 
-		public T GetComponent<T>() {
-			return gameObjectRef.GetComponent<T>();
-		}
-
 		public Component GetComponent(string type) {
 			return gameObjectRef.GetComponent(type);
+		}
+
+		public T GetComponent<T>() {
+			return gameObjectRef.GetComponent<T>();
 		}
 
 		public T[] GetComponents<T>() {
@@ -46,10 +46,6 @@ namespace UnityEngine {
 
 		public void GetComponents<T>(List<T> results) {
 			gameObjectRef.GetComponents<T>(results);
-		}
-
-		public Component[] GetComponents(Type type) {
-			return gameObjectRef.GetComponents(type);
 		}
 
 		public T GetComponentInChildren<T>() {

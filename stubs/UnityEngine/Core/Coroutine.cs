@@ -18,14 +18,10 @@ namespace UnityEngine {
 	public sealed class WaitForEndOfFrame : YieldInstruction {
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction {
-	}
-
 	public sealed class Coroutine : YieldInstruction {
-		internal enum Wait { Frame, Time, EndOfFrame, FixedUpdate, Routine }
+		internal enum Wait { Frame, Time, EndOfFrame, Routine }
 
 		internal MonoBehaviour owner;
-		internal string methodName;
 		internal bool done;
 		internal Wait wait;
 		internal float resumeAt;
@@ -35,9 +31,6 @@ namespace UnityEngine {
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine) {
 			this.owner = owner;
-			methodName = routine.GetType().Name;
-			int end = methodName.IndexOf('>');
-			if (methodName.StartsWith("<") && end > 0) methodName = methodName.Substring(1, end - 1);
 			stack.Push(routine);
 		}
 
@@ -93,8 +86,6 @@ namespace UnityEngine {
 					resumeAt = Time.time + ((WaitForSeconds)current).seconds;
 				} else if (current is WaitForEndOfFrame) {
 					wait = Wait.EndOfFrame;
-				} else if (current is WaitForFixedUpdate) {
-					wait = Wait.FixedUpdate;
 				} else {
 					wait = Wait.Frame;
 				}

@@ -94,18 +94,18 @@ namespace UnityEngine {
 			return null;
 		}
 
-		public T GetComponent<T>() {
-			foreach (Component c in components) {
-				if (c is T && !c.isDestroyed) return (T)(object)c;
-			}
-			return default(T);
-		}
-
 		public Component GetComponent(string type) {
 			foreach (Component c in components) {
 				if (c.GetType().Name == type && !c.isDestroyed) return c;
 			}
 			return null;
+		}
+
+		public T GetComponent<T>() {
+			foreach (Component c in components) {
+				if (c is T && !c.isDestroyed) return (T)(object)c;
+			}
+			return default(T);
 		}
 
 		public T[] GetComponents<T>() {
@@ -119,10 +119,6 @@ namespace UnityEngine {
 		public void GetComponents<T>(List<T> results) {
 			results.Clear();
 			results.AddRange(GetComponents<T>());
-		}
-
-		public Component[] GetComponents(Type type) {
-			return components.FindAll(c => type.IsInstanceOfType(c) && !c.isDestroyed).ToArray();
 		}
 
 		public T GetComponentInChildren<T>() {
@@ -217,15 +213,6 @@ namespace UnityEngine {
 				if (go.activeInHierarchy && go.name == name) return go;
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag) {
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag) {
-			return FindWithTag(tag);
 		}
 
 		public static GameObject[] FindGameObjectsWithTag(string tag) {

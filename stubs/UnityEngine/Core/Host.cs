@@ -264,11 +264,8 @@ namespace UnityEngine {
 			fixedAccumulator += Time.deltaTime;
 			while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0) {
 				fixedAccumulator -= Time.fixedDeltaTime;
-				Time.fixedTime += Time.fixedDeltaTime;
-				List<MonoBehaviour> fixedList = Behaviours();
-				CallAll(fixedList, "FixedUpdate");
+				CallAll(Behaviours(), "FixedUpdate");
 				Physics.Simulate(Time.fixedDeltaTime);
-				RunCoroutines(fixedList, Coroutine.Wait.FixedUpdate);
 			}
 			RunStarts();
 			List<MonoBehaviour> list = Behaviours();

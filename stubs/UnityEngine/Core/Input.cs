@@ -91,14 +91,6 @@ namespace UnityEngine {
 			return GetKeyUp(KeyCode.Mouse0 + button);
 		}
 
-		public static bool anyKey {
-			get { return held.Count > 0; }
-		}
-
-		public static bool anyKeyDown {
-			get { return down.Count > 0; }
-		}
-
 		public static Vector3 mousePosition {
 			get { return mouse; }
 		}
@@ -106,10 +98,6 @@ namespace UnityEngine {
 		public static float GetAxisRaw(string axisName) {
 			float value;
 			return axes.TryGetValue(axisName, out value) ? value : 0;
-		}
-
-		public static float GetAxis(string axisName) {
-			return GetAxisRaw(axisName);
 		}
 
 		public static string[] GetJoystickNames() {

@@ -21,14 +21,6 @@ namespace UnityEngine {
 			return c;
 		}
 
-		public Coroutine StartCoroutine(string methodName) {
-			return StartCoroutine((IEnumerator)Messages.Call(this, methodName, null));
-		}
-
-		public Coroutine StartCoroutine(string methodName, object value) {
-			return StartCoroutine((IEnumerator)Messages.Call(this, methodName, value));
-		}
-
 		public void StopCoroutine(Coroutine routine) {
 			if (routine == null) return;
 			routine.Stop();
@@ -37,12 +29,6 @@ namespace UnityEngine {
 		public void StopCoroutine(IEnumerator routine) {
 			foreach (Coroutine c in coroutines.ToArray()) {
 				if (c.Runs(routine)) c.Stop();
-			}
-		}
-
-		public void StopCoroutine(string methodName) {
-			foreach (Coroutine c in coroutines.ToArray()) {
-				if (c.methodName == methodName) c.Stop();
 			}
 		}
 
@@ -58,24 +44,8 @@ namespace UnityEngine {
 			invocations.Add(new Host.Invocation(methodName, Time.time + time, repeatRate));
 		}
 
-		public void CancelInvoke() {
-			invocations.Clear();
-		}
-
 		public void CancelInvoke(string methodName) {
 			invocations.RemoveAll(i => i.methodName == methodName);
-		}
-
-		public bool IsInvoking(string methodName) {
-			return invocations.Exists(i => i.methodName == methodName);
-		}
-
-		public bool IsInvoking() {
-			return invocations.Count > 0;
-		}
-
-		public static void print(object message) {
-			Debug.Log(message);
 		}
 	}
 }

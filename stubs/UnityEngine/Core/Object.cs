@@ -105,15 +105,6 @@ namespace UnityEngine {
 		public static T[] FindObjectsOfType<T>() where T : Object {
 			return Host.FindObjects(typeof(T)).ConvertAll(o => (T)o).ToArray();
 		}
-
-		public static Object FindObjectOfType(Type type) {
-			List<Object> all = Host.FindObjects(type);
-			return all.Count > 0 ? all[0] : null;
-		}
-
-		public static T FindObjectOfType<T>() where T : Object {
-			return (T)FindObjectOfType(typeof(T));
-		}
 	}
 
 	public enum HideFlags {

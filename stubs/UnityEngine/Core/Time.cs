@@ -5,10 +5,7 @@ namespace UnityEngine {
 
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static float realtimeSinceStartup { get; private set; }
-		public static float fixedTime { get; internal set; }
 		public static float fixedDeltaTime { get; set; }
 		public static float maximumDeltaTime { get; set; }
 		public static float timeScale { get; set; }
@@ -19,7 +16,7 @@ namespace UnityEngine {
 		}
 
 		internal static void Reset() {
-			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = fixedTime = 0;
+			time = deltaTime = unscaledDeltaTime = 0;
 			fixedDeltaTime = FrameLength;
 			maximumDeltaTime = 1f / 3f;
 			timeScale = 1;
@@ -29,8 +26,6 @@ namespace UnityEngine {
 		internal static void BeginFrame() {
 			frameCount++;
 			unscaledDeltaTime = FrameLength;
-			unscaledTime += FrameLength;
-			realtimeSinceStartup += FrameLength;
 			deltaTime = FrameLength * timeScale;
 			time += deltaTime;
 		}

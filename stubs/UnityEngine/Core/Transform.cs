@@ -4,11 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	public enum Space {
-		World = 0,
-		Self = 1
-	}
-
 	public class Transform : Component, IEnumerable {
 		[NonSerialized] internal Transform parentRef;
 		[NonSerialized] internal List<Transform> children = new List<Transform>();
@@ -41,11 +36,6 @@ namespace UnityEngine {
 			set { localScaleValue = value; }
 		}
 
-		public Vector3 localEulerAngles {
-			get { return localRotationValue.eulerAngles; }
-			set { localRotationValue = Quaternion.Euler(value); }
-		}
-
 		public Vector3 position {
 			get { return parentRef == null ? localPositionValue : parentRef.TransformPoint(localPositionValue); }
 			set { localPositionValue = parentRef == null ? value : parentRef.InverseTransformPoint(value); }
@@ -67,17 +57,14 @@ namespace UnityEngine {
 
 		public Vector3 right {
 			get { return rotation * Vector3.right; }
-			set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
 		}
 
 		public Vector3 up {
 			get { return rotation * Vector3.up; }
-			set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
 		}
 
 		public Vector3 forward {
 			get { return rotation * Vector3.forward; }
-			set { rotation = Quaternion.LookRotation(value); }
 		}
 
 		public Transform parent {
@@ -123,33 +110,11 @@ namespace UnityEngine {
 			Host.ActivationChanged(gameObject, before);
 		}
 
-		public int GetSiblingIndex() {
-			return parentRef == null ? 0 : parentRef.children.IndexOf(this);
-		}
-
-		public void SetSiblingIndex(int index) {
-			if (parentRef == null) return;
-			parentRef.children.Remove(this);
-			parentRef.children.Insert(Mathf.Clamp(index, 0, parentRef.children.Count), this);
-		}
-
-		public void SetAsFirstSibling() {
-			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling() {
-			SetSiblingIndex(int.MaxValue);
-		}
-
 		public bool IsChildOf(Transform other) {
 			for (Transform t = this; t != null; t = t.parentRef) {
 				if (t == other) return true;
 			}
 			return false;
-		}
-
-		public void DetachChildren() {
-			foreach (Transform child in children.ToArray()) child.SetParent(null, true);
 		}
 
 		public Transform Find(string path) {
@@ -168,10 +133,6 @@ namespace UnityEngine {
 			return current;
 		}
 
-		public Transform FindChild(string path) {
-			return Find(path);
-		}
-
 		public Vector3 TransformPoint(Vector3 point) {
 			return position + rotation * Vector3.Scale(lossyScale, point);
 		}
@@ -186,49 +147,12 @@ namespace UnityEngine {
 			return rotation * direction;
 		}
 
-		public Vector3 InverseTransformDirection(Vector3 direction) {
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
-		public Vector3 TransformVector(Vector3 vector) {
-			return rotation * Vector3.Scale(lossyScale, vector);
-		}
-
 		static float Divide(float a, float b) {
 			return b == 0 ? 0 : a / b;
 		}
 
-		public void Translate(Vector3 translation) {
-			Translate(translation, Space.Self);
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo) {
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		}
-
-		public void Translate(float x, float y, float z) {
-			Translate(new Vector3(x, y, z), Space.Self);
-		}
-
-		public void Rotate(Vector3 eulers) {
-			Rotate(eulers, Space.Self);
-		}
-
-		public void Rotate(Vector3 eulers, Space relativeTo) {
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self) {
-				localRotationValue = localRotationValue * q;
-			} else {
-				rotation = q * rotation;
-			}
-		}
-
 		public void Rotate(Vector3 axis, float angle) {
 			localRotationValue = localRotationValue * Quaternion.AngleAxis(angle, axis);
-		}
-
-		public void Rotate(float x, float y, float z) {
-			Rotate(new Vector3(x, y, z), Space.Self);
 		}
 
 		public void LookAt(Vector3 worldPosition) {
