@@ -28,10 +28,7 @@ public static class menu_script {
 		GameManager game = GameManager.Instance;
 		LevelBrowser browser = menu.GetComponentInChildren<LevelBrowser>(true);
 
-		menu.AddButton(null, "New game", new MenuCallback(delegate {
-			game.ResetGame();
-			game.RunGameIntro();
-		}));
+		NewGame(menu, menu.AddSubMenu(null, "New game"));
 		if (browser != null) {
 			SetUpBrowser(menu, browser);
 			menu.AddButton(null, "Level browser", new MenuCallback(delegate {
@@ -76,6 +73,21 @@ public static class menu_script {
 		}
 	}
 
+	// NEW GAME first asks for the story's difficulty: the button chosen sets it, then the game starts anew at it.
+	private static void NewGame(SubMenu menu, UIBehaviour page) {
+		Difficulty[] difficulties = { Difficulty.HARD, Difficulty.HARDER, Difficulty.THE_HARDEST, Difficulty.IMPOSSIBLE };
+		string[] captions = { "Hard", "Harder", "The hardest", "Impossible" };
+		for (int i = 0; i < difficulties.Length; i++) {
+			Difficulty difficulty = difficulties[i];
+			menu.AddButton(page, captions[i], new MenuCallback(delegate {
+				SaveGame.saveData.storyDifficulty = difficulty;
+				GameManager.Instance.ResetGame();
+				GameManager.Instance.RunGameIntro();
+			}));
+		}
+		menu.AddButton(page, "Back", new MenuCallback(menu.GetAction("back")));
+	}
+
 	private static void Resume() {
 		GameManager.Instance.SetPaused(false);
 	}
@@ -87,8 +99,8 @@ public static class menu_script {
 		browser.AddHideout(new LevelBrowser.HideoutConfig {
 			key = "gate",
 			name = "The Gate",
-			levelNames = new string[] { "gate1" },
-			captions = new string[] { "Gate 1" }
+			levelNames = new string[] { "gate1", "gate2" },
+			captions = new string[] { "Gate 1", "Gate 2" }
 		});
 		browser.onLevelChoose = delegate(string hideout, string level) {
 			browser.StartLevel(SaveGame.saveData.storyDifficulty, hideout, level);

@@ -54,7 +54,10 @@ namespace Start {
 			Button name = MenuButton(slide, "HideoutName");
 			Set(component, "hideoutNameButton", name);
 			Set(component, "hideoutNameText", name.GetComponentInChildren<Text>());
-			Set(component, "buttonContainer", Child(slide, "Buttons").transform);
+			// The level buttons stand in a column below the hideout's name (HideoutSlide places them from the container down).
+			GameObject buttons = Child(slide, "Buttons", typeof(RectTransform));
+			buttons.transform.localPosition = new Vector3(0, -34, 0);
+			Set(component, "buttonContainer", buttons.transform);
 			Set(component, "inactiveLevel", Child(slide, "InactiveLevel", typeof(Image)));
 			Set(component, "levelButtonPrefab", LevelButton());
 			slide.SetActive(false);
@@ -71,9 +74,24 @@ namespace Start {
 			GameObject skulls = Child(button, "Skulls", typeof(RectTransform));
 			Set(component, "skullContainer", skulls);
 			Set(component, "skullRect", skulls.GetComponent<RectTransform>());
-			Set(component, "skullBgs", new Image[0]);
-			Set(component, "skullIcons", new Image[0]);
+			var skullBgs = new Image[MaxSkulls];
+			var skullIcons = new Image[MaxSkulls];
+			for (int i = 0; i < MaxSkulls; i++) {
+				skullBgs[i] = SkullImage(skulls, "SkullBg" + i);
+				skullIcons[i] = SkullImage(skullBgs[i].gameObject, "Skull");
+			}
+			Set(component, "skullBgs", skullBgs);
+			Set(component, "skullIcons", skullIcons);
 			return component;
+		}
+
+		// The most secrets a level button shows: a skull's background for each secret, the skull on it for each one found.
+		const int MaxSkulls = 5;
+
+		static Image SkullImage(GameObject parent, string name) {
+			Image image = Child(parent, name, typeof(Image)).GetComponent<Image>();
+			image.sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 1f);
+			return image;
 		}
 
 		public static Light2D Light() {
@@ -121,11 +139,19 @@ namespace Start {
 			Set(intermission, "nextLevelSounds", Child(go, "NextLevelSounds", typeof(FMODAudioSource)).GetComponent<FMODAudioSource>());
 			Set(intermission, "background", Child(go, "Background", typeof(RawImage)).GetComponent<RawImage>());
 			intermission.levelCompleted = Child(go, "LevelCompleted", typeof(Text));
-			intermission.kills = Child(go, "Kills", typeof(Text)).GetComponent<Text>();
-			intermission.time = Child(go, "Time", typeof(Text)).GetComponent<Text>();
-			intermission.gameTime = Child(go, "GameTime", typeof(Text)).GetComponent<Text>();
-			intermission.secrets = Child(go, "Secrets", typeof(Text)).GetComponent<Text>();
+			intermission.levelCompleted.GetComponent<Text>().text = "LEVEL COMPLETED";
+			intermission.kills = Stat(go, "Kills");
+			intermission.time = Stat(go, "Time");
+			intermission.gameTime = Stat(go, "GameTime");
+			intermission.secrets = Stat(go, "Secrets");
 			return intermission;
+		}
+
+		// A stat's row: its caption and its value; Intermission hides the row and shows it again in turn.
+		static Text Stat(GameObject intermission, string name) {
+			GameObject row = Child(intermission, name + "Row");
+			Child(row, "Caption", typeof(Text)).GetComponent<Text>().text = name.ToUpperInvariant();
+			return Child(row, name, typeof(Text)).GetComponent<Text>();
 		}
 	}
 }

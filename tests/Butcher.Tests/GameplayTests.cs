@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Butcher.Game;
 using Butcher.Game.Actors;
@@ -5,19 +6,23 @@ using Butcher.Game.Components;
 using Butcher.Game.Level;
 using Butcher.Game.Objects;
 using Butcher.Game.Particles;
+using Butcher.Game.UI.Menu;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Butcher.Tests {
 	// The jobs of a level, played in gate1 as the game starts it, with the prefabs the start registers.
 	public class GameplayTests : EngineTest {
 		PlatformerActor player;
 
-		// A new game from the main menu: the game intro (skipped), the level browser's intermission, then gate1.
-		void PlayGate1() {
+		// A new game from the main menu at that difficulty: the game intro (skipped), the level browser's intermission, then gate1.
+		void PlayGate1(string difficulty = "HARDER") {
 			Start.Scene.Build();
 			Frames(900);
 			Input.Click("NEW GAME");
+			Frames(2);
+			Input.Click(difficulty);
 			Frames(30);
 			Tap(KeyCode.Return);
 			Frames(300);
@@ -31,6 +36,18 @@ namespace Butcher.Tests {
 			spawner.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/" + name);
 			spawner.transform.position = new Vector3(x, y, 0);
 			return spawner.SpawnNow();
+		}
+
+		// Lets frames pass until it is so, at most that many; true when it was seen so.
+		static bool FramesUntil(Func<bool> seen, int most) {
+			for (int i = 0; i < most && !seen(); i++) Frames(1);
+			return seen();
+		}
+
+		// Puts the actor on the floor at x, as if it had walked there.
+		static void MoveTo(PlatformerActor actor, float x) {
+			actor.transform.position = new Vector3(x, -480, 0);
+			actor.GetComponent<Platformer>().ResetPhysics();
 		}
 
 		static void Tap(KeyCode key) {
@@ -137,6 +154,72 @@ namespace Butcher.Tests {
 			player.HurtMessage(30, player.CenterPosition, Vector2.up);
 			Frames(5);
 			Assert.Contains("text: 070\n", Device.Print());
+		}
+
+		[Fact]
+		public void Gate1sExitLeadsThroughTheIntermissionsStatsAndBrowserToGate2() {
+			PlayGate1();
+			Input.SetKey(KeyCode.D, true);
+			Frames(60);
+			MoveTo(player, 960);
+			Assert.True(FramesUntil(() => Device.Print().Contains("text: SECRETS\ntext: 1/1\n"), 600));
+			Input.SetKey(KeyCode.D, false);
+			Assert.True(FramesUntil(() => Device.Print().Contains("text: Gate 2"), 600));
+			LevelButton gate1 = Object.FindObjectsOfType<LevelButton>().First(button => button.levelName == "gate1");
+			Assert.True(gate1.transform.Find("Skulls/SkullBg0/Skull").gameObject.activeInHierarchy);
+			Assert.False(gate1.transform.Find("Skulls/SkullBg1").gameObject.activeSelf);
+			Assert.True(FramesUntil(() => LevelIO.LevelName == "gate2", 600));
+			Assert.Equal(GameState.GAME, GameManager.Instance.State);
+			Assert.True(SaveGame.saveData.GetLevelStats("gate1").completed);
+		}
+
+		[Fact]
+		public void Gate2sEndRunsTheOutroCreditsAndKeysReturnToTheMainMenu() {
+			Start.Scene.Build();
+			Frames(900);
+			GameManager.Instance.StartGame("gate2", 0);
+			Assert.True(FramesUntil(() => LevelIO.LevelName == "gate2", 600));
+			Frames(10);
+			MoveTo(ScriptEnvironment.CurrentLevel.player, 880);
+			Input.SetKey(KeyCode.D, true);
+			Assert.True(FramesUntil(() => GameManager.Instance.State == GameState.OUTRO, 120));
+			Input.SetKey(KeyCode.D, false);
+			Frames(30);
+			Tap(KeyCode.Return);
+			Frames(30);
+			Tap(KeyCode.Return);
+			Frames(60);
+			Assert.Equal(GameState.MAIN_MENU, GameManager.Instance.State);
+			Assert.Contains("text: > NEW GAME", Device.Print());
+		}
+
+		[Fact]
+		public void TheDifficultyChosenForANewGameIsPlayedAndSaved() {
+			PlayGate1("HARD");
+			Assert.Equal(Difficulty.HARD, SaveGame.saveData.storyDifficulty);
+			Host.Quit();
+			SaveGame.saveData = new XMLSaveData();
+			SaveGame.Load();
+			Assert.Equal(Difficulty.HARD, SaveGame.saveData.storyDifficulty);
+		}
+
+		[Fact]
+		public void AfterADeathThePlayerRestartsAtTheCheckpointHeReached() {
+			PlayGate1("HARD");
+			Vector3 start = player.transform.position;
+			Spawner checkpoint = LevelManager.Instance.AddNewSpawner();
+			checkpoint.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Checkpoint");
+			checkpoint.transform.position = start + new Vector3(48, 0, 0);
+			checkpoint.Static = true;
+			Tap(KeyCode.RightBracket);
+			Frames(180);
+			Assert.Equal(start, ScriptEnvironment.CurrentLevel.player.transform.position);
+			Input.SetKey(KeyCode.D, true);
+			Frames(60);
+			Input.SetKey(KeyCode.D, false);
+			Tap(KeyCode.RightBracket);
+			Frames(180);
+			Assert.Equal(start.x + 48, ScriptEnvironment.CurrentLevel.player.transform.position.x);
 		}
 	}
 }

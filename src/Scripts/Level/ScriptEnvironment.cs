@@ -55,6 +55,7 @@ namespace Butcher.Game.Level
         public static bool isSubLevel = false;
         public static ActorItemsDataSet actorItemsFromPreviousLevel = null;
         private static long levelStartTime = 0;
+        private static Vector2? checkpointRespawn = null;
         private static ScriptCallbacks callbacks = new ScriptCallbacks();
 
         public static ScriptEnvironment Instance {
@@ -493,6 +494,7 @@ namespace Butcher.Game.Level
             private void RestartStuff()
             {
                 isRestarted = true;
+                checkpointRespawn = Checkpoint.activeCheckpoint != null ? Checkpoint.activeCheckpoint.RespawnPoint : (Vector2?)null;
                 ScriptEnvironment.StopLevelCoroutines();
                 Butcher.CameraUtils.Pixelation.Instance.RunDoomEffect();
                 GameManager.BeginBeforeGameFix();
@@ -616,6 +618,8 @@ namespace Butcher.Game.Level
                 if (spawner != null)
                 {
                     Vector3 position = overridePosition == null ? spawner.transform.position : overridePosition.transform.position;
+                    if (isRestarted && checkpointRespawn.HasValue)
+                        position = checkpointRespawn.Value;
 
                     ActorItemsDataSet dataSet = ScriptEnvironment.actorItemsFromPreviousLevel;
                     LevelStats levelStats = SaveGame.saveData.GetLevelStats(LevelIO.LevelName);
