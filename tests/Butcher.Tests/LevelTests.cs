@@ -2,6 +2,7 @@ using System.IO;
 using Butcher.Game;
 using Butcher.Game.Level;
 using Butcher.Game.Objects;
+using Butcher.InGameEditor;
 using UnityEngine;
 using UnityShared.Common;
 using Xunit;
@@ -93,6 +94,40 @@ namespace Butcher.Tests {
 			Frames(2);
 			Assert.Equal(-1, map.GetTile(x, y, 0));
 			Assert.Contains("text: [Undo]\n", Device.Print());
+		}
+
+		static void Tap(KeyCode key) {
+			Input.SetKey(key, true);
+			Frames(2);
+			Input.SetKey(key, false);
+			Frames(1);
+		}
+
+		[Fact]
+		public void UnderTheEditorOptionF2OpensTheEditorOnTheLevelAndF2AgainSavesItWithABackupAndPlaysIt() {
+			Application.runsInEditor = true;
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("NEW GAME");
+			Frames(30);
+			Tap(KeyCode.Return);
+			Frames(300);
+			string file = Utils.GetAbsoluteGamePath("Levels/gate1.blv");
+			byte[] original = File.ReadAllBytes(file);
+			try {
+				Tap(KeyCode.F2);
+				Assert.True(EditorManager.Instance.IsEditorMode);
+				LevelManager.Instance.AddNewSpawner().name = "added";
+				Tap(KeyCode.F2);
+				Frames(30);
+				Assert.False(EditorManager.Instance.IsEditorMode);
+				Assert.True(EditorManager.Instance.IsPlayingGame);
+				Assert.Equal(original, File.ReadAllBytes(Utils.GetConfigPath("LevelsBackup/gate1.bak")));
+				Assert.NotEqual(original, File.ReadAllBytes(file));
+				Assert.Contains(LevelManager.Instance.Spawners, s => s.name == "added");
+			} finally {
+				File.WriteAllBytes(file, original);
+			}
 		}
 	}
 }

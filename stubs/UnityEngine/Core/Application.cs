@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Application (the engine is not here): the data folders and Quit.
+// Stand-in for UnityEngine.Application (the engine is not here): the data folders, the platform (a player, or Unity's editor under the
+// start's option --editor) and Quit.
 using System;
 using System.IO;
 
@@ -17,6 +18,9 @@ namespace UnityEngine {
 
 		public static int targetFrameRate = -1;
 
+		/// <summary>Set by the start's option --editor: the game runs as in Unity's editor (isEditor, an editor platform).</summary>
+		public static bool runsInEditor;
+
 		public static string streamingAssetsPath {
 			get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets"); }
 		}
@@ -33,11 +37,11 @@ namespace UnityEngine {
 		}
 
 		public static bool isEditor {
-			get { return false; }
+			get { return runsInEditor; }
 		}
 
 		public static RuntimePlatform platform {
-			get { return RuntimePlatform.LinuxPlayer; }
+			get { return runsInEditor ? RuntimePlatform.WindowsEditor : RuntimePlatform.LinuxPlayer; }
 		}
 
 		public static void Quit() {

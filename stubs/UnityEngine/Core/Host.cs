@@ -47,7 +47,7 @@ namespace UnityEngine {
 			return go.isAsset;
 		}
 
-		/// <summary>Empties the scene and the engine's clocks and input, for a fresh start.</summary>
+		/// <summary>Empties the scene and the engine's clocks and input, for a fresh start (as a player, not the editor).</summary>
 		public static void Reset() {
 			foreach (GameObject go in objects.ToArray()) {
 				foreach (Component c in go.components) c.isDestroyed = true;
@@ -60,6 +60,7 @@ namespace UnityEngine {
 			fixedAccumulator = 0;
 			QuitRequested = false;
 			quitting = false;
+			Application.runsInEditor = false;
 			Time.Reset();
 			Input.Reset();
 		}
