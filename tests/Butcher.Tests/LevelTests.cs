@@ -129,5 +129,28 @@ namespace Butcher.Tests {
 				File.WriteAllBytes(file, original);
 			}
 		}
+
+		[Fact]
+		public void TextTypedIntoAClickedFieldOfTheSpawnPanelSetsTheSpawnersSetting() {
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("LEVEL EDITOR");
+			Frames(30);
+			Input.Click("Spawn");
+			Frames(5);
+			Input.MoveMouse(1000, 400);
+			Input.SetKey(KeyCode.LeftControl, true);
+			Tap(KeyCode.Mouse0);
+			Input.SetKey(KeyCode.LeftControl, false);
+			Spawner spawner = LevelManager.Instance.Spawners[0];
+			spawner.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Guard");
+			Frames(2);
+			Input.MoveMouse(110, 212);
+			Tap(KeyCode.Mouse0);
+			Input.Type("2");
+			Frames(2);
+			Assert.Contains("text: (field) 2.00\n", Device.Print());
+			Assert.Equal(2f, spawner.SpawnNow().SpawnDelay);
+		}
 	}
 }

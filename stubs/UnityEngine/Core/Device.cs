@@ -29,6 +29,12 @@ namespace UnityEngine {
 					case "click":
 						Input.Click(argument);
 						break;
+					case "type":
+						Input.Type(argument);
+						break;
+					case "scroll":
+						Input.Scroll(float.Parse(argument, CultureInfo.InvariantCulture));
+						break;
 					case "wait":
 						int frames = argument.Length == 0 ? 1 : int.Parse(argument);
 						for (int i = 0; i < frames && !Host.QuitRequested; i++) Host.Step();

@@ -18,6 +18,17 @@ namespace UnityEngine {
 		internal static string clickLabel;
 		static string pendingClick;
 
+		/// <summary>The text that the device types in this frame (into the focused GUI text field), or null.</summary>
+		internal static string typedText;
+		static string pendingText;
+
+		// The project's input axis on the mouse wheel (Unity keeps it in the project's input settings): up is positive.
+		const string WheelAxis = "mouse_wheel";
+
+		/// <summary>The notches the wheel turns in this frame, toward the user (down) positive.</summary>
+		internal static float wheel;
+		static float pendingWheel;
+
 		internal static void Reset() {
 			held.Clear();
 			down.Clear();
@@ -26,6 +37,8 @@ namespace UnityEngine {
 			axes.Clear();
 			mouse = Vector3.zero;
 			clickLabel = pendingClick = null;
+			typedText = pendingText = null;
+			wheel = pendingWheel = 0;
 		}
 
 		/// <summary>Queues a key (or mouse button, as KeyCode.Mouse0...) press or release for the next frame.</summary>
@@ -36,6 +49,16 @@ namespace UnityEngine {
 		/// <summary>Queues a click on the GUI or UI button with this label, for the next frame.</summary>
 		public static void Click(string label) {
 			pendingClick = label;
+		}
+
+		/// <summary>Queues text typed on the keyboard, for the next frame.</summary>
+		public static void Type(string text) {
+			pendingText = text;
+		}
+
+		/// <summary>Queues a turn of the mouse wheel by this many notches (toward the user positive), for the next frame.</summary>
+		public static void Scroll(float notches) {
+			pendingWheel = notches;
 		}
 
 		/// <summary>Moves the mouse (screen pixels, origin at the bottom left).</summary>
@@ -59,12 +82,18 @@ namespace UnityEngine {
 			pending.Clear();
 			clickLabel = pendingClick;
 			pendingClick = null;
+			typedText = pendingText;
+			pendingText = null;
+			wheel = pendingWheel;
+			pendingWheel = 0;
 		}
 
 		internal static void EndFrame() {
 			down.Clear();
 			up.Clear();
 			clickLabel = null;
+			typedText = null;
+			wheel = 0;
 		}
 
 		public static bool GetKey(KeyCode key) {
@@ -96,6 +125,7 @@ namespace UnityEngine {
 		}
 
 		public static float GetAxisRaw(string axisName) {
+			if (wheel != 0 && axisName == WheelAxis) return -wheel;
 			float value;
 			return axes.TryGetValue(axisName, out value) ? value : 0;
 		}

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.GUI and GUIUtility (IMGUI; the engine is not here): nothing is drawn. Each frame the OnGUI methods run
-// once per event (Layout, the device's mouse and key events, a click pass, Repaint); controls return their values, a button returns
-// true in the click pass when the device clicks its label, and the texts drawn in the Repaint pass are kept for the screen print.
+// once per event (Layout, the device's mouse, wheel and key events, a typing pass, a click pass, Repaint); controls return their values,
+// a button returns true in the click pass when the device clicks its label, Mouse0 down on a toggle flips it and on a text field
+// gives it the keyboard (its text selected), the typing pass types the device's text into that field, and the texts drawn in the
+// Repaint pass are kept for the screen print.
 using System;
 using System.Collections.Generic;
 
@@ -25,6 +27,14 @@ namespace UnityEngine {
 		// The GUI clips (BeginArea, scroll views, windows): the screen position of each one's origin.
 		static List<Vector2> clips = new List<Vector2>();
 		static Vector2 lastMouse;
+
+		// The text field that has the keyboard (the screen place of its top left corner), whether its text is selected (as a click
+		// leaves it: what is typed replaces it), and whether one took this event's mouse press.
+		static Vector2? focus;
+		static bool focusSelected;
+		static bool focusTaken;
+		// The typing pass: the event in which the focused text field takes Input.typedText.
+		static bool typePass;
 
 		public static GUISkin skin {
 			get {
@@ -87,10 +97,39 @@ namespace UnityEngine {
 			return Clicked(text);
 		}
 
-		internal static bool DoToggle(bool value, string text) {
+		// True in the left mouse button's press when the mouse is over this control (outside a modal window only when none is open).
+		static bool Pressed(Rect position) {
+			Event e = Event.current;
+			if (e == null || e.type != EventType.MouseDown || e.button != 0 || !enabledValue) return false;
+			if (modalInLayout && modalDepth == 0) return false;
+			return position.Contains(e.mousePosition);
+		}
+
+		internal static bool DoToggle(Rect position, bool value, string text) {
 			Record((value ? "[x] " : "[ ] ") + text);
-			if (Clicked(text)) value = !value;
+			if (Clicked(text)) {
+				value = !value;
+			} else if (Pressed(position)) {
+				value = !value;
+				changed = true;
+			}
 			return value;
+		}
+
+		internal static string DoTextField(Rect position, string text) {
+			Vector2 at = GUIUtility.GUIToScreenPoint(new Vector2(position.x, position.y));
+			if (Pressed(position)) {
+				focus = at;
+				focusSelected = true;
+				focusTaken = true;
+			}
+			if (typePass && focus == at) {
+				text = focusSelected ? Input.typedText : text + Input.typedText;
+				focusSelected = false;
+				changed = true;
+			}
+			Record("(field) " + text);
+			return text;
 		}
 
 		static void BeginCall() {
@@ -129,6 +168,9 @@ namespace UnityEngine {
 				if (Input.GetKeyDown(key)) events.Add(new Event(EventType.KeyDown, mouse) { keyCode = key });
 				if (Input.GetKeyUp(key)) events.Add(new Event(EventType.KeyUp, mouse) { keyCode = key });
 			}
+			if (Input.wheel != 0) events.Add(new Event(EventType.ScrollWheel, mouse) { delta = new Vector2(0, Input.wheel) });
+			Event typing = null;
+			if (Input.typedText != null) events.Add(typing = new Event(EventType.KeyDown, mouse));
 			string label = Input.clickLabel;
 			if (label != null) events.Add(new Event(EventType.Used, mouse));
 			events.Add(new Event(EventType.Repaint, mouse));
@@ -136,13 +178,17 @@ namespace UnityEngine {
 
 			foreach (Event e in events) {
 				clickPass = label != null && e.type == EventType.Used;
+				typePass = e == typing;
+				focusTaken = false;
+				bool press = e.type == EventType.MouseDown && e.button == 0;
 				Event.current = e;
 				foreach (MonoBehaviour mb in behaviours) {
 					if (mb.isDestroyed || !mb.isActiveAndEnabled) continue;
 					BeginCall();
 					Messages.Call(mb, "OnGUI", null);
 				}
-				clickPass = false;
+				if (press && !focusTaken) focus = null;
+				clickPass = typePass = false;
 			}
 			Event.current = null;
 			BeginCall();
@@ -185,7 +231,7 @@ namespace UnityEngine {
 		}
 
 		public static bool Toggle(Rect position, bool value, string text) {
-			return DoToggle(value, text);
+			return DoToggle(position, value, text);
 		}
 
 		public static void DrawTexture(Rect position, Texture image) {

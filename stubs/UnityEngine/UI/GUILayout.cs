@@ -40,15 +40,13 @@ namespace UnityEngine {
 		}
 
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) {
-			GUILayoutUtility.GetRect(new GUIContent("[x] " + text), GUI.skin.toggle, options);
-			return GUI.DoToggle(value, text);
+			Rect position = GUILayoutUtility.GetRect(new GUIContent("[x] " + text), GUI.skin.toggle, options);
+			return GUI.DoToggle(position, value, text);
 		}
 
-		/// <summary>The text unchanged: the device does not type into text fields.</summary>
 		public static string TextField(string text, params GUILayoutOption[] options) {
-			GUILayoutUtility.GetRect(new GUIContent(text), GUI.skin.textField, options);
-			GUI.Record("(field) " + text);
-			return text;
+			Rect position = GUILayoutUtility.GetRect(new GUIContent(text), GUI.skin.textField, options);
+			return GUI.DoTextField(position, text);
 		}
 
 		/// <summary>The value unchanged: the device does not drag sliders.</summary>
