@@ -2,6 +2,7 @@ using System.IO;
 using Butcher.Game;
 using Butcher.Game.Level;
 using Butcher.Game.Objects;
+using Butcher.InGameEditor;
 using UnityEngine;
 using UnityShared.Common;
 using Xunit;
@@ -93,6 +94,63 @@ namespace Butcher.Tests {
 			Frames(2);
 			Assert.Equal(-1, map.GetTile(x, y, 0));
 			Assert.Contains("text: [Undo]\n", Device.Print());
+		}
+
+		static void Tap(KeyCode key) {
+			Input.SetKey(key, true);
+			Frames(2);
+			Input.SetKey(key, false);
+			Frames(1);
+		}
+
+		[Fact]
+		public void UnderTheEditorOptionF2OpensTheEditorOnTheLevelAndF2AgainSavesItWithABackupAndPlaysIt() {
+			Application.runsInEditor = true;
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("NEW GAME");
+			Frames(30);
+			Tap(KeyCode.Return);
+			Frames(300);
+			string file = Utils.GetAbsoluteGamePath("Levels/gate1.blv");
+			byte[] original = File.ReadAllBytes(file);
+			try {
+				Tap(KeyCode.F2);
+				Assert.True(EditorManager.Instance.IsEditorMode);
+				LevelManager.Instance.AddNewSpawner().name = "added";
+				Tap(KeyCode.F2);
+				Frames(30);
+				Assert.False(EditorManager.Instance.IsEditorMode);
+				Assert.True(EditorManager.Instance.IsPlayingGame);
+				Assert.Equal(original, File.ReadAllBytes(Utils.GetConfigPath("LevelsBackup/gate1.bak")));
+				Assert.NotEqual(original, File.ReadAllBytes(file));
+				Assert.Contains(LevelManager.Instance.Spawners, s => s.name == "added");
+			} finally {
+				File.WriteAllBytes(file, original);
+			}
+		}
+
+		[Fact]
+		public void TextTypedIntoAClickedFieldOfTheSpawnPanelSetsTheSpawnersSetting() {
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("LEVEL EDITOR");
+			Frames(30);
+			Input.Click("Spawn");
+			Frames(5);
+			Input.MoveMouse(1000, 400);
+			Input.SetKey(KeyCode.LeftControl, true);
+			Tap(KeyCode.Mouse0);
+			Input.SetKey(KeyCode.LeftControl, false);
+			Spawner spawner = LevelManager.Instance.Spawners[0];
+			spawner.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Guard");
+			Frames(2);
+			Input.MoveMouse(110, 212);
+			Tap(KeyCode.Mouse0);
+			Input.Type("2");
+			Frames(2);
+			Assert.Contains("text: (field) 2.00\n", Device.Print());
+			Assert.Equal(2f, spawner.SpawnNow().SpawnDelay);
 		}
 	}
 }
