@@ -39,6 +39,13 @@ namespace Butcher.Tests {
 			for (int i = 0; i < count; i++) Host.Step();
 		}
 
+		protected static void Tap(KeyCode key) {
+			Input.SetKey(key, true);
+			Frames(2);
+			Input.SetKey(key, false);
+			Frames(1);
+		}
+
 		public void Dispose() {
 			Host.Reset();
 			try {

@@ -50,13 +50,6 @@ namespace Butcher.Tests {
 			actor.GetComponent<Platformer>().ResetPhysics();
 		}
 
-		static void Tap(KeyCode key) {
-			Input.SetKey(key, true);
-			Frames(2);
-			Input.SetKey(key, false);
-			Frames(1);
-		}
-
 		[Fact]
 		public void ThePlayerStandsOnTheFloorAndWalksWithItsKeys() {
 			PlayGate1();

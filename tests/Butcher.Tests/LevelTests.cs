@@ -96,19 +96,14 @@ namespace Butcher.Tests {
 			Assert.Contains("text: [Undo]\n", Device.Print());
 		}
 
-		static void Tap(KeyCode key) {
-			Input.SetKey(key, true);
-			Frames(2);
-			Input.SetKey(key, false);
-			Frames(1);
-		}
-
 		[Fact]
 		public void UnderTheEditorOptionF2OpensTheEditorOnTheLevelAndF2AgainSavesItWithABackupAndPlaysIt() {
 			Application.runsInEditor = true;
 			Start.Scene.Build();
 			Frames(900);
 			Input.Click("NEW GAME");
+			Frames(2);
+			Input.Click("HARDER");
 			Frames(30);
 			Tap(KeyCode.Return);
 			Frames(300);
