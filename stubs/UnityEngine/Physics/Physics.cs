@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Physics (the engine is not here): ray, sphere-cast and overlap queries against the colliders' shapes
-// filtered by layer mask (triggers are hit too, as in Unity by default); the fixed step moves rigidbodies by velocity and gravity
-// (no contact solving) and sends OnTriggerEnter/Stay/Exit and OnCollisionEnter/Exit for the pairs that start, keep or stop overlapping.
+// filtered by layer mask (triggers are hit too, as in Unity by default); the fixed step moves rigidbodies by velocity and gravity,
+// stops the non-kinematic ones against the static colliders in their way (no general solver), and sends OnTriggerEnter/Stay/Exit and
+// OnCollisionEnter/Exit for the pairs that start, keep or stop overlapping. Only the layers that the layer collision setting lets meet touch.
 using System;
 using System.Collections.Generic;
 
@@ -18,6 +19,11 @@ namespace UnityEngine {
 			public Collision forA, forB;
 			public bool seen;
 		}
+
+		// The project's layer collision setting: for each layer, the layers its colliders do not meet.
+		static int[] ignoredLayers = new int[32];
+		// How far boxes may sink into each other and still count as only touching.
+		const float Touch = 1e-3f;
 
 		static List<Contact> contacts = new List<Contact>();
 		static Dictionary<long, Contact> contactIndex = new Dictionary<long, Contact>();
@@ -124,6 +130,17 @@ namespace UnityEngine {
 			return hits.Count > 0;
 		}
 
+		// ---- The layer collision setting ----
+
+		public static void IgnoreLayerCollision(int layer1, int layer2) {
+			ignoredLayers[layer1] |= 1 << layer2;
+			ignoredLayers[layer2] |= 1 << layer1;
+		}
+
+		static bool LayersMeet(Collider a, Collider b) {
+			return (ignoredLayers[a.gameObject.layer] & (1 << b.gameObject.layer)) == 0;
+		}
+
 		// ---- The fixed step ----
 
 		// Called by Host after FixedUpdate: moves the rigidbodies, then finds the touching pairs and sends their messages.
@@ -156,7 +173,7 @@ namespace UnityEngine {
 					int ia = Math.Min(i, j), ib = Math.Max(i, j);
 					Collider a = colliders[ia], b = colliders[ib];
 					Rigidbody bodyA = bodies[ia], bodyB = bodies[ib];
-					if (bodyA == bodyB) continue;
+					if (bodyA == bodyB || !LayersMeet(a, b)) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && !Pushes(bodyA) && !Pushes(bodyB)) continue;
 					if (!shapes[ia].Overlaps(shapes[ib])) continue;
@@ -184,6 +201,44 @@ namespace UnityEngine {
 			foreach (var e in events) Dispatch(e.Key, e.Value);
 		}
 
+		// Moves a body by its velocity for one step, axis by axis (up and down first), as far as the solid static colliders (without a rigidbody)
+		// in its way let its own solid colliders go, where their layers meet: its velocity into them stops. Returns its velocity.
+		internal static Vector3 Move(Rigidbody body, Vector3 velocity, float dt) {
+			var own = new List<Collider>();
+			foreach (Collider c in body.GetComponentsInChildren<Collider>()) {
+				if (!c.isTrigger && c.Live && c.attachedRigidbody == body) own.Add(c);
+			}
+			Vector3[] axes = { Vector3.up, Vector3.right, Vector3.forward };
+			for (int i = 0; i < axes.Length; i++) {
+				float step = Vector3.Dot(velocity, axes[i]) * dt, allowed = step, way = step > 0 ? 1f : -1f;
+				if (step == 0f) continue;
+				foreach (Collider c in own) {
+					Bounds a = c.bounds;
+					foreach (Collider s in Collider.all) {
+						if (s.isTrigger || !s.Live || s.attachedRigidbody != null || !LayersMeet(c, s) || !Across(a, s.bounds, axes, i)) continue;
+						// The collider's side that faces the body, unless the body's center is past it: the body stops half the touching depth
+						// beyond it (so that it keeps touching), or goes back there when it has sunk further in (as a turning box does).
+						float side = Vector3.Dot(way > 0 ? s.bounds.min : s.bounds.max, axes[i]);
+						if ((side - Vector3.Dot(a.center, axes[i])) * way < 0) continue;
+						float stop = side - Vector3.Dot(way > 0 ? a.max : a.min, axes[i]) + way * Touch / 2;
+						if ((stop - allowed) * way < 0) allowed = stop;
+					}
+				}
+				body.transform.position += axes[i] * allowed;
+				if (allowed != step) velocity -= axes[i] * Vector3.Dot(velocity, axes[i]);
+			}
+			return velocity;
+		}
+
+		// True when the boxes overlap on every axis but the given one.
+		static bool Across(Bounds a, Bounds b, Vector3[] axes, int axis) {
+			for (int j = 0; j < axes.Length; j++) {
+				if (j == axis) continue;
+				if (Vector3.Dot(a.min - b.max, axes[j]) > -Touch || Vector3.Dot(b.min - a.max, axes[j]) > -Touch) return false;
+			}
+			return true;
+		}
+
 		static bool Pushes(Rigidbody body) {
 			return body != null && !body.isKinematic;
 		}
@@ -197,8 +252,8 @@ namespace UnityEngine {
 			Vector3 lo = new Vector3(Math.Max(sa.min.x, sb.min.x), Math.Max(sa.min.y, sb.min.y), Math.Max(sa.min.z, sb.min.z));
 			Vector3 hi = new Vector3(Math.Min(sa.max.x, sb.max.x), Math.Min(sa.max.y, sb.max.y), Math.Min(sa.max.z, sb.max.z));
 			Vector3 point = (lo + hi) * 0.5f;
-			Vector3 va = bodyA != null ? bodyA.GetPointVelocity(point) : Vector3.zero;
-			Vector3 vb = bodyB != null ? bodyB.GetPointVelocity(point) : Vector3.zero;
+			Vector3 va = bodyA != null ? bodyA.GetPointVelocity(point) + bodyA.stopped : Vector3.zero;
+			Vector3 vb = bodyB != null ? bodyB.GetPointVelocity(point) + bodyB.stopped : Vector3.zero;
 			contact.forA = new Collision(contact.b, va - vb, new[] { new ContactPoint(point, contact.a) });
 			contact.forB = new Collision(contact.a, vb - va, new[] { new ContactPoint(point, contact.b) });
 		}

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Rigidbody (the engine is not here): a body that the fixed step moves by its velocity, gravity and the forces
-// added to it (see Physics.Simulate); nothing pushes it out of other colliders.
+// added to it (see Physics.Simulate); a non-kinematic one stops against the static colliders in its way (Physics.Move).
 using System;
 using System.Collections.Generic;
 
@@ -44,6 +44,8 @@ namespace UnityEngine {
 		[NonSerialized] Vector3 pendingAngular;
 		[NonSerialized] Vector3? movePosition;
 		[NonSerialized] bool sleeping;
+		// The velocity that colliders in its way took from it in the last step (what it hit them with).
+		[NonSerialized] internal Vector3 stopped;
 
 		public Rigidbody() {
 			all.Add(this);
@@ -159,6 +161,7 @@ namespace UnityEngine {
 
 		internal void Integrate(float dt, Vector3 gravity) {
 			Transform t = transform;
+			stopped = Vector3.zero;
 			if (movePosition.HasValue) {
 				Vector3 target = movePosition.Value;
 				movePosition = null;
@@ -187,9 +190,9 @@ namespace UnityEngine {
 			if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0;
 			if ((constraints & RigidbodyConstraints.FreezeRotationY) != 0) w.y = 0;
 			if ((constraints & RigidbodyConstraints.FreezeRotationZ) != 0) w.z = 0;
-			velocityValue = v;
+			velocityValue = v != Vector3.zero ? Physics.Move(this, v, dt) : v;
+			stopped = v - velocityValue;
 			angularVelocityValue = w;
-			if (v != Vector3.zero) t.position += v * dt;
 			if (w != Vector3.zero) t.rotation = Quaternion.Euler(w * (Mathf.Rad2Deg * dt)) * t.rotation;
 		}
 	}
