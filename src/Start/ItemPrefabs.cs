@@ -307,6 +307,7 @@ namespace Start {
 		/// <summary>A pickup: a trigger a tile wide that actors walk into, showing its frames.</summary>
 		static GameObject PickUp(string name, Type pickUp) {
 			GameObject go = Prefab(name, typeof(SpriteRenderer), typeof(SpriteAnimation), typeof(BoxCollider), pickUp);
+			go.layer = LayerMask.NameToLayer("InteractiveObjects");
 			go.GetComponent<SpriteRenderer>().sprite = Blank(8, 8);
 			BoxCollider box = go.GetComponent<BoxCollider>();
 			box.size = new Vector3(Tile, Tile, Tile);

@@ -444,7 +444,6 @@ namespace Start {
 			seat0.transform.localPosition = new Vector3(Tile, Tile / 2f, 0f);
 			seat1.transform.localPosition = new Vector3(-Tile, Tile / 2f, 0f);
 			GameObject door = Child(go, "Door");
-			door.transform.localPosition = new Vector3(0f, -Tile, 0f);
 			GameObject aim = Child(rotation, "WeaponAim");
 			aim.transform.localPosition = new Vector3(Tile * 3f, Tile, 0f);
 			GameObject weapon = Child(aim, "Weapon", typeof(Weapon), typeof(PoliceCarMissile));

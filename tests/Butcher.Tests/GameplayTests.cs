@@ -5,6 +5,7 @@ using Butcher.Game.Components;
 using Butcher.Game.Level;
 using Butcher.Game.Objects;
 using Butcher.Game.Particles;
+using Butcher.Game.PickUps;
 using UnityEngine;
 using Xunit;
 
@@ -91,6 +92,32 @@ namespace Butcher.Tests {
 			Frames(10);
 			Assert.True(player.inventory[InventoryItem.RIFLE_ROUND] > ammo);
 			Assert.Equal(1, player.inventory[InventoryItem.BLUE_KEY]);
+		}
+
+		[Fact]
+		public void AKilledGuardsKeyLiesByItsCorpseUntilThePlayerTakesIt() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			PlatformerActor guard = SpawnAt("GuardWithKey", at.x + 40, at.y).GetComponent<PlatformerActor>();
+			Frames(2);
+			guard.HurtMessage(150, guard.CenterPosition, Vector2.right);
+			Frames(60);
+			Assert.Single(Object.FindObjectsOfType<Corpse>());
+			Assert.Single(Object.FindObjectsOfType<ItemPickUp>());
+			Input.SetKey(KeyCode.D, true);
+			Frames(60);
+			Input.SetKey(KeyCode.D, false);
+			Assert.Empty(Object.FindObjectsOfType<ItemPickUp>());
+			Assert.Equal(1, player.inventory[InventoryItem.BLUE_KEY]);
+		}
+
+		[Fact]
+		public void APoliceCarRestsOnTheFloor() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			Spawn car = SpawnAt("PoliceCar", at.x + 40, at.y);
+			Frames(120);
+			Assert.InRange(car.transform.position.y, at.y - 0.01f, at.y);
 		}
 
 		[Fact]
