@@ -369,7 +369,7 @@ namespace Butcher.Game.Level
 						{
 							Color32 color = chunkColors[(l & chunkMask) + ((k & chunkMask) << this.chunkBitShift)];
 							bool isDefault = color.r == this.defaultColor.r && color.g == this.defaultColor.g && color.b == this.defaultColor.b;
-							hasContent = ((!isDefault && color.a > 0) || hasContent);
+							hasContent = ((!isDefault || color.a > 0) || hasContent);
 							buffer[offset++] = color.r;
 							buffer[offset++] = color.g;
 							buffer[offset++] = color.b;
