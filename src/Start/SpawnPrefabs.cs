@@ -213,6 +213,9 @@ namespace Start {
 			actor.difficultyMod = DifficultyModClass.NONE;
 			actor.meleeHurt = 50f;
 			actor.meleeStrength = 2f;
+			// A full jump lands at about 2.2 px a frame on flat ground and 3.6 off gate1's highest platform: unhurt; longer falls hurt.
+			actor.minUnsafeFallSpeed = 4f;
+			actor.maxUnsafeFallSpeed = 8f;
 			Set(go.GetComponent<Inventory>(), "amounts", new Inventory.AmountConfig[0]);
 			Set(go.GetComponent<PlayerController>(), "foeMask", (LayerMask)LayerMask.GetMask("Enemy", "Animal"));
 			go.GetComponent<PlayerController>().canTurnOff = false;

@@ -138,5 +138,19 @@ namespace Butcher.Tests {
 			Frames(5);
 			Assert.Contains("text: 070\n", Device.Print());
 		}
+
+		[Fact]
+		public void AFullJumpLandsUnhurtAndALongFallHurts() {
+			PlayGate1();
+			Input.SetKey(KeyCode.W, true);
+			Frames(20);
+			Input.SetKey(KeyCode.W, false);
+			Frames(120);
+			Assert.True(player.IsMaxHealth);
+			player.transform.position += Vector3.up * 200;
+			player.ResetPhysics();
+			Frames(200);
+			Assert.False(player.IsMaxHealth);
+		}
 	}
 }
