@@ -1,3 +1,5 @@
+using System;
+using Butcher.Game.Components;
 using Butcher.Game.Cutscenes;
 using Butcher.Game.Objects;
 using Butcher.Game.UI;
@@ -13,6 +15,9 @@ namespace Start {
 	// The prefabs the scene names and the code instantiates or loads from Resources, each in its plainest working form:
 	// a GameObject with the game's own components and the children the code looks up. Art is a blank placeholder.
 	public static class Prefabs {
+		// The weapons by their HUD index (WeaponManager.GetWeaponHUDIndex).
+		static readonly string[] hudWeapons = { "CHAINSAW", "SHOTGUN", "ASSAULT RIFLE", "FLAMETHROWER", "GRENADE LAUNCHER", "RAILGUN" };
+
 		public static void Register() {
 			Host.RegisterResource("GUI/Minimal", new GUISkin());
 			Texture2D levelTextures = new Texture2D(256, 256);
@@ -32,9 +37,27 @@ namespace Start {
 			GameObject hud = Prefab("HUD", typeof(HUD));
 			HUD component = hud.GetComponent<HUD>();
 			component.hudName = "player1";
-			component.entries = new[] { HudText(hud, "health"), HudText(hud, "armor"), HudText(hud, "ammo") };
+			component.entries = new[] {
+				HudText(hud, "health"), HudText(hud, "armor"), HudText(hud, "ammo"),
+				HudList(hud, "ammo_list", typeof(HUDList), (int)InventoryItem.CHAINSAW_BLOOD + 1,
+					(list, i) => Child(list, ((InventoryItem)i).ToString(), typeof(Text), typeof(HUDTextValue)).GetComponent<HUDValue>()),
+				HudList(hud, "item", typeof(HUDList), (int)InventoryItem.VIOLET_KEY + 1,
+					(list, i) => i < (int)InventoryItem.BLUE_KEY ? null : Shown(list, Inventory.ItemToDisplayString((InventoryItem)i), typeof(Text))),
+				HudList(hud, "wpn_avail", typeof(HUDList), hudWeapons.Length, (list, i) => Shown(list, hudWeapons[i], typeof(Image))),
+				HudList(hud, "wpn_select", typeof(HUDEnableList), hudWeapons.Length, (list, i) => Shown(list, hudWeapons[i], typeof(Text)))
+			};
 			component.messageBox = Messages(hud, "Messages");
 			component.largeMessageBox = Messages(hud, "LargeMessages");
+			return component;
+		}
+
+		/// <summary>The boss's health bar (Boss1AI's HUD), shown from the boss's start.</summary>
+		public static HUD BossHud() {
+			GameObject hud = Prefab("BossHUD", typeof(HUD));
+			HUD component = hud.GetComponent<HUD>();
+			component.hudName = "boss";
+			component.initEnabled = false;
+			component.entries = new[] { HudText(hud, "health") };
 			return component;
 		}
 
@@ -46,6 +69,23 @@ namespace Start {
 
 		static HUD.HUDEntry HudText(GameObject hud, string field) {
 			return new HUD.HUDEntry { fieldName = field, values = new HUDValue[] { Child(hud, field, typeof(Text), typeof(HUDTextValue)).GetComponent<HUDValue>() } };
+		}
+
+		/// <summary>An entry whose list (HUDList, or HUDEnableList that shows one element at a time) passes each index's value to its element.</summary>
+		static HUD.HUDEntry HudList(GameObject hud, string field, Type type, int count, Func<GameObject, int, HUDValue> element) {
+			GameObject list = Child(hud, field, type);
+			var values = new HUDValue[count];
+			for (int i = 0; i < count; i++) values[i] = element(list, i);
+			Set(list.GetComponent(type), "values", values);
+			return new HUD.HUDEntry { fieldName = field, values = new[] { list.GetComponent<HUDValue>() } };
+		}
+
+		/// <summary>A caption (a text, or an icon) shown while its value is 1.</summary>
+		static HUDValue Shown(GameObject list, string caption, Type graphic) {
+			GameObject go = Child(list, caption, graphic, typeof(HUDEnableObject));
+			if (graphic == typeof(Text)) go.GetComponent<Text>().text = caption;
+			go.SetActive(false);
+			return go.GetComponent<HUDValue>();
 		}
 
 		public static HideoutSlide HideoutSlide() {

@@ -152,5 +152,26 @@ namespace Butcher.Tests {
 			Frames(200);
 			Assert.False(player.IsMaxHealth);
 		}
+
+		[Fact]
+		public void TheHudShowsTheKeyAndTheWeaponHeldAndTheBossHealth() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			Assert.Contains("text: CHAINSAW\n", Device.Print());
+			SpawnAt("ItemPickUp", at.x, at.y);
+			player.GiveWeapon(WeaponName.SHOTGUN);
+			player.SwitchToWeapon(WeaponManager.GetWeaponRank(WeaponName.SHOTGUN));
+			Frames(300);
+			string screen = Device.Print();
+			Assert.Contains("Blue Keycard", screen);
+			Assert.Contains("text: SHOTGUN\n", screen);
+			Assert.DoesNotContain("text: CHAINSAW\n", screen);
+			Spawn boss = SpawnAt("Boss1", at.x + 80, at.y + 48);
+			boss.GetComponent<CircuitElement>().UpdateSignal(CircuitSignal.ON);
+			Frames(2);
+			boss.SendMessage("DestroyMessage", new DestructionData { hurt = 25000f, point = boss.transform.position });
+			Frames(1);
+			Assert.Contains("text: 050\n", Device.Print());
+		}
 	}
 }
