@@ -173,5 +173,23 @@ namespace Butcher.Tests {
 			Frames(1);
 			Assert.Contains("text: 050\n", Device.Print());
 		}
+
+		[Fact]
+		public void DebugInfoTurnedOnInTheSettingsShowsInPlay() {
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("SETTINGS");
+			Frames(2);
+			Input.Click("DEBUG INFO");
+			Frames(2);
+			Input.Click("BACK");
+			Frames(2);
+			Input.Click("NEW GAME");
+			Frames(30);
+			Tap(KeyCode.Return);
+			Frames(300);
+			Assert.Equal(GameState.GAME, GameManager.Instance.State);
+			Assert.Contains("text: LIVE\n", Device.Print());
+		}
 	}
 }
