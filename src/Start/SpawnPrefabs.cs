@@ -9,6 +9,7 @@ using Butcher.Game.Components;
 using Butcher.Game.Level;
 using Butcher.Game.Objects;
 using Butcher.Game.PickUps;
+using Butcher.Game.SpawnEffects;
 using Butcher.Game.UI;
 using Butcher.Game.Weapons;
 using UnityEngine;
@@ -86,6 +87,13 @@ namespace Start {
 			GameObject set = Prefab(name, typeof(MultipleAudioClipSet));
 			foreach (string n in names) Child(set, n, typeof(FMODAudioSource));
 			return set.GetComponent<MultipleAudioClipSet>();
+		}
+
+		/// <summary>What a spawner shows while its spawn comes in after its SpawnDelay (Spawner.DelayedSpawn): a sound and sparks.</summary>
+		static SpawnEffect Effect(Type type) {
+			GameObject go = Prefab(type.Name, type);
+			Set(go.GetComponent(type), "audioClip", Sound(go, "SpawnSound"));
+			return go.GetComponent<SpawnEffect>();
 		}
 
 		static BoxCollider Box(GameObject go, float width, float height, bool trigger) {
@@ -175,6 +183,7 @@ namespace Start {
 			Set(actor, "burningCorpse", ItemPrefabs.Corpse());
 			Set(actor, "gibParticle", ItemPrefabs.Gib());
 			Set(actor, "explosionPart", ItemPrefabs.ExplosionPart());
+			go.GetComponent<Spawn>().spawnEffect = Effect(typeof(HumanSpawnEffect));
 			return go;
 		}
 
@@ -863,6 +872,7 @@ namespace Start {
 			go.GetComponent<SpriteRenderer>().sprite = Blank(8, 8);
 			Box(go, Tile, Tile, true).center = new Vector3(0f, Tile / 2f, 0f);
 			Set(go.GetComponent(pickUp), "pickUpSound", Sound(go, "PickUpSound"));
+			go.GetComponent<Spawn>().spawnEffect = Effect(typeof(PickupSpawnEffect));
 			return go;
 		}
 

@@ -191,5 +191,19 @@ namespace Butcher.Tests {
 			Assert.Equal(GameState.GAME, GameManager.Instance.State);
 			Assert.Contains("text: LIVE\n", Device.Print());
 		}
+
+		[Fact]
+		public void ASpawnerSpawnsAfterItsDelayWithItsEffect() {
+			PlayGate1();
+			Spawner spawner = LevelManager.Instance.AddNewSpawner();
+			spawner.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Guard");
+			spawner.transform.position = player.transform.position + new Vector3(60, 8, 0);
+			Spawn guard = spawner.Spawn();
+			Frames(20);
+			Assert.False(guard.gameObject.activeSelf);
+			Assert.True(SharedParticleSystem.GetParticleSystem("Spark").system.GetParticles(new ParticleSystem.Particle[100]) > 0);
+			Frames(20);
+			Assert.True(guard.gameObject.activeSelf);
+		}
 	}
 }
