@@ -411,6 +411,7 @@ namespace Start {
 			SpawnPrefabs.Body(go, Tile / 2f, Tile / 2f, Tile / 2f, Tile);
 			PlatformerActor actor = go.GetComponent<PlatformerActor>();
 			Set(actor, "isCorpse", true);
+			actor.canBeHooked = true;
 			actor.DefaultWeapon = WeaponName.NONE;
 
 			Corpse corpse = go.GetComponent<Corpse>();

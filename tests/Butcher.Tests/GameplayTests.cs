@@ -205,5 +205,17 @@ namespace Butcher.Tests {
 			Frames(20);
 			Assert.True(guard.gameObject.activeSelf);
 		}
+
+		[Fact]
+		public void ACorpseHangsOnAHook() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			SpawnAt("Hook", at.x + 40, at.y + 24);
+			PlatformerActor worker = SpawnAt("Worker", at.x + 40, at.y + 8).GetComponent<PlatformerActor>();
+			Frames(2);
+			worker.KillMessage(Vector2.up);
+			Frames(10);
+			Assert.True(worker.spawnedCorpse.isHooked);
+		}
 	}
 }
