@@ -503,7 +503,7 @@ namespace Start {
 			go.GetComponent<SpriteRenderer>().sprite = Blank(24, 8);
 			Box(go, Tile * 3f, Tile, false);
 			Destructible wreck = go.GetComponent<Destructible>();
-			Set(wreck, "destructionCollider", go.GetComponent<BoxCollider>());
+			Set(wreck, "destructionCollider", DestructionCore(go, Tile * 3f, Tile));
 			Set(wreck, "variants", Frames(4, 24, 8));
 			Set(wreck, "hpVariants", new Destructible.DestructibleHPVariant[0]);
 			Set(wreck, "life", 100f);
@@ -751,7 +751,7 @@ namespace Start {
 			go.GetComponent<SpriteRenderer>().sprite = Blank(8, 8);
 			Box(go, Tile, Tile, false);
 			Destructible crate = go.GetComponent<Destructible>();
-			Set(crate, "destructionCollider", go.GetComponent<BoxCollider>());
+			Set(crate, "destructionCollider", DestructionCore(go, Tile, Tile));
 			Set(crate, "variants", new[] { go.GetComponent<SpriteRenderer>().sprite });
 			Set(crate, "hpVariants", new Destructible.DestructibleHPVariant[0]);
 			Set(crate, "life", 100f);
@@ -759,6 +759,14 @@ namespace Start {
 			Set(crate, "destroySounds", Sound(go, "DestroySounds"));
 			Set(crate, "partiallyDestroySounds", Sound(go, "PartiallyDestroySounds"));
 			return go;
+		}
+
+		/// <summary>
+		/// What breaks a Destructible on contact: a core inside its body, a pixel in from each side, that what rests on the body or
+		/// touches it does not reach, only what crushes it.
+		/// </summary>
+		static Collider DestructionCore(GameObject go, float width, float height) {
+			return Box(Child(go, "DestructionCore"), width - 2f, height - 2f, false);
 		}
 
 		/// <summary>Spikes that impale the actors kicked onto them and hold their corpses.</summary>

@@ -217,5 +217,20 @@ namespace Butcher.Tests {
 			Frames(10);
 			Assert.True(worker.spawnedCorpse.isHooked);
 		}
+
+		[Fact]
+		public void ACrateStandsUntilItIsShot() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			Destructible crate = SpawnAt("Destructible", at.x + 40, at.y + 4).GetComponent<Destructible>();
+			Frames(60);
+			Assert.True(crate.gameObject.activeSelf);
+			player.GiveWeapon(WeaponName.PISTOL);
+			player.SwitchToWeapon(WeaponManager.GetWeaponRank(WeaponName.PISTOL));
+			Input.MoveMouse(1000, 360);
+			for (int i = 0; i < 10; i++) Tap(KeyCode.Mouse0);
+			Frames(2);
+			Assert.True(crate == null);
+		}
 	}
 }
