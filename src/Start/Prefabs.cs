@@ -117,7 +117,9 @@ namespace Start {
 		}
 
 		public static Light2D Light() {
-			return Prefab("Light", typeof(SpriteRenderer), typeof(Light2D)).GetComponent<Light2D>();
+			GameObject light = Prefab("Light", typeof(SpriteRenderer), typeof(Light2D));
+			light.tag = "LevelLight";
+			return light.GetComponent<Light2D>();
 		}
 
 		public static Cutscene Intro() {

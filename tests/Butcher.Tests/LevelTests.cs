@@ -34,6 +34,7 @@ namespace Butcher.Tests {
 				Assert.True(LevelIO.LevelExists("test_roundtrip"));
 
 				level.TileMap.SetTile(3, 2, 0, -1);
+				light.Intensity = 1f;
 				level.RemoveAllSpawners();
 				level.isGate = false;
 				level.parallax1.Offset = Vector2.zero;
