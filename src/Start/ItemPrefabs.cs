@@ -199,6 +199,8 @@ namespace Start {
 				GameObject go = Prefab("Bullet", typeof(PhysicalComponent), typeof(RaycastingComponent), typeof(SpriteRenderer), typeof(Bullet));
 				go.GetComponent<SpriteRenderer>().sprite = Blank(2, 1);
 				Set(go.GetComponent<RaycastingComponent>(), "collisionMask", ShotMask());
+				// A shot fired from inside a shield (its bearer's sight) leaves it; shots from outside hit it.
+				go.GetComponent<RaycastingComponent>().layersThatDontNeedStartPoint = LayerMask.GetMask("Shield");
 				Set(go.GetComponent<Bullet>(), "destroyOnImpact", true);
 				return go.GetComponent<Bullet>();
 			});

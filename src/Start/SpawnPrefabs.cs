@@ -274,7 +274,8 @@ namespace Start {
 			shield.layer = Layer("Shield");
 			shield.transform.localPosition = new Vector3(Tile * 0.75f, Tile * 0.75f, 0f);
 			shield.GetComponent<SpriteRenderer>().sprite = Blank(4, 12);
-			Box(shield, 4f, Tile * 1.5f, false);
+			// From the guard's sight, where its bullets start and leave the shield unhit, to past the front of its body.
+			Box(shield, Tile * 1.5f, Tile * 1.5f, false).center = new Vector3(-Tile / 4f, 0f, 0f);
 			Set(shield.GetComponent<Shield>(), "animator", shield.GetComponent<Animator>());
 			Set(shield.GetComponent<Shield>(), "ohHitSound", Sound(shield, "HitSound"));
 			return go;

@@ -93,11 +93,13 @@ namespace Butcher.Tests {
 			Assert.Equal(1, player.inventory[InventoryItem.BLUE_KEY]);
 		}
 
-		[Fact]
-		public void AGuardSeesThePlayerAndShootsIt() {
+		[Theory]
+		[InlineData("Guard")]
+		[InlineData("ShieldGuard")]
+		public void AGuardSeesThePlayerAndShootsIt(string name) {
 			PlayGate1();
 			Vector3 at = player.transform.position;
-			PlatformerActor guard = SpawnAt("Guard", at.x + 60, at.y + 8).GetComponent<PlatformerActor>();
+			PlatformerActor guard = SpawnAt(name, at.x + 60, at.y + 8).GetComponent<PlatformerActor>();
 			Frames(600);
 			Assert.NotNull(guard.weapon);
 			Assert.False(player.IsMaxHealth);
