@@ -20,7 +20,11 @@ namespace Start {
 
 		public static void Register() {
 			Host.RegisterResource("GUI/Minimal", new GUISkin());
+			// The level textures: a blank placeholder, opaque, as the editor's brushes skip clear pixels.
 			Texture2D levelTextures = new Texture2D(256, 256);
+			var opaque = new Color32[256 * 256];
+			for (int i = 0; i < opaque.Length; i++) opaque[i] = Color.white;
+			levelTextures.SetPixels32(opaque);
 			Host.RegisterResource("Textures/LevelTextures", levelTextures);
 			// The level textures' sprites, by the name prefixes the code looks for (blood stains, the texture panel's groups).
 			string[] sprites = { "BloodStain0", "BloodStain1", "textures0", "stairs0", "city0", "decals0", "outdoor0", "lamps0", "door_and_windows0", "outline0", "key_area0" };

@@ -95,5 +95,30 @@ namespace Butcher.Tests {
 			Assert.Equal(-1, map.GetTile(x, y, 0));
 			Assert.Contains("text: [Undo]\n", Device.Print());
 		}
+
+		[Fact]
+		public void TheEditorsTexturePanelPaintsTheLevelUnderTheMouse() {
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("LEVEL EDITOR");
+			Frames(30);
+			Input.Click("Textures");
+			Frames(5);
+			Input.MoveMouse(640, 100);
+			Frames(2);
+			Vector2 at = Butcher.CameraUtils.Pixelation.Instance.EditorCursorPosition;
+			LevelLayer layer = LevelManager.Instance.Foreground;
+			int x, y;
+			LevelManager.Instance.TileMap.GetTileAtPosition(at, out x, out y);
+			LevelManager.Instance.TileMap.SetTile(x, y, 0, 1);
+			layer.UpdateTile(at, true);
+			Color32 before = layer.GetPixelLierally((int)at.x, (int)at.y + layer.TotalHeight);
+			Input.SetKey(KeyCode.Mouse0, true);
+			Frames(2);
+			Input.SetKey(KeyCode.Mouse0, false);
+			Frames(2);
+			Assert.NotEqual(before, layer.GetPixelLierally((int)at.x, (int)at.y + layer.TotalHeight));
+			Assert.Contains("Texture changed.", Device.Print());
+		}
 	}
 }
