@@ -199,6 +199,8 @@ namespace Start {
 				GameObject go = Prefab("Bullet", typeof(PhysicalComponent), typeof(RaycastingComponent), typeof(SpriteRenderer), typeof(Bullet));
 				go.GetComponent<SpriteRenderer>().sprite = Blank(2, 1);
 				Set(go.GetComponent<RaycastingComponent>(), "collisionMask", ShotMask());
+				// A shot fired from inside a shield (its bearer's sight) leaves it; shots from outside hit it.
+				go.GetComponent<RaycastingComponent>().layersThatDontNeedStartPoint = LayerMask.GetMask("Shield");
 				Set(go.GetComponent<Bullet>(), "destroyOnImpact", true);
 				return go.GetComponent<Bullet>();
 			});
@@ -412,6 +414,7 @@ namespace Start {
 			SpawnPrefabs.Body(go, Tile / 2f, Tile / 2f, Tile / 2f, Tile);
 			PlatformerActor actor = go.GetComponent<PlatformerActor>();
 			Set(actor, "isCorpse", true);
+			actor.canBeHooked = true;
 			actor.DefaultWeapon = WeaponName.NONE;
 
 			Corpse corpse = go.GetComponent<Corpse>();

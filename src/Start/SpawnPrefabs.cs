@@ -9,6 +9,7 @@ using Butcher.Game.Components;
 using Butcher.Game.Level;
 using Butcher.Game.Objects;
 using Butcher.Game.PickUps;
+using Butcher.Game.SpawnEffects;
 using Butcher.Game.UI;
 using Butcher.Game.Weapons;
 using UnityEngine;
@@ -86,6 +87,13 @@ namespace Start {
 			GameObject set = Prefab(name, typeof(MultipleAudioClipSet));
 			foreach (string n in names) Child(set, n, typeof(FMODAudioSource));
 			return set.GetComponent<MultipleAudioClipSet>();
+		}
+
+		/// <summary>What a spawner shows while its spawn comes in after its SpawnDelay (Spawner.DelayedSpawn): a sound and sparks.</summary>
+		static SpawnEffect Effect(Type type) {
+			GameObject go = Prefab(type.Name, type);
+			Set(go.GetComponent(type), "audioClip", Sound(go, "SpawnSound"));
+			return go.GetComponent<SpawnEffect>();
 		}
 
 		static BoxCollider Box(GameObject go, float width, float height, bool trigger) {
@@ -175,6 +183,7 @@ namespace Start {
 			Set(actor, "burningCorpse", ItemPrefabs.Corpse());
 			Set(actor, "gibParticle", ItemPrefabs.Gib());
 			Set(actor, "explosionPart", ItemPrefabs.ExplosionPart());
+			go.GetComponent<Spawn>().spawnEffect = Effect(typeof(HumanSpawnEffect));
 			return go;
 		}
 
@@ -213,6 +222,9 @@ namespace Start {
 			actor.difficultyMod = DifficultyModClass.NONE;
 			actor.meleeHurt = 50f;
 			actor.meleeStrength = 2f;
+			// A full jump lands at about 2.2 px a frame on flat ground and 3.6 off gate1's highest platform: unhurt; longer falls hurt.
+			actor.minUnsafeFallSpeed = 4f;
+			actor.maxUnsafeFallSpeed = 8f;
 			Set(go.GetComponent<Inventory>(), "amounts", new Inventory.AmountConfig[0]);
 			Set(go.GetComponent<PlayerController>(), "foeMask", (LayerMask)LayerMask.GetMask("Enemy", "Animal"));
 			go.GetComponent<PlayerController>().canTurnOff = false;
@@ -262,7 +274,8 @@ namespace Start {
 			shield.layer = Layer("Shield");
 			shield.transform.localPosition = new Vector3(Tile * 0.75f, Tile * 0.75f, 0f);
 			shield.GetComponent<SpriteRenderer>().sprite = Blank(4, 12);
-			Box(shield, 4f, Tile * 1.5f, false);
+			// From the guard's sight, where its bullets start and leave the shield unhit, to past the front of its body.
+			Box(shield, Tile * 1.5f, Tile * 1.5f, false).center = new Vector3(-Tile / 4f, 0f, 0f);
 			Set(shield.GetComponent<Shield>(), "animator", shield.GetComponent<Animator>());
 			Set(shield.GetComponent<Shield>(), "ohHitSound", Sound(shield, "HitSound"));
 			return go;
@@ -490,7 +503,7 @@ namespace Start {
 			go.GetComponent<SpriteRenderer>().sprite = Blank(24, 8);
 			Box(go, Tile * 3f, Tile, false);
 			Destructible wreck = go.GetComponent<Destructible>();
-			Set(wreck, "destructionCollider", go.GetComponent<BoxCollider>());
+			Set(wreck, "destructionCollider", DestructionCore(go, Tile * 3f, Tile));
 			Set(wreck, "variants", Frames(4, 24, 8));
 			Set(wreck, "hpVariants", new Destructible.DestructibleHPVariant[0]);
 			Set(wreck, "life", 100f);
@@ -738,7 +751,7 @@ namespace Start {
 			go.GetComponent<SpriteRenderer>().sprite = Blank(8, 8);
 			Box(go, Tile, Tile, false);
 			Destructible crate = go.GetComponent<Destructible>();
-			Set(crate, "destructionCollider", go.GetComponent<BoxCollider>());
+			Set(crate, "destructionCollider", DestructionCore(go, Tile, Tile));
 			Set(crate, "variants", new[] { go.GetComponent<SpriteRenderer>().sprite });
 			Set(crate, "hpVariants", new Destructible.DestructibleHPVariant[0]);
 			Set(crate, "life", 100f);
@@ -746,6 +759,16 @@ namespace Start {
 			Set(crate, "destroySounds", Sound(go, "DestroySounds"));
 			Set(crate, "partiallyDestroySounds", Sound(go, "PartiallyDestroySounds"));
 			return go;
+		}
+
+		/// <summary>
+		/// What breaks a Destructible on contact: a core inside its body, a pixel in from each side, that what rests on the body or
+		/// touches it does not reach, only what crushes it.
+		/// </summary>
+		static Collider DestructionCore(GameObject go, float width, float height) {
+			GameObject core = Child(go, "DestructionCore");
+			core.layer = go.layer;
+			return Box(core, width - 2f, height - 2f, false);
 		}
 
 		/// <summary>Spikes that impale the actors kicked onto them and hold their corpses.</summary>
@@ -859,6 +882,7 @@ namespace Start {
 			go.GetComponent<SpriteRenderer>().sprite = Blank(8, 8);
 			Box(go, Tile, Tile, true).center = new Vector3(0f, Tile / 2f, 0f);
 			Set(go.GetComponent(pickUp), "pickUpSound", Sound(go, "PickUpSound"));
+			go.GetComponent<Spawn>().spawnEffect = Effect(typeof(PickupSpawnEffect));
 			return go;
 		}
 

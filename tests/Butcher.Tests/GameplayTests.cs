@@ -130,11 +130,13 @@ namespace Butcher.Tests {
 			Assert.InRange(car.transform.position.y, at.y - 0.01f, at.y);
 		}
 
-		[Fact]
-		public void AGuardSeesThePlayerAndShootsIt() {
+		[Theory]
+		[InlineData("Guard")]
+		[InlineData("ShieldGuard")]
+		public void AGuardSeesThePlayerAndShootsIt(string name) {
 			PlayGate1();
 			Vector3 at = player.transform.position;
-			PlatformerActor guard = SpawnAt("Guard", at.x + 60, at.y + 8).GetComponent<PlatformerActor>();
+			PlatformerActor guard = SpawnAt(name, at.x + 60, at.y + 8).GetComponent<PlatformerActor>();
 			Frames(600);
 			Assert.NotNull(guard.weapon);
 			Assert.False(player.IsMaxHealth);
@@ -240,6 +242,105 @@ namespace Butcher.Tests {
 			Tap(KeyCode.RightBracket);
 			Frames(180);
 			Assert.Equal(start.x + 48, ScriptEnvironment.CurrentLevel.player.transform.position.x);
+		}
+
+		[Fact]
+		public void AFullJumpLandsUnhurtAndALongFallHurts() {
+			PlayGate1();
+			Input.SetKey(KeyCode.W, true);
+			Frames(20);
+			Input.SetKey(KeyCode.W, false);
+			Frames(120);
+			Assert.True(player.IsMaxHealth);
+			player.transform.position += Vector3.up * 200;
+			player.ResetPhysics();
+			Frames(200);
+			Assert.False(player.IsMaxHealth);
+		}
+
+		[Fact]
+		public void TheHudShowsTheKeyAndTheWeaponHeldAndTheBossHealth() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			Assert.Contains("text: CHAINSAW\n", Device.Print());
+			SpawnAt("ItemPickUp", at.x, at.y);
+			player.GiveWeapon(WeaponName.SHOTGUN);
+			player.SwitchToWeapon(WeaponManager.GetWeaponRank(WeaponName.SHOTGUN));
+			Frames(300);
+			string screen = Device.Print();
+			Assert.Contains("Blue Keycard", screen);
+			Assert.Contains("text: SHOTGUN\n", screen);
+			Assert.DoesNotContain("text: CHAINSAW\n", screen);
+			Spawn boss = SpawnAt("Boss1", at.x + 80, at.y + 48);
+			boss.GetComponent<CircuitElement>().UpdateSignal(CircuitSignal.ON);
+			Frames(2);
+			boss.SendMessage("DestroyMessage", new DestructionData { hurt = 25000f, point = boss.transform.position });
+			Frames(1);
+			Assert.Contains("text: 050\n", Device.Print());
+		}
+
+		[Fact]
+		public void DebugInfoTurnedOnInTheSettingsShowsInPlay() {
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("SETTINGS");
+			Frames(2);
+			Input.Click("DEBUG INFO");
+			Frames(2);
+			Input.Click("BACK");
+			Frames(2);
+			Input.Click("NEW GAME");
+			Frames(2);
+			Input.Click("HARDER");
+			Frames(30);
+			Tap(KeyCode.Return);
+			Frames(300);
+			Assert.Equal(GameState.GAME, GameManager.Instance.State);
+			Assert.Contains("text: LIVE\n", Device.Print());
+		}
+
+		[Fact]
+		public void ASpawnerSpawnsAfterItsDelayWithItsEffect() {
+			PlayGate1();
+			Spawner spawner = LevelManager.Instance.AddNewSpawner();
+			spawner.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Guard");
+			spawner.transform.position = player.transform.position + new Vector3(60, 8, 0);
+			Spawn guard = spawner.Spawn();
+			Frames(20);
+			Assert.False(guard.gameObject.activeSelf);
+			Assert.True(SharedParticleSystem.GetParticleSystem("Spark").system.GetParticles(new ParticleSystem.Particle[100]) > 0);
+			Frames(20);
+			Assert.True(guard.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void ACorpseHangsOnAHook() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			SpawnAt("Hook", at.x + 40, at.y + 24);
+			PlatformerActor worker = SpawnAt("Worker", at.x + 40, at.y + 8).GetComponent<PlatformerActor>();
+			Frames(2);
+			worker.KillMessage(Vector2.up);
+			Frames(10);
+			Assert.True(worker.spawnedCorpse.isHooked);
+		}
+
+		[Fact]
+		public void ACrateStandsUntilItIsShot() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			Destructible crate = SpawnAt("Destructible", at.x + 40, at.y + 4).GetComponent<Destructible>();
+			Frames(60);
+			Input.SetKey(KeyCode.D, true);
+			Frames(60);
+			Input.SetKey(KeyCode.D, false);
+			Assert.True(player.transform.position.x > crate.transform.position.x + 8);
+			Assert.True(crate.gameObject.activeSelf);
+			player.GiveWeapon(WeaponName.PISTOL);
+			player.SwitchToWeapon(WeaponManager.GetWeaponRank(WeaponName.PISTOL));
+			Input.MoveMouse(0, 360);
+			for (int i = 0; i < 40 && crate != null; i++) Tap(KeyCode.Mouse0);
+			Assert.True(crate == null);
 		}
 	}
 }

@@ -35,6 +35,7 @@ namespace Butcher.Tests {
 				Assert.True(LevelIO.LevelExists("test_roundtrip"));
 
 				level.TileMap.SetTile(3, 2, 0, -1);
+				light.Intensity = 1f;
 				level.RemoveAllSpawners();
 				level.isGate = false;
 				level.parallax1.Offset = Vector2.zero;
@@ -146,6 +147,31 @@ namespace Butcher.Tests {
 			Frames(2);
 			Assert.Contains("text: (field) 2.00\n", Device.Print());
 			Assert.Equal(2f, spawner.SpawnNow().SpawnDelay);
+		}
+
+		[Fact]
+		public void TheEditorsTexturePanelPaintsTheLevelUnderTheMouse() {
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("LEVEL EDITOR");
+			Frames(30);
+			Input.Click("Textures");
+			Frames(5);
+			Input.MoveMouse(640, 100);
+			Frames(2);
+			Vector2 at = Butcher.CameraUtils.Pixelation.Instance.EditorCursorPosition;
+			LevelLayer layer = LevelManager.Instance.Foreground;
+			int x, y;
+			LevelManager.Instance.TileMap.GetTileAtPosition(at, out x, out y);
+			LevelManager.Instance.TileMap.SetTile(x, y, 0, 1);
+			layer.UpdateTile(at, true);
+			Color32 before = layer.GetPixelLierally((int)at.x, (int)at.y + layer.TotalHeight);
+			Input.SetKey(KeyCode.Mouse0, true);
+			Frames(2);
+			Input.SetKey(KeyCode.Mouse0, false);
+			Frames(2);
+			Assert.NotEqual(before, layer.GetPixelLierally((int)at.x, (int)at.y + layer.TotalHeight));
+			Assert.Contains("Texture changed.", Device.Print());
 		}
 	}
 }
