@@ -342,5 +342,20 @@ namespace Butcher.Tests {
 			for (int i = 0; i < 40 && crate != null; i++) Tap(KeyCode.Mouse0);
 			Assert.True(crate == null);
 		}
+
+		[Fact]
+		public void ASawMechWarriorHoldsItsSawOnTheSideItFacesAndCutsThePlayer() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			PlatformerActor mech = SpawnAt("SawMechWarrior", at.x + 40, at.y + 8).GetComponent<PlatformerActor>();
+			Transform arm = mech.transform.Find("SawArm");
+			Frames(60);
+			Assert.Equal(CharacterDirection.LEFT, mech.Direction);
+			Assert.True(arm.localPosition.x < 0);
+			Frames(1);
+			Assert.True(arm.localPosition.x < 0);
+			Frames(300);
+			Assert.True(player == null || !player.IsMaxHealth);
+		}
 	}
 }

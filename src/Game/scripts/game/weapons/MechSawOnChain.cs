@@ -85,7 +85,7 @@ namespace Butcher.Game.Weapons
 
 		void Update ()
 		{
-			homePosition.x *= (int)ownerActor.Direction;
+			homePosition.x = Mathf.Abs(homePosition.x) * (int)ownerActor.Direction;
 			transform.localPosition = homePosition;
 			if (reactivationProgress > 0)
 				reactivationProgress--;
