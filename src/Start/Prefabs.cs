@@ -111,6 +111,8 @@ namespace Start {
 		static LevelButton LevelButton() {
 			GameObject button = Prefab("LevelButton", typeof(Image), typeof(MenuEventTriggers), typeof(ExposedButton), typeof(LevelButton));
 			LevelButton component = button.GetComponent<LevelButton>();
+			// A serialized string field, which Unity keeps empty, not null, in the prefab (OnEnable looks its level up as the slide makes it).
+			component.levelName = "";
 			Set(component, "levelBackground", Child(button, "Background", typeof(Image)).GetComponent<Image>());
 			Set(component, "caption", Child(button, "Caption", typeof(Text)).GetComponent<Text>());
 			Set(component, "nextLevel", Child(button, "NextLevel"));
