@@ -46,6 +46,16 @@ namespace Butcher.Tests {
 			Frames(1);
 		}
 
+		/// <summary>From the main menu, a new game at that difficulty: the game intro skipped, the level browser's intermission, then gate1.</summary>
+		protected static void NewGame(string difficulty) {
+			Input.Click("NEW GAME");
+			Frames(2);
+			Input.Click(difficulty);
+			Frames(30);
+			Tap(KeyCode.Return);
+			Frames(300);
+		}
+
 		public void Dispose() {
 			Host.Reset();
 			try {

@@ -17,16 +17,11 @@ namespace Butcher.Tests {
 	public class GameplayTests : EngineTest {
 		PlatformerActor player;
 
-		// A new game from the main menu at that difficulty: the game intro (skipped), the level browser's intermission, then gate1.
+		// A new game from the main menu at that difficulty, in gate1.
 		void PlayGate1(string difficulty = "HARDER") {
 			Start.Scene.Build();
 			Frames(900);
-			Input.Click("NEW GAME");
-			Frames(2);
-			Input.Click(difficulty);
-			Frames(30);
-			Tap(KeyCode.Return);
-			Frames(300);
+			NewGame(difficulty);
 			Assert.Equal(GameState.GAME, GameManager.Instance.State);
 			player = ScriptEnvironment.CurrentLevel.player;
 		}
@@ -289,12 +284,7 @@ namespace Butcher.Tests {
 			Frames(2);
 			Input.Click("BACK");
 			Frames(2);
-			Input.Click("NEW GAME");
-			Frames(2);
-			Input.Click("HARDER");
-			Frames(30);
-			Tap(KeyCode.Return);
-			Frames(300);
+			NewGame("HARDER");
 			Assert.Equal(GameState.GAME, GameManager.Instance.State);
 			Assert.Contains("text: LIVE\n", Device.Print());
 		}

@@ -102,12 +102,7 @@ namespace Butcher.Tests {
 			Application.runsInEditor = true;
 			Start.Scene.Build();
 			Frames(900);
-			Input.Click("NEW GAME");
-			Frames(2);
-			Input.Click("HARDER");
-			Frames(30);
-			Tap(KeyCode.Return);
-			Frames(300);
+			NewGame("HARDER");
 			string file = Utils.GetAbsoluteGamePath("Levels/gate1.blv");
 			byte[] original = File.ReadAllBytes(file);
 			try {
