@@ -136,7 +136,7 @@ namespace Start {
 
 		static Image SkullImage(GameObject parent, string name) {
 			Image image = Child(parent, name, typeof(Image)).GetComponent<Image>();
-			image.sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 1f);
+			image.sprite = SpawnPrefabs.Blank(8, 8);
 			return image;
 		}
 

@@ -109,7 +109,7 @@ namespace Start {
 			return frames;
 		}
 
-		static Sprite Blank(int w, int h) {
+		internal static Sprite Blank(int w, int h) {
 			return Sprite.Create(new Texture2D(w, h), new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), 1f);
 		}
 
