@@ -333,7 +333,7 @@ namespace Start {
 
 		/// <summary>A vulture: flies about where it was placed and dives at whoever hurts one of its flock.</summary>
 		static GameObject Vulture() {
-			GameObject go = Enemy("Vulture", HostilityClass.ANIMAL_ENEMY, typeof(VultureController), typeof(Jetpack));
+			GameObject go = Enemy("Vulture", HostilityClass.HOSTILE_ANIMAL_ENEMY, typeof(VultureController), typeof(Jetpack));
 			PlatformerActor actor = go.GetComponent<PlatformerActor>();
 			actor.meleeHurt = 10f;
 			actor.meleeStrength = 1f;

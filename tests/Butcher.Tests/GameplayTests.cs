@@ -347,5 +347,58 @@ namespace Butcher.Tests {
 			Frames(300);
 			Assert.True(player == null || !player.IsMaxHealth);
 		}
+
+		// The foreground's pixels of a region, in level pixels from its left and bottom.
+		static Color32[,] Pixels(LevelLayer layer, int left, int bottom) {
+			var pixels = new Color32[256, 128];
+			for (int x = 0; x < 256; x++) {
+				for (int y = 0; y < 128; y++) pixels[x, y] = layer.GetPixelLierally(left + x, bottom + y);
+			}
+			return pixels;
+		}
+
+		// Blood stains colour the level's pixels but leave clear ones clear; a gib lying still draws its sprite there too.
+		[Fact]
+		public void GibsThatComeToRestAreDrawnIntoTheLevelWhereTheyLie() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			LevelLayer layer = LevelManager.Instance.Foreground;
+			int left = (int)at.x - 64, bottom = (int)at.y + layer.TotalHeight - 32;
+			Color32[,] before = Pixels(layer, left, bottom);
+			PlatformerActor guard = SpawnAt("Guard", at.x + 60, at.y + 8).GetComponent<PlatformerActor>();
+			Frames(2);
+			guard.HurtMessage(1000, guard.CenterPosition, Vector2.up);
+			Frames(1);
+			PersistentShit[] gibs = Object.FindObjectsOfType<PersistentShit>().Where(gib => gib.gameObject.activeInHierarchy).ToArray();
+			Assert.NotEmpty(gibs);
+			Assert.True(FramesUntil(() => gibs.All(gib => !gib.gameObject.activeSelf), 600));
+			Color32[,] after = Pixels(layer, left, bottom);
+			Assert.Contains(gibs, gib => {
+				int lx = Mathf.RoundToInt(gib.unityPhysical.RealPosition.x) - left, ly = Mathf.RoundToInt(gib.unityPhysical.RealPosition.y) + layer.TotalHeight - bottom;
+				for (int x = Math.Max(lx - 2, 0); x <= lx + 2 && x < 256; x++) {
+					for (int y = Math.Max(ly - 2, 0); y <= ly + 2 && y < 128; y++) {
+						if (before[x, y].a == 0 && after[x, y].a > 0) return true;
+					}
+				}
+				return false;
+			});
+		}
+
+		[Fact]
+		public void AVultureHurtByThePlayerAndItsFlockAttackHim() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			SpawnAt("Vulture", at.x + 60, at.y + 16);
+			SpawnAt("Vulture", at.x + 70, at.y + 24);
+			player.GiveWeapon(WeaponName.SHOTGUN);
+			player.SwitchToWeapon(WeaponManager.GetWeaponRank(WeaponName.SHOTGUN));
+			Frames(60);
+			Input.MoveMouse(1280, 360);
+			for (int i = 0; i < 10; i++) {
+				Tap(KeyCode.Mouse0);
+				Frames(30);
+			}
+			Assert.True(FramesUntil(() => player == null || !player.IsMaxHealth, 600));
+		}
 	}
 }
