@@ -279,8 +279,9 @@ namespace Start {
 				go.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
 				go.GetComponent<BoxCollider>().sharedMaterial = Materials().gib;
 				PersistentShit gib = go.GetComponent<PersistentShit>();
-				// On the level textures, as the level draws it in where it lies still: a region past their named sprites (Prefabs.Register).
-				gib.sprites = new[] { Sprite.Create(Resources.Load<Texture2D>("Textures/LevelTextures"), new Rect(88, 0, 3, 3), new Vector2(0.5f, 0.5f), 1f) };
+				// On the level textures, as the level draws it in where it lies still: a region past their named sprites.
+				Rect region = new Rect(Prefabs.levelTextureSprites.Length * 8, 0, 3, 3);
+				gib.sprites = new[] { Sprite.Create(Resources.Load<Texture2D>("Textures/LevelTextures"), region, new Vector2(0.5f, 0.5f), 1f) };
 				return gib;
 			});
 		}

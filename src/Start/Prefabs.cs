@@ -17,6 +17,8 @@ namespace Start {
 	public static class Prefabs {
 		// The weapons by their HUD index (WeaponManager.GetWeaponHUDIndex).
 		static readonly string[] hudWeapons = { "CHAINSAW", "SHOTGUN", "ASSAULT RIFLE", "FLAMETHROWER", "GRENADE LAUNCHER", "RAILGUN" };
+		// The level textures' sprites, 8 px apart from the left, by the name prefixes the code looks for (blood stains, the texture panel's groups).
+		internal static readonly string[] levelTextureSprites = { "BloodStain0", "BloodStain1", "textures0", "stairs0", "city0", "decals0", "outdoor0", "lamps0", "door_and_windows0", "outline0", "key_area0" };
 
 		public static void Register() {
 			Host.RegisterResource("GUI/Minimal", new GUISkin());
@@ -26,11 +28,9 @@ namespace Start {
 			for (int i = 0; i < opaque.Length; i++) opaque[i] = Color.white;
 			levelTextures.SetPixels32(opaque);
 			Host.RegisterResource("Textures/LevelTextures", levelTextures);
-			// The level textures' sprites, by the name prefixes the code looks for (blood stains, the texture panel's groups).
-			string[] sprites = { "BloodStain0", "BloodStain1", "textures0", "stairs0", "city0", "decals0", "outdoor0", "lamps0", "door_and_windows0", "outline0", "key_area0" };
-			for (int i = 0; i < sprites.Length; i++) {
+			for (int i = 0; i < levelTextureSprites.Length; i++) {
 				Sprite sprite = Sprite.Create(levelTextures, new Rect(i * 8, 0, 8, 8), new Vector2(0.5f, 0.5f), 1f);
-				sprite.name = sprites[i];
+				sprite.name = levelTextureSprites[i];
 				Host.RegisterResource("Textures/LevelTextures/" + sprite.name, sprite);
 			}
 			SpawnPrefabs.Register();
