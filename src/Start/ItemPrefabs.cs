@@ -15,6 +15,7 @@ using Butcher.Game.Weapons;
 using UnityEngine;
 using UnityShared.Sound;
 using static Start.Scene;
+using static Start.SpawnPrefabs;
 
 namespace Start {
 	// The weapons (Prefabs/Weapons/<Name>), the shared particle systems (Prefabs/Particles/Shared/<Name>), the AI icons (Prefabs/AIIcons),
@@ -445,10 +446,6 @@ namespace Start {
 
 		static ValueAnimation Frames() {
 			return new ValueAnimation { frames = new[] { Blank(8, 8) } };
-		}
-
-		static Sprite Blank(int w, int h) {
-			return Sprite.Create(new Texture2D(w, h), new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), 1f);
 		}
 	}
 }
