@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Butcher.Core;
 using Butcher.Core.GameMath;
+using Butcher.Game.Components;
+using Butcher.Game.Objects;
 using UnityEngine;
 using Xunit;
 
@@ -87,6 +91,69 @@ namespace Butcher.Tests {
 			Assert.False(done);
 			b.Trigger("dead");
 			Assert.True(done);
+
+			var disabled = new GameObject("C").AddComponent<EventObject>();
+			disabled.Disable();
+			var observed = new List<MonoBehaviour> { disabled, new GameObject("D").AddComponent<Pooled>() };
+			bool none = false;
+			Events.Collect(observed, "dead", () => none = true);
+			Assert.True(none);
+			Assert.False(Events.Collect(observed, "dead").MoveNext());
+		}
+
+		[Fact]
+		public void NoRepeatingRandomDrawsEachNumberOfItsRangeOnce() {
+			var random = new NoRepeatingRandom(5, 8);
+			var drawn = new List<int> { random.Next(), random.Next(), random.Next() };
+			drawn.Sort();
+			Assert.Equal(new[] { 5, 6, 7 }, drawn);
+		}
+
+		[Fact]
+		public void ASpriteAnimationCyclesTheFramesOfItsRange() {
+			var go = new GameObject("Animated");
+			SpriteRenderer renderer = go.AddComponent<SpriteRenderer>();
+			SpriteAnimation animation = go.AddComponent<SpriteAnimation>();
+			var sprites = new Sprite[4];
+			for (int i = 0; i < sprites.Length; i++) sprites[i] = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
+			animation.SetFrames(sprites, 1, 2);
+			var shown = new List<Sprite> { renderer.sprite };
+			for (int i = 0; i < 2; i++) {
+				Frames(12);
+				shown.Add(renderer.sprite);
+			}
+			Assert.Equal(new[] { sprites[1], sprites[2], sprites[1] }, shown);
+		}
+
+		[Fact]
+		public void AComplexObjectsOrderInLayerSortsItsParts() {
+			var body = new GameObject("Body").AddComponent<ComplexObject>();
+			var part = new GameObject("Part");
+			part.transform.SetParent(body.transform);
+			SpriteRenderer renderer = part.AddComponent<SpriteRenderer>();
+			part.AddComponent<RelativeOrder>();
+			Frames(1);
+			int before = renderer.sortingOrder;
+			body.OrderInLayer = 3;
+			Assert.Equal(before + 3, renderer.sortingOrder);
+		}
+
+		[Fact]
+		public void ALightCastingShadowsWithoutAShadowMeshLightsOn() {
+			var light = new GameObject("Light", typeof(SpriteRenderer)).AddComponent<Light2D>();
+			TextWriter stderr = Console.Error;
+			var errors = new StringWriter();
+			Console.SetError(errors);
+			try {
+				light.CastShadows = true;
+				light.gameObject.SetActive(false);
+				light.gameObject.SetActive(true);
+				Frames(2);
+			} finally {
+				Console.SetError(stderr);
+			}
+			Assert.Equal("", errors.ToString());
+			Assert.True(light.CastShadows);
 		}
 	}
 }

@@ -39,7 +39,7 @@ namespace Butcher.Core
         public float OrderInLayer {
             get => orderInLayer;
             set {
-                orderInLayer = (int)value; UpdateStructure();
+                orderInLayer = (int)value; UpdateOrder(); UpdateStructure();
             }
         }
         public int ComplexObjectID => instanceID;

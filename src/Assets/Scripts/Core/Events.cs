@@ -94,6 +94,9 @@ namespace Butcher.Core{
                     }
                 }
             }
+            if (target == 0) {
+                collectiveCallback();
+            }
         }
     }
 }

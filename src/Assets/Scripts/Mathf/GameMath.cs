@@ -16,7 +16,7 @@ namespace Butcher.Core.GameMath
             results = new int[size];
             List<int> from_list = new List<int>();
             for (int i = 0; i < size; i++) {
-                from_list.Add(i);
+                from_list.Add(from + i);
             }
             for (int i = 0; i < size; i++) {
                 int randomRes = Rand.Range(0, from_list.Count);

@@ -59,7 +59,7 @@ namespace Butcher.Game.Components
 		{
 			if (spriteFrames.Length > 0 && total > 0)
 			{
-				animationFrame = start + (animationFrame + 1) % total;
+				animationFrame = start + ((animationFrame - start + 1) % total + total) % total;
 				spriteRenderer.sprite = spriteFrames[Mathf.Clamp(animationFrame, 0, spriteFrames.Length - 1)];
 			}
 		}

@@ -144,7 +144,7 @@ namespace Butcher.Game.Objects
         {
             AcquireNewSlot();
 
-            if (CastShadows) UpdateShadow();
+            if (CastShadows && shadow != null) UpdateShadow();
         }
 
         private void AcquireNewSlot()
@@ -218,7 +218,7 @@ namespace Butcher.Game.Objects
                     triangles = col.sharedMesh.GetIndices(0);
                     vertOffset = col.transform.position - transform.position;
 
-                    for (int j = 0; j < triangles.Length;)
+                    for (int j = 0; j + 1 < triangles.Length;)
                     {
                         Vector3 a = vertices[triangles[j]];
                         Vector3 b = vertices[triangles[j + 1]];
@@ -283,7 +283,7 @@ namespace Butcher.Game.Objects
 
         void LateUpdate()
         {
-            if (castShadows)
+            if (castShadows && shadow != null)
             {
                 if (forceUpdate || oldPosition != transform.position)
                 {
