@@ -75,12 +75,12 @@ public class Parallax : MonoBehaviour
 		}
 		set
 		{
-			rotation = value;
 			if(!enabledRotation)
 			{
 				enabledRotation = true;
 				AssignMaterial();
 			}
+			rotation = value;
 			float rad = value * Mathf.Deg2Rad;
 			float sin = Mathf.Sin(rad);
 			float cos = Mathf.Cos(rad);
@@ -170,6 +170,7 @@ public class Parallax : MonoBehaviour
 			Resources.UnloadAsset(textures[i]);
 			textures.RemoveAt(i);
 			UpdateTextures();
+			InitAnimation();
 		}
 	}
 	
@@ -223,8 +224,8 @@ public class Parallax : MonoBehaviour
 
 	void ResetRotation()
 	{
-		used.SetFloat("_Sin", 1);
-		used.SetFloat("_Cos", 0);
+		used.SetFloat("_Sin", 0);
+		used.SetFloat("_Cos", 1);
 		rotation = 0;
 	}
 	

@@ -26,6 +26,7 @@ namespace Butcher.CameraUtils
         private void OnDestroy()
         {
             Destroy(material);
+            Destroy(random);
         }
         private Color32[] GenerateRandom()
         {

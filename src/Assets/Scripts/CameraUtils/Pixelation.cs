@@ -128,6 +128,8 @@ namespace Butcher.CameraUtils {
         {
             Destroy(lookupMaterial);
             Destroy(crtMaterial);
+            Destroy(pixelation);
+            Destroy(output);
         }
         void PrepareHUD()
         {

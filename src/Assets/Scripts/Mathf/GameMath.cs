@@ -75,6 +75,7 @@ namespace Butcher.Core.GameMath
             float delta = target - currentValue;
             if (Mathf.Abs(delta) < toleranceDelta) {
                 currentValue = target;
+                speed = 0;
                 return;
             }
             float aSpeedMul = laziness * compatibilityFactor;
