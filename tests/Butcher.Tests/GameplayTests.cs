@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Butcher.Core;
 using Butcher.Game;
 using Butcher.Game.Actors;
 using Butcher.Game.Components;
@@ -72,6 +73,23 @@ namespace Butcher.Tests {
 			Assert.True(player.inventory[InventoryItem.RIFLE_ROUND] < ammo);
 		}
 
+		// A railgun shot with no owner is the world's: it hurts the actors hostile to the world in its way.
+		[Fact]
+		public void ARailgunShotWithNoOwnerHurtsTheGuardInItsWay() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			PlatformerActor guard = SpawnAt("Guard", at.x + 60, at.y + 8).GetComponent<PlatformerActor>();
+			Frames(2);
+			RailgunBullet shot = ObjectPool.Next(Start.ItemPrefabs.RailgunBullet());
+			shot.transform.position = guard.CenterPosition - new Vector3(30, 0, 0);
+			shot.direction = Vector2.right;
+			shot.owner = null;
+			shot.hurtAmount = 50;
+			ObjectPool.Done(shot);
+			Frames(2);
+			Assert.False(guard.IsMaxHealth);
+		}
+
 		[Fact]
 		public void ASwitchsSignalOpensTheDoorItIsConnectedTo() {
 			PlayGate1();
@@ -97,6 +115,18 @@ namespace Butcher.Tests {
 			Frames(10);
 			Assert.True(player.inventory[InventoryItem.RIFLE_ROUND] > ammo);
 			Assert.Equal(1, player.inventory[InventoryItem.BLUE_KEY]);
+		}
+
+		// Armor pickups that may not pass 100 stop there: 10, then 50 and 50 make 100 (the HUD's second number).
+		[Fact]
+		public void ArmorPickUpsThatMayNotPass100StopThere() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			foreach (ValuePickUp.ValueAmount bonus in new[] { ValuePickUp.ValueAmount.LOW, ValuePickUp.ValueAmount.LARGE, ValuePickUp.ValueAmount.LARGE }) {
+				SpawnAt("ArmorPickUp", at.x, at.y).GetComponent<ValuePickUp>().Bonus = bonus;
+				Frames(10);
+			}
+			Assert.Contains("text: 100\ntext: 100\n", Device.Print());
 		}
 
 		[Fact]
@@ -382,6 +412,26 @@ namespace Butcher.Tests {
 				}
 				return false;
 			});
+		}
+
+		// A gib that brushes a door's side as it falls, then lies still on the floor, is drawn into the level there, not on the door.
+		[Fact]
+		public void AGibThatLeftADoorIsDrawnIntoTheLevelWhereItLies() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			SpawnAt("Door", at.x + 40, at.y + 40);
+			Frames(2);
+			LevelLayer layer = LevelManager.Instance.Foreground;
+			int left = (int)at.x - 64, bottom = (int)at.y + layer.TotalHeight - 32;
+			Color32[,] before = Pixels(layer, left, bottom);
+			PersistentShit gib = ObjectPool.Next(Start.ItemPrefabs.Gib());
+			gib.unityPhysical.RealPosition = new Vector2(at.x + 44, at.y + 60);
+			gib.unityPhysical.Velocity = Vector2.zero;
+			ObjectPool.Done(gib);
+			Assert.True(FramesUntil(() => !gib.gameObject.activeSelf, 600));
+			Color32[,] after = Pixels(layer, left, bottom);
+			int lx = Mathf.RoundToInt(gib.unityPhysical.RealPosition.x) - left, ly = Mathf.RoundToInt(gib.unityPhysical.RealPosition.y) + layer.TotalHeight - bottom;
+			Assert.True(before[lx, ly].a == 0 && after[lx, ly].a > 0);
 		}
 
 		[Fact]

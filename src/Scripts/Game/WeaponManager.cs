@@ -129,7 +129,7 @@ namespace Butcher.Game
 		public static int GetRankFromHUDIndex(int hud)
 		{
 			int output = -1;
-			weaponHUDIndexToRank.TryGetValue(hud, out output);
+			if (!weaponHUDIndexToRank.TryGetValue(hud, out output)) output = -1;
 			
 			return output;
 		}
@@ -137,7 +137,7 @@ namespace Butcher.Game
 		public static int GetHUDIndexFromRank(int rank)
 		{
 			int output = -1;
-			weaponRankToHUDIndex.TryGetValue(rank, out output);
+			if (!weaponRankToHUDIndex.TryGetValue(rank, out output)) output = -1;
 			
 			return output;
 		}
@@ -145,7 +145,7 @@ namespace Butcher.Game
 		public static int GetWeaponHUDIndex(WeaponName wn)
 		{
 			int result = -1;
-			weaponToHUDIndex.TryGetValue(wn, out result);
+			if (!weaponToHUDIndex.TryGetValue(wn, out result)) result = -1;
 			return result;
 		}
 		
@@ -153,7 +153,7 @@ namespace Butcher.Game
 		{
 			
 			int result = -1;
-			weaponToRank.TryGetValue(wn, out result);
+			if (!weaponToRank.TryGetValue(wn, out result)) result = -1;
 			return result;
 		}
 

@@ -196,7 +196,10 @@ namespace UnityEngine {
 				if (contact.seen) continue;
 				Forget(contact, ((long)contact.a.GetInstanceID() << 32) | (uint)contact.b.GetInstanceID());
 				// A collider that was destroyed, disabled or deactivated leaves without a message, as in Unity.
-				if (contact.a.Live && contact.b.Live) events.Add(new KeyValuePair<Contact, string>(contact, "Exit"));
+				if (!(contact.a.Live && contact.b.Live)) continue;
+				// As in Unity, the Exit message carries a Collision of its own, not the one that Enter had.
+				if (!contact.trigger) MakeCollisions(contact, contact.a.Shape(), contact.b.Shape(), contact.a.attachedRigidbody, contact.b.attachedRigidbody);
+				events.Add(new KeyValuePair<Contact, string>(contact, "Exit"));
 			}
 			foreach (var e in events) Dispatch(e.Key, e.Value);
 		}

@@ -1188,7 +1188,7 @@ namespace Butcher.Game.Actors {
                 return false;
             }
 
-            armor = Mathf.Min(maxHealth, armor + amount);
+            armor = Mathf.Min(limit, armor + amount);
             UpdateHealthStatus();
 
             return true;

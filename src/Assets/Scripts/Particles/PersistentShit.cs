@@ -40,7 +40,7 @@ namespace Butcher.Game.Particles
 			public IVelocityPlatform velocityPlatform;
 		}
 
-		Dictionary<Collision, PaintableRecord> collidingPaintables = new Dictionary<Collision, PaintableRecord>();
+		Dictionary<Collider, PaintableRecord> collidingPaintables = new Dictionary<Collider, PaintableRecord>();
 
 		public static float lastPlayedSound = 0;
 
@@ -67,7 +67,7 @@ namespace Butcher.Game.Particles
 		{
 			if (collisions > 0) collisions--;
 			PaintableRecord r;
-			if (collidingPaintables.TryGetValue(collision, out r))
+			if (collidingPaintables.TryGetValue(collision.collider, out r))
 			{
 				if (r.paintable == currentPaintable)
 				{
@@ -77,7 +77,7 @@ namespace Butcher.Game.Particles
 				{
 					currentVelocityPlatform = null;
 				}
-				collidingPaintables.Remove(collision);
+				collidingPaintables.Remove(collision.collider);
 			}
 		}
 
@@ -95,40 +95,37 @@ namespace Butcher.Game.Particles
 				return;
 			}
 			
-			if (onCollisionClips != null)
+			if (onCollisionClips != null && Time.time > lastPlayedSound)
 			{
-				if (Time.time > lastPlayedSound)
-				{
-					onCollisionClips.PlayOneShot(unityPhysical.RealPosition, collision.relativeVelocity.magnitude * forceToVolume);
-					lastPlayedSound = Time.time + 0.1f;
-				}
-				Transform t = collision.collider.transform.parent;
-				PaintableObject pObject = t.GetComponent<PaintableObject>();
-				IVelocityPlatform vPlatform = null;
-				if (pObject != null)
-				{
-					currentPaintable = pObject;
-					vPlatform = t.GetComponent<IVelocityPlatform>();
-					if (vPlatform != null) currentVelocityPlatform = vPlatform;
-				}
+				onCollisionClips.PlayOneShot(unityPhysical.RealPosition, collision.relativeVelocity.magnitude * forceToVolume);
+				lastPlayedSound = Time.time + 0.1f;
+			}
+			Transform t = collision.collider.transform.parent;
+			PaintableObject pObject = t.GetComponent<PaintableObject>();
+			IVelocityPlatform vPlatform = null;
+			if (pObject != null)
+			{
+				currentPaintable = pObject;
+				vPlatform = t.GetComponent<IVelocityPlatform>();
+				if (vPlatform != null) currentVelocityPlatform = vPlatform;
+			}
 
-				if (!collidingPaintables.ContainsKey(collision))
+			if (!collidingPaintables.ContainsKey(collision.collider))
+			{
+				collidingPaintables.Add(collision.collider, new PaintableRecord()
 				{
-					collidingPaintables.Add(collision, new PaintableRecord()
-					{
-						paintable = pObject,
-						velocityPlatform = vPlatform
-					});
-				}
-				
-				if (spawnBloodOnCollision)
+					paintable = pObject,
+					velocityPlatform = vPlatform
+				});
+			}
+			
+			if (spawnBloodOnCollision)
+			{
+				for (int i = 0; i < 4; i++)
 				{
-					for (int i = 0; i < 4; i++)
-					{
-						float angle = Random.Range(0, 360);
-						PaintSystem.Current.Spawn(unityPhysical.RealPosition, new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * Random.Range(0.1f, 0.3f),
-							Random.Range(40, 50), true, ConstSettingsManager.GetBloodColor(), 0, Random.value > 0.5f);
-					}
+					float angle = Random.Range(0, 360);
+					PaintSystem.Current.Spawn(unityPhysical.RealPosition, new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * Random.Range(0.1f, 0.3f),
+						Random.Range(40, 50), true, ConstSettingsManager.GetBloodColor(), 0, Random.value > 0.5f);
 				}
 			}
 		}

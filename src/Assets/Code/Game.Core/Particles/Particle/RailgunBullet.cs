@@ -111,7 +111,7 @@ namespace Butcher.Game.Particles
                 float progress = (float)(frames-GameManager.LevelFrames) / total * energy;
 
                 raySprite.color = new Color(1, 1, 1, progress);
-                raySprite.transform.localScale = new Vector3(raySprite.transform.localScale.x, progress, raySprite.transform.localScale.y);
+                raySprite.transform.localScale = new Vector3(raySprite.transform.localScale.x, progress, raySprite.transform.localScale.z);
                 muzzleSphere.localScale = Vector3.Lerp(Vector3.zero, Vector3.one, progress);
 
                 propertyBlock.SetTexture("_MainTex", raySprite.sprite.texture);
@@ -251,7 +251,7 @@ namespace Butcher.Game.Particles
 
         void HurtSingleThing(Vector3 point, Collider collider)
         {
-            int index = Mathf.Clamp(Mathf.RoundToInt((point - transform.position).magnitude), 0, maxLength - 1);
+            int index = Mathf.Clamp(Mathf.RoundToInt((point - transform.position + (Vector3)(direction * rayOffset)).magnitude), 0, maxLength - 1);
             float value = rayDamageMap[index].a;
 
             if (value == 0)
@@ -279,7 +279,7 @@ namespace Butcher.Game.Particles
             {
                 PlatformerActor character = collider.attachedRigidbody.GetComponent<PlatformerActor>();
 
-                if (character == owner || !owner.IsHostile(character))
+                if (character == owner || (owner != null && !owner.IsHostile(character)))
                     return;
 
                 character.KickMessage(velocity);
@@ -288,7 +288,7 @@ namespace Butcher.Game.Particles
                 {
                     killedCounter++;
 
-                    if (killedCounter >= 10 && this.owner.IsPlayer)
+                    if (killedCounter >= 10 && this.owner != null && this.owner.IsPlayer)
                     {
                         SteamWrapper.UnlockAchievement("railgun_10");
                     }

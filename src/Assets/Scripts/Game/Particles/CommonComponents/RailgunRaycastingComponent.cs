@@ -39,7 +39,7 @@ namespace Butcher.Game.Particles.CommonComponents
 			Vector2 pseudoNormal = -physical.velocity.normalized;
 			Vector2 offset = new Vector2(-pseudoNormal.y, pseudoNormal.x) * sphereRadius;
 
-			int usedLayers = (inGameMask - layersThatDontNeedStartPoint);
+			int usedLayers = (inGameMask & ~layersThatDontNeedStartPoint);
 			
 			Vector3 vOldPosition = oldPosition;
 			Vector3 vOldPositionF = oldPosition + offset;
