@@ -260,7 +260,7 @@ namespace Butcher.Game.Components
 			stepSound.Asset = asset;
 			FMOD.Studio.EventInstance instance = stepSound.CreateOneShot(position);
 			instance.setParameterValueByIndex(0, stepParameter);
-			instance.setParameterValueByIndex(0, velocity.magnitude);
+			instance.setParameterValueByIndex(1, velocity.magnitude);
 			instance.start();
 				instance.release();
 		}

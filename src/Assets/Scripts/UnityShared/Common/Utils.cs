@@ -206,7 +206,7 @@ namespace UnityShared.Common
 
         public static void GoreExplosion(Vector2 position, Vector2 velocity, PersistentShit gibParticle, int blood = 70, int gibs = 10)
         {
-            for (int i = 0; i < 70; i++)
+            for (int i = 0; i < blood; i++)
             {
                 float num = UnityEngine.Random.Range(0, 360);
                 PaintSystem.Current.Spawn(position, new Vector2(Mathf.Cos(num), Mathf.Sin(num)) * UnityEngine.Random.Range(1.5f, 4f) + velocity, UnityEngine.Random.Range(50, 70), true, ConstSettingsManager.GetBloodColor(), 0, UnityEngine.Random.value > 0.7f);
@@ -214,7 +214,7 @@ namespace UnityShared.Common
 
             if (gibParticle != null)
             {
-                for (int k = 0; k < 10; k++)
+                for (int k = 0; k < gibs; k++)
                 {
                     float angle = UnityEngine.Random.Range(0, 360);
                     PersistentShit shit = ObjectPool.Next(gibParticle);

@@ -110,7 +110,7 @@ namespace Butcher.Game.Weapons
 					var owner = hit.collider.attachedRigidbody.GetComponent<PlatformerActor>();
 					if (owner != null) {
 						if (owner.immuneToHarm || !weapon.owner.IsHostile(owner))
-							return;
+							continue;
 						owner.attacker = weapon.owner;
 						owner.KickMessage(velocity * kickStrength);
 						owner.HurtMessage(weapon.bulletHurt, hit.point, velocity);
