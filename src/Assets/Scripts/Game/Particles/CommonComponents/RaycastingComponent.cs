@@ -33,7 +33,7 @@ namespace Butcher.Game.Particles.CommonComponents
 
 		bool CheckCollisionAtStartPoint()
 		{
-			RaycastHit[] hits = Physics.RaycastAll(new Ray((Vector3)oldPosition + Vector3.back * 1000, Vector3.forward), 2000, inGameMask - layersThatDontNeedStartPoint);
+			RaycastHit[] hits = Physics.RaycastAll(new Ray((Vector3)oldPosition + Vector3.back * 1000, Vector3.forward), 2000, inGameMask & ~layersThatDontNeedStartPoint);
 			
 			if (hits.Length > 0)
 			{
