@@ -95,6 +95,15 @@ namespace Butcher.Tests {
 			Frames(2);
 			Assert.Equal(-1, map.GetTile(x, y, 0));
 			Assert.Contains("text: [Undo]\n", Device.Print());
+			// The tile set scrolled by ten lines: its top left cell is tile 39's.
+			Input.MoveMouse(14, 582);
+			Input.Scroll(10);
+			Frames(2);
+			Tap(KeyCode.Mouse0);
+			Input.MoveMouse(640, 100);
+			Frames(2);
+			Tap(KeyCode.Mouse0);
+			Assert.Equal(39, map.GetTile(x, y, 0));
 		}
 
 		[Fact]

@@ -37,6 +37,8 @@ namespace Butcher.InGameEditor.Panels {
 
 		private Game.Level.LevelLayer[] availableLayers;
 
+		private Vector2 tileSetScrollPosition;
+
 		public override string ToString() {
 			return "Tile Maps";
 		}
@@ -64,7 +66,7 @@ namespace Butcher.InGameEditor.Panels {
 		}
 
 		private void DrawTileSet() {
-			GUILayout.BeginScrollView(Vector2.zero, GUILayout.Height(200));
+			tileSetScrollPosition = GUILayout.BeginScrollView(tileSetScrollPosition, GUILayout.Height(200));
 			for (int i = 0; i <= displayedTiles.Length; i++) {
 				int tileId = i - 1;
 				int tx = i % 4;

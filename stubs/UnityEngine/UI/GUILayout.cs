@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.GUILayout, GUILayoutUtility and GUILayoutOption (IMGUI; the engine is not here): a plain layout that
 // places each control after the last one in its group (rows for horizontal groups, columns otherwise), sized by its text or by
-// Width/Height options; controls return their values as GUI's do.
+// Width/Height options; controls return their values as GUI's do. The mouse wheel over a scroll view scrolls it, a line (16 pixels) a notch.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -87,6 +87,11 @@ namespace UnityEngine {
 
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) {
 			Rect area = GUILayoutUtility.Reserve(GUILayoutUtility.AvailableWidth(), 100, options);
+			Event e = Event.current;
+			if (e != null && e.type == EventType.ScrollWheel && area.Contains(e.mousePosition)) {
+				scrollPosition.y = Mathf.Max(0, scrollPosition.y + e.delta.y * 16);
+				e.Use();
+			}
 			GUI.PushClip(new Vector2(area.x, area.y) - scrollPosition);
 			GUILayoutUtility.BeginRoot(area.width);
 			return scrollPosition;
