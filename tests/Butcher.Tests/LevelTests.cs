@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Butcher.Game;
 using Butcher.Game.Level;
 using Butcher.Game.Objects;
@@ -151,6 +152,35 @@ namespace Butcher.Tests {
 			Frames(2);
 			Assert.Contains("text: (field) 2.00\n", Device.Print());
 			Assert.Equal(2f, spawner.SpawnNow().SpawnDelay);
+		}
+
+		[Fact]
+		public void TheSpawnPanelMarksATestSpawnAndKeepsAWirePointDeletedByAltClick() {
+			Start.Scene.Build();
+			Frames(900);
+			Input.Click("LEVEL EDITOR");
+			Frames(30);
+			Input.Click("Spawn");
+			Frames(5);
+			Input.MoveMouse(1000, 400);
+			Input.SetKey(KeyCode.LeftControl, true);
+			Tap(KeyCode.Mouse0);
+			Input.SetKey(KeyCode.LeftControl, false);
+			Spawner spawner = LevelManager.Instance.Spawners[0];
+			// Middle click while editing alternate spawn points: the cursor's and the tested spawn's markers beside the spawner's.
+			Tap(KeyCode.LeftShift);
+			Tap(KeyCode.Mouse2);
+			Assert.Equal(3, Device.Print().Split('\n').Count(line => line == "text: X"));
+			Tap(KeyCode.LeftShift);
+			spawner.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Wire");
+			Frames(2);
+			Input.Click("Edit");
+			Frames(2);
+			Input.MoveMouse(1056, 392);
+			Input.SetKey(KeyCode.LeftAlt, true);
+			Tap(KeyCode.Mouse0);
+			Input.SetKey(KeyCode.LeftAlt, false);
+			Assert.Equal("0,0;", spawner.SpawnNow().GetComponent<Wire>().WalkThroughPointsCode);
 		}
 
 		[Fact]

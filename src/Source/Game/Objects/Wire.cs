@@ -131,6 +131,7 @@ namespace Butcher.Game.Objects
 						{
 							points.RemoveAt(selected);
 							selected = -1;
+							gizmosChanged = true;
 						}
 					}
 				}

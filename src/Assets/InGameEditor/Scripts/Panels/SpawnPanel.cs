@@ -31,6 +31,7 @@ namespace Butcher.InGameEditor.Panels
 		Game.Level.Spawn[] prefabs = null;
 		private Coroutine undoSaveCoroutine;
 		private Vector2 dragAmount;
+		private List<Vector2> testSpawnPoints = new List<Vector2>();
 
 		static EditMode[] modes =
 		{
@@ -64,6 +65,7 @@ namespace Butcher.InGameEditor.Panels
 		void OnDisable()
 		{
 			Game.Level.LevelManager.Instance.SetSpawnersEditMode(false);
+			testSpawnPoints.Clear();
 		}
 
 		protected override void DoEditorWorkspace()
@@ -100,6 +102,15 @@ namespace Butcher.InGameEditor.Panels
 				}
 				GUI.color = color;
 			}
+			var testColor = GUI.color;
+			for (int i = 0; i < testSpawnPoints.Count; i += 2)
+			{
+				GUI.color = Color.red;
+				DrawPoint(CameraUtils.Pixelation.Instance.GameWorldToScreen(testSpawnPoints[i]));
+				GUI.color = Color.magenta;
+				DrawPoint(CameraUtils.Pixelation.Instance.GameWorldToScreen(testSpawnPoints[i + 1]));
+			}
+			GUI.color = testColor;
 		}
 
 		private void SpawnEditWorkspace()
@@ -302,20 +313,16 @@ namespace Butcher.InGameEditor.Panels
 		{
 			Vector2 cursor = CameraUtils.Pixelation.Instance.EditorCursorPosition;
 			Vector2 test = selected.TestSpawn(cursor);
+			// Drawn by AlternateSpawnPointsWorkspace, in the GUI pass, for 60 frames.
+			testSpawnPoints.Add(cursor);
+			testSpawnPoints.Add(test);
 			int i = 60;
 			while (i > 0)
 			{
-				var color = GUI.color;
-				
-				GUI.color = Color.red;
-				DrawPoint(CameraUtils.Pixelation.Instance.GameWorldToScreen(cursor));
-				GUI.color = Color.magenta;
-				DrawPoint(CameraUtils.Pixelation.Instance.GameWorldToScreen(test));
-
-				GUI.color = color;
 				i--;
 				yield return new WaitForEndOfFrame();
 			}
+			testSpawnPoints.RemoveRange(0, 2);
 			yield break;
 		}
 
