@@ -76,18 +76,20 @@ namespace Butcher.InGameEditor
         public static float NumberField(float val)
         {
             string strResult = GUILayout.TextField(val.ToString("0.00"), GUILayout.Width(40));
-            if (GUI.changed)
+            float parsed;
+            if (GUI.changed && float.TryParse(strResult, out parsed))
             {
-                float.TryParse(strResult, out val);
+                val = parsed;
             }
             return val;
         }
         public static int IntField(int val)
         {
             string strResult = GUILayout.TextField(val.ToString(), GUILayout.Width(40));
-            if (GUI.changed)
+            int parsed;
+            if (GUI.changed && int.TryParse(strResult, out parsed))
             {
-                int.TryParse(strResult, out val);
+                val = parsed;
             }
             return val;
         }
@@ -142,9 +144,10 @@ namespace Butcher.InGameEditor
             GUILayout.BeginHorizontal();
             val = GUILayout.HorizontalSlider(val, min, max, GUILayout.Width(70));
             string strResult = GUILayout.TextField(val.ToString("0.0"), GUILayout.Width(40));
-            if (GUI.changed)
+            float parsed;
+            if (GUI.changed && float.TryParse(strResult, out parsed))
             {
-                float.TryParse(strResult, out val);
+                val = parsed;
             }
             GUILayout.EndHorizontal();
             return val;

@@ -34,6 +34,8 @@ namespace Butcher.InGameEditor.Panels {
 
 		private EditMode mode = modes[0];
 
+		private bool modifierMode;
+
 		private Game.AI.Waypoint previousSelected;
 
 		private WaypointGroupWrapper currentGroup;
@@ -127,9 +129,10 @@ namespace Butcher.InGameEditor.Panels {
 			if (EditorManager.Instance.IsAlt) {
 				mode = deleteMode;
 			}
-			if (!EditorManager.Instance.IsCtrl && !EditorManager.Instance.IsShift && !EditorManager.Instance.IsAlt) {
+			if (modifierMode && !EditorManager.Instance.IsCtrl && !EditorManager.Instance.IsShift && !EditorManager.Instance.IsAlt) {
 				mode = moveNodesMode;
 			}
+			modifierMode = EditorManager.Instance.IsCtrl || EditorManager.Instance.IsShift || EditorManager.Instance.IsAlt;
 		}
 
 		protected override void HandleMouseEvents(Rect area) {

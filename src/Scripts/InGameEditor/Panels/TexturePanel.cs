@@ -213,6 +213,10 @@ namespace Butcher.InGameEditor.Panels
 				textureColors[i] = colorsF[i];
 			}
 
+			if (mappedTexture != null)
+			{
+				Destroy(mappedTexture);
+			}
 			mappedTexture = new Texture2D((int)r.width, (int)r.height, TextureFormat.RGBA32, false);
 			mappedTexture.wrapMode = TextureWrapMode.Repeat;
 			mappedTexture.SetPixels32(textureColors);
@@ -341,7 +345,7 @@ namespace Butcher.InGameEditor.Panels
 			}
 
 			GUI.EndScrollView();
-            GUILayout.EndArea();
+            GUILayout.EndScrollView();
 
 			return scrollPosition;
 		}

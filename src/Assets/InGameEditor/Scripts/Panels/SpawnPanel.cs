@@ -27,7 +27,8 @@ namespace Butcher.InGameEditor.Panels
 		public int grid = 4;
 
 		string lastName = "New spawner";
-		EditMode mode = addSpawnPoint;
+		EditMode mode = moveSpawnPoint;
+		bool modifierMode;
 		Game.Level.Spawn[] prefabs = null;
 		private Coroutine undoSaveCoroutine;
 		private Vector2 dragAmount;
@@ -231,7 +232,15 @@ namespace Butcher.InGameEditor.Panels
 			}
 			else
 			{
-				filt = new Regex(filter, RegexOptions.IgnoreCase);
+				try
+				{
+					filt = new Regex(filter, RegexOptions.IgnoreCase);
+				}
+				catch (ArgumentException)
+				{
+					// An incomplete or invalid pattern: its text is matched as it is.
+					filt = new Regex(Regex.Escape(filter), RegexOptions.IgnoreCase);
+				}
 				filteredSpawners.Clear();
 				filteredSpawners.AddRange(Game.Level.LevelManager.Instance.FindAllSpawners(filt));
 				SetSpawnersEnabled(filteredSpawners, true);
@@ -405,10 +414,11 @@ namespace Butcher.InGameEditor.Panels
 			{
 				mode = removeSpawnPoint;
 			}
-			if (!EditorManager.Instance.IsCtrl && !EditorManager.Instance.IsAlt)
+			if (modifierMode && !EditorManager.Instance.IsCtrl && !EditorManager.Instance.IsAlt)
 			{
 				mode = moveSpawnPoint;
 			}
+			modifierMode = EditorManager.Instance.IsCtrl || EditorManager.Instance.IsAlt;
 		}
 
 		private void MoveSpawnPoint()
@@ -458,6 +468,7 @@ namespace Butcher.InGameEditor.Panels
 				for (int i = 0; i < array.Length; i++)
 				{
 					Transform transform = array[i].collider.transform.parent;
+					if (transform == null) continue;
 					Game.Level.Spawner component = transform.GetComponent<Game.Level.Spawner>();
 					if (component != null)
 					{
