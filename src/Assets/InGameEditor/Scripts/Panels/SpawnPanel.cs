@@ -27,10 +27,12 @@ namespace Butcher.InGameEditor.Panels
 		public int grid = 4;
 
 		string lastName = "New spawner";
-		EditMode mode = addSpawnPoint;
+		EditMode mode = moveSpawnPoint;
+		bool modifierMode;
 		Game.Level.Spawn[] prefabs = null;
 		private Coroutine undoSaveCoroutine;
 		private Vector2 dragAmount;
+		private List<Vector2> testSpawnPoints = new List<Vector2>();
 
 		static EditMode[] modes =
 		{
@@ -64,6 +66,7 @@ namespace Butcher.InGameEditor.Panels
 		void OnDisable()
 		{
 			Game.Level.LevelManager.Instance.SetSpawnersEditMode(false);
+			testSpawnPoints.Clear();
 		}
 
 		protected override void DoEditorWorkspace()
@@ -100,6 +103,15 @@ namespace Butcher.InGameEditor.Panels
 				}
 				GUI.color = color;
 			}
+			var testColor = GUI.color;
+			for (int i = 0; i < testSpawnPoints.Count; i += 2)
+			{
+				GUI.color = Color.red;
+				DrawPoint(CameraUtils.Pixelation.Instance.GameWorldToScreen(testSpawnPoints[i]));
+				GUI.color = Color.magenta;
+				DrawPoint(CameraUtils.Pixelation.Instance.GameWorldToScreen(testSpawnPoints[i + 1]));
+			}
+			GUI.color = testColor;
 		}
 
 		private void SpawnEditWorkspace()
@@ -220,7 +232,15 @@ namespace Butcher.InGameEditor.Panels
 			}
 			else
 			{
-				filt = new Regex(filter, RegexOptions.IgnoreCase);
+				try
+				{
+					filt = new Regex(filter, RegexOptions.IgnoreCase);
+				}
+				catch (ArgumentException)
+				{
+					// An incomplete or invalid pattern: its text is matched as it is.
+					filt = new Regex(Regex.Escape(filter), RegexOptions.IgnoreCase);
+				}
 				filteredSpawners.Clear();
 				filteredSpawners.AddRange(Game.Level.LevelManager.Instance.FindAllSpawners(filt));
 				SetSpawnersEnabled(filteredSpawners, true);
@@ -302,20 +322,16 @@ namespace Butcher.InGameEditor.Panels
 		{
 			Vector2 cursor = CameraUtils.Pixelation.Instance.EditorCursorPosition;
 			Vector2 test = selected.TestSpawn(cursor);
+			// Drawn by AlternateSpawnPointsWorkspace, in the GUI pass, for 60 frames.
+			testSpawnPoints.Add(cursor);
+			testSpawnPoints.Add(test);
 			int i = 60;
 			while (i > 0)
 			{
-				var color = GUI.color;
-				
-				GUI.color = Color.red;
-				DrawPoint(CameraUtils.Pixelation.Instance.GameWorldToScreen(cursor));
-				GUI.color = Color.magenta;
-				DrawPoint(CameraUtils.Pixelation.Instance.GameWorldToScreen(test));
-
-				GUI.color = color;
 				i--;
 				yield return new WaitForEndOfFrame();
 			}
+			testSpawnPoints.RemoveRange(0, 2);
 			yield break;
 		}
 
@@ -398,10 +414,11 @@ namespace Butcher.InGameEditor.Panels
 			{
 				mode = removeSpawnPoint;
 			}
-			if (!EditorManager.Instance.IsCtrl && !EditorManager.Instance.IsAlt)
+			if (modifierMode && !EditorManager.Instance.IsCtrl && !EditorManager.Instance.IsAlt)
 			{
 				mode = moveSpawnPoint;
 			}
+			modifierMode = EditorManager.Instance.IsCtrl || EditorManager.Instance.IsAlt;
 		}
 
 		private void MoveSpawnPoint()
@@ -451,6 +468,7 @@ namespace Butcher.InGameEditor.Panels
 				for (int i = 0; i < array.Length; i++)
 				{
 					Transform transform = array[i].collider.transform.parent;
+					if (transform == null) continue;
 					Game.Level.Spawner component = transform.GetComponent<Game.Level.Spawner>();
 					if (component != null)
 					{
