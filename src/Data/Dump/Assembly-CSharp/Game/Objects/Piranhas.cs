@@ -54,6 +54,7 @@ namespace Butcher.Game.Objects
 							if(selected >= 0){
 								points.RemoveAt(selected);
 								selected = -1;
+								gizmosChanged = true;
 							}
 						}
 					}
