@@ -400,5 +400,62 @@ namespace Butcher.Tests {
 			}
 			Assert.True(FramesUntil(() => player == null || !player.IsMaxHealth, 600));
 		}
+
+		// Held up on a gamepad's stick, the player jumps once, not again and again while it is held.
+		[Fact]
+		public void AJumpHeldOnTheGamepadJumpsOnce() {
+			Start.Scene.Build();
+			Frames(900);
+			Config.gamepadMode.Value = true;
+			try {
+				NewGame("HARDER");
+				player = ScriptEnvironment.CurrentLevel.player;
+				Input.SetAxis("j1_y", -1f);
+				int jumps = 0;
+				for (int i = 0; i < 180; i++) {
+					float y = player.transform.position.y;
+					Frames(1);
+					if (y == -480f && player.transform.position.y > y) jumps++;
+				}
+				Assert.Equal(1, jumps);
+			} finally {
+				Config.gamepadMode.Value = false;
+			}
+		}
+
+		static Spawner Unspawned(string name, string prefab, float x, float y) {
+			Spawner spawner = LevelManager.Instance.AddNewSpawner();
+			spawner.name = name;
+			spawner.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/" + prefab);
+			spawner.transform.position = new Vector3(x, y, 0);
+			return spawner;
+		}
+
+		// A police car mounts the actors it names, past a named crate, and its driver fires only with no wall in the way.
+		[Fact]
+		public void APoliceCarMountsItsDriverWhoShootsThePlayerInClearSight() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			Unspawned("crate", "Destructible", at.x + 260, at.y + 4);
+			Unspawned("driver", "Guard", at.x + 200, at.y + 8);
+			Spawn car = SpawnAt("PoliceCar", at.x + 100, at.y);
+			car.GetComponent<Vehicle>().autoMount = "^crate$;^driver$";
+			Frames(10);
+			Assert.NotNull(car.GetComponent<Vehicle>().DriverActor);
+			Assert.True(FramesUntil(() => player == null || !player.IsMaxHealth, 600));
+		}
+
+		// Ammo the player cannot carry lies where it is, also when he dies on it.
+		[Fact]
+		public void AmmoThePlayerCannotCarryStaysWhenHeDiesOnIt() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			player.inventory[InventoryItem.RIFLE_ROUND] = player.inventory.GetMax(InventoryItem.RIFLE_ROUND);
+			AmmoPickUp ammo = SpawnAt("AmmoPickUp", at.x, at.y).GetComponent<AmmoPickUp>();
+			Frames(10);
+			player.HurtMessage(150, player.CenterPosition, Vector2.up);
+			Frames(10);
+			Assert.True(ammo != null);
+		}
 	}
 }

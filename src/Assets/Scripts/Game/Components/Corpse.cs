@@ -54,7 +54,7 @@ namespace Butcher.Game.Components
 			oldPosition = transform.position;
 		}
 
-		private void OnBecomeInvisible()
+		private void OnBecameInvisible()
 		{
 			agonyTime = 0;
 		}
@@ -149,7 +149,7 @@ namespace Butcher.Game.Components
 		{
 			for (int i = 0; i < amount; i++)
 			{
-				float particleAngle = Random.Range(200, 340);
+				float particleAngle = Random.Range(200, 340) * Mathf.Deg2Rad;
 				PaintSystem.Current.Spawn(actor.SightPosition,
 					                          new Vector2(Mathf.Cos(particleAngle), Mathf.Sin(particleAngle)) *
 					                          Random.Range(0.1f, 0.3f) + platformer.velocity,

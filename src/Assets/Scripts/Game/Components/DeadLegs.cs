@@ -36,7 +36,7 @@ namespace Butcher.Game.Components
 		{
 			if (rotateAirborne && platformer.velocity.sqrMagnitude > 1)
 			{
-				SetRotation(rotatingPart.rotation.eulerAngles.z - Mathf.Sign(platformer.velocity.x) * 2f);
+				SetRotation(corpse.lyingAngle - Mathf.Sign(platformer.velocity.x) * 2f);
 			}
 		}
 	}

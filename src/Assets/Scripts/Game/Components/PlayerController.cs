@@ -16,7 +16,7 @@ namespace Butcher.Game.Components
 
 		PlatformerActor player;
 		GameKeyGroup walkLeft = new GameKeyGroup(), walkRight = new GameKeyGroup(), jump = new GameKeyGroup(), jumpOff = new GameKeyGroup();
-		bool oldSubmitPressed = false, oldMeleePressed = false;
+		bool oldSubmitPressed = false, oldMeleePressed = false, oldJumpPressed = false;
 		bool gamepad = false;
 		GameKeyCode nextWeapon, prevWeapon, fire, melee, interact;
 		GameKeyCode padAimLeft, padAimRight, padAimUp, padAimDown;
@@ -125,7 +125,7 @@ namespace Butcher.Game.Components
 				GameManager.Instance.Explosion(player.CenterPosition, 2f, aimRadius);
 			}
 
-			if (Config.gamepadMode.Value)
+			if (gamepad)
 			{
 				var padLeft = GameInput.GetAxisValue(padAimLeft);
 				var padRight = GameInput.GetAxisValue(padAimRight);
@@ -174,8 +174,8 @@ namespace Butcher.Game.Components
             feed.moveLeft = false;
 			feed.dashRight = false;
             feed.moveRight = false;
-			var oldJump = feed.jump;
-			feed.jump = GameInput.GetGroupAxisValue(jump) > 0.5f;
+			var oldJump = oldJumpPressed;
+			feed.jump = oldJumpPressed = GameInput.GetGroupAxisValue(jump) > 0.5f;
 			feed.jumpOff = GameInput.GetGroupAxisValue(jumpOff) > 0.5f;
 
 			if (gamepad && oldJump && feed.jump)
@@ -214,7 +214,7 @@ namespace Butcher.Game.Components
 
 		public override void UpdateAim()
 		{
-			if (Config.gamepadMode.Value)
+			if (gamepad)
 			{
 				feed.aim = gamepadAim;
 			}

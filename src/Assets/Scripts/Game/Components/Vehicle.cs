@@ -138,7 +138,6 @@ namespace Butcher.Game.Components
 						else
 						{
 							Debug.LogError("Vehicle can't mount non-PlatformerActor objects.");
-							Destroy(actor.gameObject);
 						}
 					}
 				}
@@ -304,7 +303,7 @@ namespace Butcher.Game.Components
 		public bool IsWeaponClear(Vector3 target)
 		{
 			var difference = target - weaponAim.position;
-			return Physics.Raycast(weaponAim.position, difference, target.magnitude, GameManager.levelObstacleMask);
+			return !Physics.Raycast(weaponAim.position, difference, difference.magnitude, GameManager.levelObstacleMask);
 		}
 
 		private void ProcessWeapon()

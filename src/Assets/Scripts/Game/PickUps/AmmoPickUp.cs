@@ -64,7 +64,10 @@ namespace Butcher.Game.PickUps
 
 		protected override bool PickUp(PlatformerActor actor)
 		{
-			if ((actor != null) && (ownAmmoSetting != null))
+			if (actor == null)
+				return false;
+
+			if (ownAmmoSetting != null)
 			{
 				if (actor.inventory.IsMax(ammo))
 					return false;

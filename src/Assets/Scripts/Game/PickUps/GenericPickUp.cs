@@ -12,12 +12,15 @@ namespace Butcher.Game.PickUps
 
         private void OnTriggerEnter(Collider collider)
         {
-            triggeringActors.Add(collider.attachedRigidbody.GetComponent<PlatformerActor>());
+            var actor = collider.attachedRigidbody != null ? collider.attachedRigidbody.GetComponent<PlatformerActor>() : null;
+            if (actor != null)
+                triggeringActors.Add(actor);
         }
 
         private void OnTriggerExit(Collider collider)
         {
-            triggeringActors.Remove(collider.attachedRigidbody.GetComponent<PlatformerActor>());
+            if (collider.attachedRigidbody != null)
+                triggeringActors.Remove(collider.attachedRigidbody.GetComponent<PlatformerActor>());
         }
 
 		public void ScheduleDestroy(float seconds)

@@ -53,11 +53,13 @@ namespace Butcher.Game.PickUps
 				
 				if (actor.connectedHud != null)
 				    actor.connectedHud.SetMessage(message);
+
+				Destroy(gameObject);
+
+				return true;
 			}
 
-			Destroy(gameObject);
-
-			return true;
+			return false;
 		}
 	}
 }
