@@ -138,6 +138,7 @@ namespace Butcher.Game.Components
 						else
 						{
 							Debug.LogError("Vehicle can't mount non-PlatformerActor objects.");
+							if (actor != null) Destroy(actor.gameObject);
 						}
 					}
 				}
