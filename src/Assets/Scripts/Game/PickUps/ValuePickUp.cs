@@ -91,10 +91,12 @@ namespace Butcher.Game.PickUps
                 // notify player
                 if (pickUpSound != null)
 					pickUpSound.PlayOneShot(transform.position);
+
+				Destroy(gameObject);
+				return true;
 			}
 
-			Destroy(gameObject);
-			return true;
+			return false;
 		}
 	}
 }

@@ -50,10 +50,12 @@ namespace Butcher.Game.PickUps
                 eo.Trigger("picked_up");
                 if (pickUpSound != null)
 					pickUpSound.PlayOneShot(transform.position);
+
+				Destroy(gameObject);
+				return true;
 			}
 
-			Destroy(gameObject);
-			return true;
+			return false;
 		}
 	}
 }
