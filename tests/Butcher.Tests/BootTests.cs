@@ -1,5 +1,7 @@
 using System.IO;
+using System.Reflection;
 using Butcher.Game;
+using FMOD.Studio;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +29,21 @@ namespace Butcher.Tests {
 
 			Host.Quit();
 			Assert.True(File.Exists(Path.Combine(dataPath, "default-save.bin")));
+		}
+
+		[Fact]
+		public void LosingFocusPausesTheGameAndRegainingItKeepsItsMusicPaused() {
+			Start.Scene.Build();
+			Frames(900);
+			NewGame("HARDER");
+			GameManager.Instance.SendMessage("OnApplicationFocus", false);
+			Assert.True(GameManager.IsPaused);
+			GameManager.Instance.SendMessage("OnApplicationFocus", true);
+			Assert.True(GameManager.IsPaused);
+			var music = (EventInstance)typeof(MusicSystem).GetField("eventInstance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MusicSystem.Instance);
+			bool paused;
+			music.getPaused(out paused);
+			Assert.True(paused);
 		}
 
 		[Fact]

@@ -124,6 +124,22 @@ namespace Butcher.Tests {
 			}
 		}
 
+		class TextSettings {
+			public ConfigIO.GenericSetting<string> name = new ConfigIO.GenericSetting<string>();
+			public ConfigIO.GenericSetting<string> unset = new ConfigIO.GenericSetting<string>();
+		}
+
+		[Fact]
+		public void ASettingOfTextWithNoStartValueTakesAValueAndIsSaved() {
+			var settings = new TextSettings();
+			settings.name.Value = "Perry";
+			Assert.Equal("Perry", settings.name.Value);
+			ConfigIO.Save(settings, "text");
+			string text = File.ReadAllText(Path.Combine(Application.persistentDataPath, "text.json"));
+			Assert.Contains("\"Perry\"", text);
+			Assert.DoesNotContain("unset", text);
+		}
+
 		static GameObject MenuItem(string name) {
 			var item = new GameObject(name);
 			item.AddComponent<Button>();

@@ -69,7 +69,9 @@ namespace Butcher.Tests {
 					+ (GameInput.IsGroupUp(GameInput.menuSubmit) ? "up " : "")
 					+ (GameInput.IsGroupPressed(GameInput.menuLeft) ? "left " : "")
 					+ (GameInput.IsGroupDown(GameInput.menuCancel) ? "cancel " : "")
-					+ (GameInput.IsGroupDown(GameInput.gameQuit) ? "quit" : ""));
+					+ (GameInput.IsGroupDown(GameInput.gameQuit) ? "quit" : "")
+					+ (GameInput.IsGroupDown(GameInput.menuRight) ? "right " : "")
+					+ (GameInput.IsGroupUp(GameInput.menuRight) ? "right-up" : ""));
 			}
 		}
 
@@ -89,7 +91,14 @@ namespace Butcher.Tests {
 			Input.SetAxis("j1_6", 0f);
 			Input.SetKey(KeyCode.Escape, true);
 			Frames(1);
-			Assert.Equal(new[] { "down pressed ", "pressed ", "up ", "down pressed ", "up left ", "cancel quit" }, probe.frames);
+			Input.SetKey(KeyCode.Escape, false);
+			// a stick held right steps the menu once, and is let go once
+			Input.SetAxis("j1_x", 1f);
+			Frames(3);
+			Input.SetAxis("j1_x", 0f);
+			Frames(2);
+			Assert.Equal(new[] { "down pressed ", "pressed ", "up ", "down pressed ", "up left ", "cancel quit",
+				"right ", "", "", "right-up", "" }, probe.frames);
 
 			GameInput.isEnabled = false;
 			try {

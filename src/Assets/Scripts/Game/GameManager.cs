@@ -343,7 +343,7 @@ namespace Butcher.Game {
             if(IsPausePossible()) {
                 if(!focusState)
                     SetPaused(true);
-            } else {
+            } else if(!isPaused) {
                 if(focusState) {
                     MusicSystem.Instance.Unpause();
                 } else {

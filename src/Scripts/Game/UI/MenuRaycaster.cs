@@ -17,7 +17,7 @@ namespace Butcher.Game.UI
 			Vector2 unityMousePosition = pixelCamera.MenuScreenToPixelScreen(GameInput.mousePosition).Floor() ;
 			eventData.position = unityMousePosition;
 			eventData.pressPosition = unityMousePosition;
-			eventData.delta = (oldPosition - eventData.position).Floor();
+			eventData.delta = (eventData.position - oldPosition).Floor();
 			oldPosition = eventData.position.Floor();
 
 			base.Raycast(eventData, resultAppendList);

@@ -118,7 +118,7 @@ namespace UnityShared.Menu
       }
       while (GameInput.GetActiveGamepadKey(num, ignoredKeys) == GameKeyCode.NONE)
       {
-        esc = GameInput.IsGroupPressed(GameInput.menuCancel);
+        esc = esc || GameInput.IsGroupPressed(GameInput.menuCancel);
         if (esc)
           break;
         yield return null;
@@ -127,7 +127,7 @@ namespace UnityShared.Menu
       //wait for key to be let go
       while (GameInput.GetActiveGamepadKey(num, ignoredKeys) != GameKeyCode.NONE)
       {
-        esc = GameInput.IsGroupPressed(GameInput.menuCancel);
+        esc = esc || GameInput.IsGroupPressed(GameInput.menuCancel);
         if (esc)
           break;
         yield return null;

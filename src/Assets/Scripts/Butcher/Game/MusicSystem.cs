@@ -15,6 +15,7 @@ namespace Butcher.Game
         private FMOD_StudioSystem system;
         private FMOD.Studio.ATTRIBUTES_3D attributes;
         private EventInstance eventInstance;
+        private EVENT_CALLBACK beatCallback;
         static private int currentBeat;
         static private int currentBar;
 
@@ -25,6 +26,7 @@ namespace Butcher.Game
         void Awake()
         {
             instance = this;
+            this.beatCallback = this.BeatEventCallback;
             this.system = FMOD_StudioSystem.instance;
             this.transform.position = Vector3.zero;
             this.transform.position = Vector3.zero;
@@ -67,7 +69,7 @@ namespace Butcher.Game
             if (this.eventInstance != null)
             {
 				// Force callback
-				this.eventInstance.setCallback(BeatEventCallback, EVENT_CALLBACK_TYPE.ALL);
+				this.eventInstance.setCallback(this.beatCallback, EVENT_CALLBACK_TYPE.ALL);
 
 				// Check it is still stream musics
                 EventDescription desc;

@@ -183,7 +183,7 @@ namespace UnityShared.IO
 				}
 				set
 				{
-					if (!this.value.Equals(value))
+					if (!object.Equals(this.value, value))
 					{
 						this.value = value;
 						if (onChange != null) {
@@ -210,7 +210,7 @@ namespace UnityShared.IO
 
 			public virtual bool IsDefault {
 				get {
-					return ToSavedValue(value).Equals(ToSavedValue(defaultValue));
+					return object.Equals(ToSavedValue(value), ToSavedValue(defaultValue));
 				}
 			}
 

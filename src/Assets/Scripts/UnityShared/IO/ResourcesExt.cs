@@ -33,11 +33,11 @@ namespace UnityShared.IO
                 throw new Exception("Unknown error.");
             }
 
+            while (!www.isDone){}
+
             if (www.error != null && www.error.Length > 0) {
                 throw new Exception(www.error);
             }
-
-            while (!www.isDone){}
 
             return www;
         }

@@ -85,6 +85,11 @@ namespace UnityShared.Input
 
         private static int firstJoystick = 0;
 
+        // Axis keys as last read: the frame, held then, and held in the read before
+        private static int[] axisFrame = new int[(int)maxCode + 1];
+        private static bool[] axisHeld = new bool[(int)maxCode + 1];
+        private static bool[] axisWasHeld = new bool[(int)maxCode + 1];
+
         public static bool hardwareCursorEnabled = false;
         public static bool IsHardwareCursor {
             get { return hardwareCursorEnabled; }
@@ -162,6 +167,7 @@ namespace UnityShared.Input
         public static JoystickConfig[] DetectJoysticks()
         {
             string[] joystickNames = UnityEngine.Input.GetJoystickNames();
+            firstJoystick = -1;
             for(int i = 0; i < Mathf.Min(4, joystickNames.Length); i ++) {
                 string joystickName = joystickNames[i];
                 
@@ -251,7 +257,7 @@ namespace UnityShared.Input
         {
             if (isEnabled)
             {
-                return IsAxis(keyCode) ? GetAxis(keyCode) : UnityEngine.Input.GetKeyDown((KeyCode)keyCode);
+                return IsAxis(keyCode) ? GetAxisChange(keyCode, true) : UnityEngine.Input.GetKeyDown((KeyCode)keyCode);
             }
 
             return false;
@@ -261,7 +267,7 @@ namespace UnityShared.Input
         {
             if (isEnabled)
             {
-                return IsAxis(keyCode) ? GetAxis(keyCode) : UnityEngine.Input.GetKeyUp((KeyCode)keyCode);
+                return IsAxis(keyCode) ? GetAxisChange(keyCode, false) : UnityEngine.Input.GetKeyUp((KeyCode)keyCode);
             }
 
             return false;
@@ -424,6 +430,18 @@ namespace UnityShared.Input
             }
 
             return UnityEngine.Input.GetAxisRaw(axisName) < -deadZone;
+        }
+
+        // An axis key went held (held true) or let go (held false) since it was read in an earlier frame
+        private static bool GetAxisChange(GameKeyCode keyCode, bool held)
+        {
+            if (axisFrame[(int)keyCode] != Time.frameCount) {
+                axisWasHeld[(int)keyCode] = axisHeld[(int)keyCode];
+                axisHeld[(int)keyCode] = GetAxis(keyCode);
+                axisFrame[(int)keyCode] = Time.frameCount;
+            }
+
+            return axisHeld[(int)keyCode] == held && axisWasHeld[(int)keyCode] != held;
         }
 
         private static float GetRawAxis(GameKeyCode keyCode)

@@ -19,12 +19,19 @@ namespace Butcher.Game.UI.Menu
 			this.GetComponent<Canvas>().worldCamera = CameraUtils.SideScroller.Instance.attachedCamera;
 
 			SubMenu.menuSoundsVolume = Config.audioVolume.Value;
-			Config.audioVolume.onChange += delegate(object value)
-			{
-				SubMenu.menuSoundsVolume = (float)value;
-			};
+			Config.audioVolume.onChange += OnAudioVolumeChange;
 
 			PreGenerateMenu();
+		}
+
+		private void OnDestroy()
+		{
+			Config.audioVolume.onChange -= OnAudioVolumeChange;
+		}
+
+		private static void OnAudioVolumeChange(object value)
+		{
+			SubMenu.menuSoundsVolume = (float)value;
 		}
 
 		private void PreGenerateMenu()
