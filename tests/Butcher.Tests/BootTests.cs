@@ -44,6 +44,13 @@ namespace Butcher.Tests {
 			bool paused;
 			music.getPaused(out paused);
 			Assert.True(paused);
+
+			// (GameManager's pause is static: resumed, as the next test needs it)
+			Input.Click("RESUME");
+			Frames(2);
+			Assert.False(GameManager.IsPaused);
+			music.getPaused(out paused);
+			Assert.False(paused);
 		}
 
 		[Fact]
