@@ -97,7 +97,8 @@ namespace Start {
 		}
 
 		static BoxCollider Box(GameObject go, float width, float height, bool trigger) {
-			BoxCollider box = go.GetComponent<BoxCollider>() ?? go.AddComponent<BoxCollider>();
+			BoxCollider box = go.GetComponent<BoxCollider>();
+			if (box == null) box = go.AddComponent<BoxCollider>();
 			box.size = new Vector3(width, height, Tile);
 			box.isTrigger = trigger;
 			return box;

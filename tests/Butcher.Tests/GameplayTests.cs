@@ -88,6 +88,20 @@ namespace Butcher.Tests {
 		}
 
 		[Fact]
+		public void ADelayedSignalReachesTheGateItFeedsOnlyAfterItsDelay() {
+			Start.Scene.Build();
+			Frames(1);
+			CircuitElement and = CircuitFlow.AND();
+			CircuitElement delay = CircuitFlow.DELAY(and, 1f);
+			CircuitElement not = CircuitFlow.NOT(and);
+			delay.UpdateSignal(CircuitSignal.ON);
+			not.UpdateSignal(CircuitSignal.OFF);
+			Assert.Equal(CircuitSignal.OFF, and.State);
+			Frames(70);
+			Assert.Equal(CircuitSignal.ON, and.State);
+		}
+
+		[Fact]
 		public void PickUpsTakenByThePlayerChangeItsInventory() {
 			PlayGate1();
 			Vector3 at = player.transform.position;

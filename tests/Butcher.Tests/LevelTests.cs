@@ -29,6 +29,8 @@ namespace Butcher.Tests {
 			level.parallax1.AddTexture("clouds");
 			level.parallax1.Offset = new Vector2(2, 3);
 			level.isGate = true;
+			level.ambientLight = new Color(0.2f, 0.3f, 0.4f);
+			new GameObject("unlit").tag = "LevelLight";
 			LevelIO.SaveLevel("test_roundtrip");
 			string file = Utils.GetAbsoluteGamePath("Levels/test_roundtrip.blv");
 			try {
@@ -48,6 +50,7 @@ namespace Butcher.Tests {
 				Light2D loaded = level.FindLight(new System.Text.RegularExpressions.Regex("^lamp$"));
 				Assert.Equal(0.5f, loaded.Intensity);
 				Assert.Equal(new Vector3(40, 24, 0), loaded.transform.position);
+				Assert.Equal(level.ambientLight, RenderSettings.ambientLight);
 				Assert.Single(level.Spawners);
 				Assert.Equal("door", level.Spawners[0].name);
 				Assert.Equal(new Vector3(16, 8, 0), level.Spawners[0].transform.position);
@@ -58,6 +61,56 @@ namespace Butcher.Tests {
 			} finally {
 				File.Delete(file);
 			}
+		}
+
+		[Fact]
+		public void ACopyOfASpawnerSpawnsItsPrefabAndASettingReadAsUnknownSavesAgain() {
+			Start.Scene.Build();
+			Frames(1);
+			GameManager.Instance.EditEmptyLevel();
+			Frames(1);
+			LevelManager level = LevelManager.Instance;
+			Spawner grass = level.AddNewSpawner();
+			grass.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Grass");
+			grass.SpawnNow();
+			Spawner copy = level.AddNewSpawner();
+			copy.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Lamp");
+			copy.SpawnNow();
+			copy.CopySettings(grass);
+			Assert.NotNull(copy.SpawnNow().GetComponent<Grass>());
+
+			var data = new MemoryStream();
+			var writer = new BinaryWriter(data);
+			writer.Write("guard");
+			writer.Write("odd");
+			writer.Write(0f);
+			writer.Write(0f);
+			writer.Write(false);
+			writer.Write(1);
+			writer.Write("SpawnDelay");
+			writer.Write('?');
+			writer.Write(false);
+			data.Position = 0;
+			level.AddNewSpawner().Load(new BinaryReader(data));
+			LevelIO.LoadTempLevel(LevelIO.SaveTempLevel());
+			Assert.Contains(level.Spawners, s => s.name == "odd");
+		}
+
+		[Fact]
+		public void ALayerPaintedInTheLevelIsMaskedThereAndTallTilesKeepAllTheirRows() {
+			Start.Scene.Build();
+			Frames(1);
+			GameManager.Instance.EditEmptyLevel();
+			Frames(1);
+			LevelLayer layer = LevelManager.Instance.Foreground;
+			Vector2 at = new Vector2(20, 12 - layer.TotalHeight);
+			LayerMask painted = 1 << 20;
+			layer.PaintLayer(at, painted);
+			Assert.True(layer.CheckMask(at, painted));
+
+			tk2dTileMap tall = new GameObject("tall").AddComponent<tk2dTileMap>();
+			tall.data.tileSize = new Vector3(8, 16, 0);
+			Assert.Equal(Color.white, Butcher.Core.TileSprite.ExtractFromTileMap(tall)[0].tileColors[3 + 12 * 8]);
 		}
 
 		[Fact]

@@ -123,6 +123,7 @@ namespace Butcher.Game.Level
             secrets.Clear();
             Checkpoint.ResetCheckpoints();
             isCountingWave = false;
+            beforeCheckpointKills = isRestarted ? beforeCheckpointKills + killCounter : 0;
             killCounter = 0;
             secretsResolved = 0;
             waveCounterID = 0;

@@ -101,9 +101,9 @@ namespace Butcher.Core {
                 if (tile.isValid) {
                     Color[] origTile = ((Texture2D)tile.tex).GetPixels(tile.srcX, tile.srcY, tile.imageW, tile.imageH);
 
-                    Color[] tileColors = new Color[(int)level.data.tileSize.x * (int)level.data.tileSize.x];
+                    Color[] tileColors = new Color[(int)level.data.tileSize.x * (int)level.data.tileSize.y];
                     for (int x = 0; x < level.data.tileSize.x; x++) {
-                        for (int y = 0; y < level.data.tileSize.x; y++) {
+                        for (int y = 0; y < level.data.tileSize.y; y++) {
                             Color c;
 
                             if (x >= tile.imageX &&

@@ -204,8 +204,6 @@ namespace Butcher.Game.Level {
                 RenderSettings.ambientLight = ambientLight;
             else
                 RenderSettings.ambientLight = Color.white;
-
-            RenderSettings.ambientLight = Color.white;
         }
 
         private void SetAllLight2DEnabled(bool enabled) {

@@ -116,7 +116,7 @@ namespace Butcher.Game.Objects
 			if((1 << c.attachedRigidbody.gameObject.layer & actorLayer) > 0)
 			{
 				c.attachedRigidbody.SendMessage("ExitInteractiveObject", this);
-				if(IsActive)
+				if(IsActive && possibleInteractions > 0)
 					possibleInteractions -= 1;
 			}
 		}

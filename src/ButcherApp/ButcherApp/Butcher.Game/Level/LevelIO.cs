@@ -200,7 +200,7 @@ namespace Butcher.Game.Level
             writer.Write(string.Empty);
             writer.Write(savedSpawners.Length);
             writer.Write(WaypointManager.Current.GroupCount);
-            writer.Write(levelLights.Length);
+            writer.Write(System.Array.FindAll(levelLights, light => light.GetComponent<Light2D>() != null).Length);
 
             writer.Write(string.Empty);
             writer.Write(string.Empty);

@@ -130,8 +130,6 @@ namespace Butcher.Game.Objects
 
             protected override void ProcessSignal(CircuitSignal signal)
             {
-                this.state = signal;
-
                 this.StartCoroutine(this.Delayed(signal, this.delay));
             }
 
@@ -139,6 +137,7 @@ namespace Butcher.Game.Objects
             {
                 yield return new WaitForSeconds(timeout);
 
+                this.state = signal;
                 this.BroadcastSignal(signal);
             }
         }

@@ -201,9 +201,10 @@ namespace Butcher.Game.Level
 		}
 		public void PaintLayer(Vector2 pos, LayerMask layer)
 		{
+			pos.y += (float)this.totalHeight;
 			if (pos.x >= 0f && pos.y >= 0f && pos.x < (float)this.totalWidth && pos.y < (float)this.totalHeight)
 			{
-				ref LayerMask ptr = ref this.layerMask[(int)pos.x + (int)(pos.y + (float)this.totalHeight) * this.totalWidth];
+				ref LayerMask ptr = ref this.layerMask[(int)pos.x + (int)pos.y * this.totalWidth];
 				ptr |= layer;
 			}
 		}
@@ -297,7 +298,7 @@ namespace Butcher.Game.Level
 			this.GetPixelCoords((int)point.x, (int)point.y + this.totalHeight, out tx, out ty);
 			tx >>= 3;
 			ty >>= 3;
-			int index = tx + ty * this.levelMaterialTexture.height;
+			int index = tx + ty * this.levelMaterialTexture.width;
 			if (index < 0 || index >= this.textureToMaterial.Length)
 			{
 				return LayerMaterialType.STONE;

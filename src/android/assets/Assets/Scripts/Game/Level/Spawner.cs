@@ -326,7 +326,7 @@ namespace Butcher.Game.Level
 
         public static void SaveType(object value, System.IO.BinaryWriter writer)
         {
-            var type = value.GetType();
+            var type = value == null ? null : value.GetType();
             if (typeof(bool) == type)
             {
                 writer.Write('b');
@@ -368,7 +368,7 @@ namespace Butcher.Game.Level
                 writer.Write('G');
                 writer.Write(((Guid)value).ToByteArray());
             }
-            else if (type.IsEnum)
+            else if (type != null && type.IsEnum)
             {
                 writer.Write('E');
                 writer.Write(value.ToString());
@@ -938,6 +938,7 @@ namespace Butcher.Game.Level
         {
             name = source.name;
             prefab = source.prefab;
+            spawnMembers = null;
             isStatic = source.isStatic;
             settings.Clear();
             foreach (var item in source.settings)
