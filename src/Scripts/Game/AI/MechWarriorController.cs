@@ -34,7 +34,7 @@ namespace Butcher.Game.AI {
 
         Coroutine aiStatesCoroutine;
 
-        LayerMask enemyLayer = LayerMask.NameToLayer("Enemy");
+        LayerMask enemyLayer;
 
         Vector2 ownPos, targetPos;
         float distance;
@@ -46,6 +46,7 @@ namespace Butcher.Game.AI {
             guardActor = GetComponent<PlatformerActor>();
             follower = GetComponent<WaypointFollower>();
             aiUtils = GetComponent<AIUtils>();
+            enemyLayer = LayerMask.GetMask("Enemy");
 
             feed.isAbsoluteAim = true;
             feed.interact = false;
@@ -191,7 +192,7 @@ namespace Butcher.Game.AI {
                     }
                 }
             } else {
-                if(ownPos.x > targetPos.x - rangeX) {
+                if(ownPos.x < targetPos.x) {
                     feed.moveLeft = true;
 
                     if(!isTargetVisible) {
@@ -199,7 +200,7 @@ namespace Butcher.Game.AI {
                     }
                 }
 
-                if(ownPos.x < targetPos.x + rangeX) {
+                if(ownPos.x > targetPos.x) {
                     feed.moveRight = true;
 
                     if(!isTargetVisible) {

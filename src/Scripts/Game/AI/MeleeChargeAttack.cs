@@ -60,6 +60,7 @@ namespace Butcher.Game.AI {
 
         void OnBecameInvisible() {
             StopCharging();
+            visible = false;
         }
 
         public bool IsAttacking() {

@@ -121,7 +121,10 @@ namespace Butcher.Game.AI
         this.guard.ClearMemory();
         this.aiUtils.currentVictim = newVictim;
   
-        this.noticeScreams["Ninja"].PlayOneShot(this.guardActor.SightPosition);
+        if (this.noticeScreams != null)
+        {
+          this.noticeScreams["Ninja"].PlayOneShot(this.guardActor.SightPosition);
+        }
 
         if (this.chargeAttack != null)
         {

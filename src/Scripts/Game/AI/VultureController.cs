@@ -31,7 +31,7 @@ namespace Butcher.Game.AI
     private int losingVictimCounter = 0;
     private int maxLosingVictim = 120;
     private int slidingHash = Animator.StringToHash("Sliding");
-    private int levelLayerMask = LayerMask.GetMask("LevelObstacle");
+    private int levelLayerMask;
     [HideInInspector]
     public Vector2 initPoint = Vector2.zero;
     [SpawnerAttribute(64)]
@@ -61,6 +61,7 @@ namespace Butcher.Game.AI
     void Awake()
     {
       this.actor = this.GetComponent<PlatformerActor>();
+      this.levelLayerMask = LayerMask.GetMask("LevelObstacle");
 
       this.fear = this.GetComponent<Fear>();
 
@@ -130,6 +131,7 @@ namespace Butcher.Game.AI
       {
         this.currentVictim.eventObject.Off("kill", this.OnVictimKill);
         this.currentVictim = null;
+        this.losingVictimCounter = 0;
 
         if (this.autoUpdateInitPoint)
         {

@@ -61,6 +61,7 @@ namespace Butcher.Game.Components
 				{
 					dangerRight = true;
 					if (hit.distance < d1) dangerLeft = false;
+					else dangerRight = false;
 				}
 				isFear = dangerLeft || dangerRight;
 			}

@@ -8,11 +8,11 @@ namespace Butcher.Game.Actors
     {
         private static Dictionary<HostilityClass, HostilityClass[]> relations = new Dictionary<HostilityClass, HostilityClass[]>()
         {
-            {HostilityClass.NONE, new HostilityClass[1]},
+            {HostilityClass.NONE, new HostilityClass[0]},
             {HostilityClass.PLAYER, new HostilityClass[]{HostilityClass.ANIMAL_ENEMY, HostilityClass.ARMED_ENEMY , HostilityClass.UNARMED_ENEMY,  HostilityClass.HOSTILE_ANIMAL_ENEMY}},
             {HostilityClass.ARMED_ENEMY, new HostilityClass[]{HostilityClass.ANIMAL_ENEMY, HostilityClass.PLAYER,  HostilityClass.HOSTILE_ANIMAL_ENEMY}},
             {HostilityClass.UNARMED_ENEMY, new HostilityClass[]{HostilityClass.ANIMAL_ENEMY, HostilityClass.PLAYER, HostilityClass.HOSTILE_ANIMAL_ENEMY}},
-            {HostilityClass.ANIMAL_ENEMY, new HostilityClass[1]},
+            {HostilityClass.ANIMAL_ENEMY, new HostilityClass[0]},
 			{HostilityClass.HOSTILE_ANIMAL_ENEMY, new HostilityClass[]{HostilityClass.ANIMAL_ENEMY, HostilityClass.PLAYER, HostilityClass.ARMED_ENEMY, HostilityClass.UNARMED_ENEMY}},
             {HostilityClass.WORLD, new HostilityClass[]{HostilityClass.HOSTILE_ANIMAL_ENEMY,HostilityClass.ANIMAL_ENEMY, HostilityClass.PLAYER, HostilityClass.ARMED_ENEMY, HostilityClass.UNARMED_ENEMY}},
         };

@@ -167,6 +167,8 @@ namespace Butcher.Game.AI
         int direction = Math.Sign(position.x - transform.position.x);
         while ((transform.position.x - position.x) * direction < 0)
         {
+          if (isPanicked)
+            yield break;
           feed.moveRight = direction == 1;
           feed.moveLeft = direction == -1;
           yield return null;
@@ -178,7 +180,7 @@ namespace Butcher.Game.AI
 
     public Coroutine JumpCoroutine(Vector3 position)
     {
-      return StartCoroutine(WalkToPositionCoroutine(position));
+      return StartCoroutine(JumpCoroutine());
     }
 
     private IEnumerator JumpCoroutine()
@@ -193,7 +195,7 @@ namespace Butcher.Game.AI
 
     public Coroutine JumpOffCoroutine(Vector3 position)
     {
-      return StartCoroutine(WalkToPositionCoroutine(position));
+      return StartCoroutine(JumpOffCoroutine());
     }
 
     private IEnumerator JumpOffCoroutine()

@@ -82,6 +82,7 @@ namespace Butcher.Game.Components {
 
         private Coroutine spikesCoroutine;
         private Coroutine followCoroutine;
+        private Coroutine phaseCoroutine;
 
         private ParticleSystemData railgunImpactParticles;
 
@@ -218,20 +219,22 @@ namespace Butcher.Game.Components {
 
             Iteration = 0;
 
-            StartCoroutine(Phase1());
+            phaseCoroutine = StartCoroutine(Phase1());
 
             while (health > minHPInPhase) {
                 yield return waitForFrame;
             }
 
             Iteration++;
-            StartCoroutine(Phase2());
+            StopCoroutine(phaseCoroutine);
+            phaseCoroutine = StartCoroutine(Phase2());
 
             while (health > minHPInPhase) {
                 yield return waitForFrame;
             }
 
-            StartCoroutine(Phase3());
+            StopCoroutine(phaseCoroutine);
+            phaseCoroutine = StartCoroutine(Phase3());
 
             yield return null;
         }
@@ -270,9 +273,13 @@ namespace Butcher.Game.Components {
 
 
         private IEnumerator Phase2() {
-            StopCoroutine(followCoroutine);
+            if (followCoroutine != null) {
+                StopCoroutine(followCoroutine);
+            }
 
-            StopCoroutine(spikesCoroutine);
+            if (spikesCoroutine != null) {
+                StopCoroutine(spikesCoroutine);
+            }
 
             alarm.gameObject.SetActive(true);
 
@@ -300,9 +307,13 @@ namespace Butcher.Game.Components {
         private IEnumerator Phase3() {
             sawLight.SetActive(true);
 
-            StopCoroutine(followCoroutine);
+            if (followCoroutine != null) {
+                StopCoroutine(followCoroutine);
+            }
 
-            StopCoroutine(spikesCoroutine);
+            if (spikesCoroutine != null) {
+                StopCoroutine(spikesCoroutine);
+            }
 
             alarm.gameObject.SetActive(true);
 

@@ -130,6 +130,8 @@ namespace Butcher.Game.AI {
 							}
 						}
 					}
+				} else if (currentVictim != null && losingVictim == null) {
+					losingVictim = StartCoroutine(LosingVictim(onLoseVictim));
 				}
 				yield return sensingInterval;
 			}

@@ -15,7 +15,7 @@ namespace Butcher.Game.AI {
 		[SerializeField]private Fear fear;
 		[SerializeField]private Animator animator;
 		
-		private int levelLayerMask = LayerMask.GetMask("LevelObstacle");
+		private int levelLayerMask;
 		private PlatformerActor actor;
 		private PlatformerActor currentVictim;
 		private WaypointFollower follower;
@@ -31,6 +31,7 @@ namespace Butcher.Game.AI {
 		
 		void Awake() {
 			actor = GetComponent<PlatformerActor>();
+			levelLayerMask = LayerMask.GetMask("LevelObstacle");
 			follower = GetComponent<WaypointFollower>();
 			fear = GetComponent<Fear>();
 			feed.isAbsoluteAim = true;
@@ -58,6 +59,7 @@ namespace Butcher.Game.AI {
 		
 		void LoseVictim() {
 			UnsubscribeVictim();
+			losingVictimCounter = 0;
 			screamPlayed = false;
 			feed.run = false;
 			if (!isBeingDestroyed) {
