@@ -400,5 +400,73 @@ namespace Butcher.Tests {
 			}
 			Assert.True(FramesUntil(() => player == null || !player.IsMaxHealth, 600));
 		}
+
+		// A work schedule's jump and jump off move the worker as such, not as a walk; a walk stops when he panics, and he forgets
+		// the victim he fled from once it is out of his senses.
+		[Fact]
+		public void AWorkersScheduleJumpsAndWalksUntilHePanicsAndHeForgetsHisVictimAway() {
+			PlayGate1();
+			MoveTo(player, 500);
+			Frames(30);
+			var worker = SpawnAt("Worker", 668, -472).GetComponent<Butcher.Game.AI.WorkerController>();
+			Frames(30);
+			worker.JumpCoroutine(worker.transform.position + Vector3.right * 40);
+			Frames(20);
+			Assert.Equal(668f, worker.transform.position.x);
+			Assert.True(worker.transform.position.y > -472);
+			Frames(120);
+			worker.JumpOffCoroutine(worker.transform.position + Vector3.right * 40);
+			Frames(2);
+			Assert.Equal(668f, worker.transform.position.x);
+			Assert.True(worker.feed.jumpOff);
+			worker = SpawnAt("Worker", 668, -472).GetComponent<Butcher.Game.AI.WorkerController>();
+			Frames(30);
+			worker.WalkToPosition(new Vector3(400, -480, 0));
+			Assert.True(FramesUntil(() => worker.isPanicked, 300));
+			float x = worker.transform.position.x;
+			MoveTo(player, 64);
+			Frames(30);
+			Assert.True(worker.transform.position.x > x);
+			Assert.True(FramesUntil(() => worker.GetComponent<Butcher.Game.AI.AIUtils>().currentVictim == null, 180));
+		}
+
+		// The boss hurt by a phase's worth while it still glides in goes on with the next phase only.
+		[Fact]
+		public void TheBossHurtOutOfItsFirstPhaseEarlyDoesNotStartItsChase() {
+			PlayGate1();
+			Vector3 at = player.transform.position;
+			Spawn boss = SpawnAt("Boss1", at.x + 80, at.y + 48);
+			bool phase1Chase = false;
+			boss.GetComponent<Butcher.Core.EventObject>().On("phase1_chase", (sender, data) => phase1Chase = true);
+			Frames(2);
+			boss.GetComponent<CircuitElement>().UpdateSignal(CircuitSignal.ON);
+			Frames(2);
+			boss.SendMessage("DestroyMessage", new DestructionData { hurt = 20000f, point = boss.transform.position });
+			Frames(240);
+			Assert.False(phase1Chase);
+		}
+
+		// A ninja made without notice screams still charges at the victim it senses.
+		[Fact]
+		public void ANinjaWithoutNoticeScreamsChargesAtItsVictim() {
+			PlayGate1();
+			MoveTo(player, 500);
+			Frames(30);
+			Spawn ninja = SpawnAt("Melee", 600, -472);
+			typeof(Butcher.Game.AI.MeleeController).GetField("noticeScreams", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.SetValue(ninja.GetComponent<Butcher.Game.AI.MeleeController>(), null);
+			Assert.True(FramesUntil(() => ninja.GetComponent<Butcher.Game.AI.MeleeChargeAttack>().IsAttacking(), 300));
+		}
+
+		// A mech keeps its distance: too near its victim, it backs off.
+		[Fact]
+		public void AMechBacksOffFromItsVictim() {
+			PlayGate1();
+			MoveTo(player, 500);
+			Frames(30);
+			PlatformerActor mech = SpawnAt("MechWarrior", 476, -472).GetComponent<PlatformerActor>();
+			Frames(60);
+			Assert.True(mech.transform.position.x < 468);
+		}
 	}
 }
