@@ -184,8 +184,8 @@ namespace Butcher.Tests {
 			}
 		}
 
-		[Fact]
-		public void TextTypedIntoAClickedFieldOfTheSpawnPanelSetsTheSpawnersSetting() {
+		/// <summary>From the main menu, the level editor's spawn panel, and a spawner added there by a Ctrl-click.</summary>
+		static Spawner AddSpawnerInTheSpawnPanel() {
 			Start.Scene.Build();
 			Frames(900);
 			Input.Click("LEVEL EDITOR");
@@ -196,7 +196,12 @@ namespace Butcher.Tests {
 			Input.SetKey(KeyCode.LeftControl, true);
 			Tap(KeyCode.Mouse0);
 			Input.SetKey(KeyCode.LeftControl, false);
-			Spawner spawner = LevelManager.Instance.Spawners[0];
+			return LevelManager.Instance.Spawners[0];
+		}
+
+		[Fact]
+		public void TextTypedIntoAClickedFieldOfTheSpawnPanelSetsTheSpawnersSetting() {
+			Spawner spawner = AddSpawnerInTheSpawnPanel();
 			spawner.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Guard");
 			Frames(2);
 			Input.MoveMouse(110, 212);
@@ -209,17 +214,7 @@ namespace Butcher.Tests {
 
 		[Fact]
 		public void TheSpawnPanelMarksATestSpawnAndKeepsAWirePointDeletedByAltClick() {
-			Start.Scene.Build();
-			Frames(900);
-			Input.Click("LEVEL EDITOR");
-			Frames(30);
-			Input.Click("Spawn");
-			Frames(5);
-			Input.MoveMouse(1000, 400);
-			Input.SetKey(KeyCode.LeftControl, true);
-			Tap(KeyCode.Mouse0);
-			Input.SetKey(KeyCode.LeftControl, false);
-			Spawner spawner = LevelManager.Instance.Spawners[0];
+			Spawner spawner = AddSpawnerInTheSpawnPanel();
 			// Middle click while editing alternate spawn points: the cursor's and the tested spawn's markers beside the spawner's.
 			Tap(KeyCode.LeftShift);
 			Tap(KeyCode.Mouse2);
