@@ -21,7 +21,7 @@ namespace Start {
 			LevelIO.SaveLevel("../empty_level");
 
 			Floor(level.TileMap, 0, Scene.LevelWidth, 4);
-			Player(level, new Vector2(64, 40 - Scene.LevelHeight * 8));
+			Player(level, new Vector2(64, 40 - Scene.LevelHeight * LevelLayer.tileSize));
 			LevelIO.SaveLevel("menu_demo");
 
 			level.isGate = false;
@@ -29,14 +29,14 @@ namespace Start {
 			Floor(level.TileMap, 36, 40, 8);
 			Floor(level.TileMap, 40, 48, 12);
 			Setting(Static(level, "SkullPickUp", "skull", 120), "skullGUID", new Guid("6a1f3c2e-0b7d-4e59-9c41-2d8f5e7a1b30"));
-			Setting(Static(level, "ExitDoor", "exit", Scene.LevelWidth * 8 - 24), "nextLevel", "gate2");
+			Setting(Static(level, "ExitDoor", "exit", Scene.LevelWidth * LevelLayer.tileSize - 24), "nextLevel", "gate2");
 			level.isFirst = true;
 			LevelIO.SaveLevel("gate1");
 
 			Clear(level);
 			Floor(level.TileMap, 0, Scene.LevelWidth, 4);
-			Player(level, new Vector2(64, 40 - Scene.LevelHeight * 8));
-			Static(level, "Trigger", "end", Scene.LevelWidth * 8 - 64);
+			Player(level, new Vector2(64, 40 - Scene.LevelHeight * LevelLayer.tileSize));
+			Static(level, "Trigger", "end", Scene.LevelWidth * LevelLayer.tileSize - 64);
 			level.isFirst = false;
 			LevelIO.SaveLevel("gate2");
 		}
@@ -58,7 +58,7 @@ namespace Start {
 			Spawner spawner = level.AddNewSpawner();
 			spawner.name = name;
 			spawner.Prefab = GameManager.GUIDToSpawn[spawn.ToLowerInvariant()];
-			spawner.transform.position = new Vector2(x, 32 - Scene.LevelHeight * 8);
+			spawner.transform.position = new Vector2(x, 32 - Scene.LevelHeight * LevelLayer.tileSize);
 			spawner.Static = true;
 			return spawner;
 		}
