@@ -23,10 +23,6 @@ namespace UnityEngine.Events {
 			listeners.Clear();
 		}
 
-		public int GetListenerCount() {
-			return listeners.Count;
-		}
-
 		/// <summary>Calls every listener; one that throws is logged and the others still run.</summary>
 		public void Invoke() {
 			foreach (UnityAction call in listeners.ToArray()) {
@@ -52,10 +48,6 @@ namespace UnityEngine.Events {
 
 		public void RemoveAllListeners() {
 			listeners.Clear();
-		}
-
-		public int GetListenerCount() {
-			return listeners.Count;
 		}
 
 		public void Invoke(T0 arg0) {
