@@ -144,14 +144,14 @@ namespace UnityShared.Common
 
             } else
             {
-                Vector2 x = position - pivot;
+                Vector2 origin = position - pivot;
                 for (int px = 0; px < width; px++)
                 {
                     for (int py = 0; py < height; py++)
                     {
                         if (colors[px + py * width].a > 0)
                         {
-                            putPixel(((int)(px + x.x)), ((int)(py + x.y + totalTargetHeight)), sourceX + px, sourceY + py);
+                            putPixel(((int)(px + origin.x)), ((int)(py + origin.y + totalTargetHeight)), sourceX + px, sourceY + py);
                         }
                     }
                 }
@@ -208,8 +208,8 @@ namespace UnityShared.Common
         {
             for (int i = 0; i < blood; i++)
             {
-                float num = UnityEngine.Random.Range(0, 360);
-                PaintSystem.Current.Spawn(position, new Vector2(Mathf.Cos(num), Mathf.Sin(num)) * UnityEngine.Random.Range(1.5f, 4f) + velocity, UnityEngine.Random.Range(50, 70), true, ConstSettingsManager.GetBloodColor(), 0, UnityEngine.Random.value > 0.7f);
+                float angle = UnityEngine.Random.Range(0, 360);
+                PaintSystem.Current.Spawn(position, new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * UnityEngine.Random.Range(1.5f, 4f) + velocity, UnityEngine.Random.Range(50, 70), true, ConstSettingsManager.GetBloodColor(), 0, UnityEngine.Random.value > 0.7f);
             }
 
             if (gibParticle != null)

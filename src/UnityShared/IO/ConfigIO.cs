@@ -78,8 +78,8 @@ namespace UnityShared.IO
                 foreach (FieldInfo f in fields)
                 {
 					var name = f.Name;
-					JSONNode obj = saveFile[name];
-					if (obj == null) { continue; }
+					JSONNode node = saveFile[name];
+					if (node == null) { continue; }
 
 					object value = f.GetValue(instance);
 					if (value is ISetting)
@@ -90,13 +90,13 @@ namespace UnityShared.IO
 						if (wrappedType.IsEnum)
 						{
 							setting.BoxedValue = setting.ToLoadedValue(
-								Enum.Parse(wrappedType, obj.Value)
+								Enum.Parse(wrappedType, node.Value)
 							);
 						}
 						else
 						{
 							setting.BoxedValue = setting.ToLoadedValue(
-								Convert.ChangeType(obj.Value, wrappedType, CultureInfo.InvariantCulture)
+								Convert.ChangeType(node.Value, wrappedType, CultureInfo.InvariantCulture)
 							);
 						}
 					}

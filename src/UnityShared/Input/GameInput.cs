@@ -318,8 +318,8 @@ namespace UnityShared.Input
         // Very useful for wait for input implementations
         public static GameKeyCode GetActiveGamepadKey(int gamepadNum, IDictionary<GameKeyCode, bool> ignoredKeys = null)
         {
-            GameKeyCode minCode = GameInput.GetJoystickConcreteCode(GameKeyCode.JoystickAxisXPlus, gamepadNum);
-            GameKeyCode maxCode = GameInput.GetJoystickConcreteCode(GameKeyCode.JoystickAxis20Minus, gamepadNum);
+            GameKeyCode minAxisCode = GameInput.GetJoystickConcreteCode(GameKeyCode.JoystickAxisXPlus, gamepadNum);
+            GameKeyCode maxAxisCode = GameInput.GetJoystickConcreteCode(GameKeyCode.JoystickAxis20Minus, gamepadNum);
 
             GameKeyCode minButtonCode = GameInput.GetJoystickConcreteCode(GameKeyCode.JoystickButton0, gamepadNum);
             GameKeyCode maxButtonCode = GameInput.GetJoystickConcreteCode(GameKeyCode.JoystickButton19, gamepadNum);
@@ -330,7 +330,7 @@ namespace UnityShared.Input
 
                 // Only the axes and buttons of this gamepad
                 if (
-                    ((int)keyCode >= (int)minCode && (int)keyCode <= (int)maxCode) ||
+                    ((int)keyCode >= (int)minAxisCode && (int)keyCode <= (int)maxAxisCode) ||
                     ((int)keyCode >= (int)minButtonCode && (int)keyCode <= (int)maxButtonCode)
                     )
                 {

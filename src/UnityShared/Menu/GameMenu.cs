@@ -54,17 +54,17 @@ namespace UnityShared.Menu
       raycaster.enabled = false;
     }
 
-    public Coroutine ShowPopup(GameObject obj, IEnumerator subCoroutine)
+    public Coroutine ShowPopup(GameObject popup, IEnumerator subCoroutine)
     {
-      return StartCoroutine(ShowPopupCoroutine(obj, subCoroutine));
+      return StartCoroutine(ShowPopupCoroutine(popup, subCoroutine));
     }
 
-    private IEnumerator ShowPopupCoroutine(GameObject obj, IEnumerator subCoroutine)
+    private IEnumerator ShowPopupCoroutine(GameObject popup, IEnumerator subCoroutine)
     {
       LockMenu();
-      obj.SetActive(true);
+      popup.SetActive(true);
       yield return StartCoroutine(subCoroutine);
-      obj.SetActive(false);
+      popup.SetActive(false);
       UnlockMenu();
     }
 
@@ -100,32 +100,32 @@ namespace UnityShared.Menu
       return current.StartCoroutine(current.ProbeJoystickConfigKeyCoroutine(actionName, setting.Number, setting));
     }
 
-    private IEnumerator ProbeJoystickConfigKeyCoroutine(string actionName, int num, ISetting setting)
+    private IEnumerator ProbeJoystickConfigKeyCoroutine(string actionName, int joystickNum, ISetting setting)
     {
       LockMenu();
       probeKey.Show(actionName);
-      var ignoredKeys = GameInput.joysticks[num].ignoredInput.map;
+      var ignoredKeys = GameInput.joysticks[joystickNum].ignoredInput.map;
 
       //wait for key
 
       bool esc = false;
-      while (GameInput.GetActiveGamepadKey(num, ignoredKeys) != GameKeyCode.NONE)
+      while (GameInput.GetActiveGamepadKey(joystickNum, ignoredKeys) != GameKeyCode.NONE)
       {
         esc = GameInput.IsGroupPressed(GameInput.menuCancel);
         if (esc)
           break;
         yield return null;
       }
-      while (GameInput.GetActiveGamepadKey(num, ignoredKeys) == GameKeyCode.NONE)
+      while (GameInput.GetActiveGamepadKey(joystickNum, ignoredKeys) == GameKeyCode.NONE)
       {
         esc = esc || GameInput.IsGroupPressed(GameInput.menuCancel);
         if (esc)
           break;
         yield return null;
       }
-      GameKeyCode probedKey = GameInput.GetActiveGamepadKey(num, ignoredKeys);
+      GameKeyCode probedKey = GameInput.GetActiveGamepadKey(joystickNum, ignoredKeys);
       //wait for key to be let go
-      while (GameInput.GetActiveGamepadKey(num, ignoredKeys) != GameKeyCode.NONE)
+      while (GameInput.GetActiveGamepadKey(joystickNum, ignoredKeys) != GameKeyCode.NONE)
       {
         esc = esc || GameInput.IsGroupPressed(GameInput.menuCancel);
         if (esc)
