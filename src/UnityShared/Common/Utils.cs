@@ -333,7 +333,7 @@ namespace UnityShared.Common
 
         public static T Create<T>(T prefab, Transform parent) where T : UnityEngine.Object
         {
-            T t = (T)UnityEngine.Object.Instantiate(prefab, parent.position, Quaternion.identity);
+            T t = UnityEngine.Object.Instantiate(prefab, parent.position, Quaternion.identity);
 
             Component component = t as Component;
             if (component != null)
@@ -432,16 +432,13 @@ namespace UnityShared.Common
             for (int i = 0; i < attr.Length; i++)
             {
                 char c = attr[i];
-                if (c != 'i')
-                {
-                    if (c == 'm')
-                    {
-                        regexOptions |= RegexOptions.Multiline;
-                    }
-                }
-                else
+                if (c == 'i')
                 {
                     regexOptions |= RegexOptions.IgnoreCase;
+                }
+                else if (c == 'm')
+                {
+                    regexOptions |= RegexOptions.Multiline;
                 }
             }
             return new Regex(regex, regexOptions);
@@ -455,8 +452,7 @@ namespace UnityShared.Common
             for (int i = 0; i < members.Length; i++)
             {
                 object[] attributes = members[i].GetCustomAttributes(attribType, false);
-                bool hasAttribute = attributes.Length > 0;
-                if (hasAttribute)
+                if (attributes.Length > 0)
                 {
                     ISettableMemberInfo member = null;
                     MemberInfo memberInfo = members[i];
@@ -479,7 +475,7 @@ namespace UnityShared.Common
             object[] attributes = attrProvider.GetCustomAttributes(typeof(T), true);
             if (attributes.Length > 0)
             {
-                return (T)((object)attributes[0]);
+                return (T)attributes[0];
             }
             return default(T);
         }
@@ -490,7 +486,7 @@ namespace UnityShared.Common
             T[] result = new T[attributes.Length];
             for (int i = 0; i < result.Length; i++)
             {
-                result[i] = (T)((object)attributes[i]);
+                result[i] = (T)attributes[i];
             }
             return result;
         }
@@ -523,8 +519,7 @@ namespace UnityShared.Common
             for (int i = 0; i < input.Length; i++)
             {
                 T t = input[i];
-                bool matched = expression.IsMatch(t.name);
-                if (matched)
+                if (expression.IsMatch(t.name))
                 {
                     result.Add(t);
                 }

@@ -168,7 +168,7 @@ namespace UnityShared.Input
         {
             string[] joystickNames = UnityEngine.Input.GetJoystickNames();
             firstJoystick = -1;
-            for(int i = 0; i < Mathf.Min(4, joystickNames.Length); i ++) {
+            for(int i = 0; i < Mathf.Min(joysticks.Length, joystickNames.Length); i ++) {
                 string joystickName = joystickNames[i];
                 
                 JoystickConfig joystickCfg = joysticks[i];
@@ -192,7 +192,7 @@ namespace UnityShared.Input
         {
             string[] joystickNames = UnityEngine.Input.GetJoystickNames();
             firstJoystick = -1;
-            for(int i = 0; i < Mathf.Min(4, joystickNames.Length); i ++) {
+            for(int i = 0; i < Mathf.Min(joysticks.Length, joystickNames.Length); i ++) {
                 string joystickName = joystickNames[i];
                 
                 if (joystickName.Length > 0)

@@ -74,7 +74,7 @@ namespace UnityShared.Menu {
         }
 
         private int GetNormalized(float val) {
-            return (int)Mathf.RoundToInt(val / scale);
+            return Mathf.RoundToInt(val / scale);
         }
 
         public void Execute() {
