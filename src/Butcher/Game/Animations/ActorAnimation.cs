@@ -290,17 +290,17 @@ namespace Butcher.Game.Animations {
         this.torsoAnim.SetTrigger(meleeHash);
       }
 
-      this.torsoKickback.Value = (Vector2)(new Vector3(30f, 0f));
+      this.torsoKickback.Value = new Vector3(30f, 0f);
       this.torsoKickback.target = Vector3.zero;
     }
 
-    public void LookAtGlobal(Vector2 obj) {
-      this.LookAt(obj - (Vector2)this.weaponSpot.position);
+    public void LookAtGlobal(Vector2 aim) {
+      this.LookAt(aim - (Vector2)this.weaponSpot.position);
     }
 
-    public void LookAt(Vector2 obj) {
+    public void LookAt(Vector2 aim) {
       if(this.weaponSpot != null) {
-        this.weaponAngle = Vector2.Angle(Vector2.up, obj);
+        this.weaponAngle = Vector2.Angle(Vector2.up, aim);
       }
 
       if(this.torsoVariants.Length > 0) {
@@ -379,7 +379,7 @@ namespace Butcher.Game.Animations {
         // Kickback.
         this.visualWeaponSpot.rotation = Quaternion.Euler(0f, 0f, -this.weaponAngle + 90f + (Mathf.Round(this.weaponKickback.Value * 10f) / 20f) * 20f);
         if(this.torso != null) {
-          this.torso.transform.localPosition = (Vector2)Vector2.ClampMagnitude(-this.torsoKickback.Value, 1f);
+          this.torso.transform.localPosition = Vector2.ClampMagnitude(-this.torsoKickback.Value, 1f);
         }
         if(this.weapon != null) {
           this.weapon.localPosition = new Vector2(-this.weaponKickback.Value, 0f);
@@ -392,8 +392,8 @@ namespace Butcher.Game.Animations {
       }
     }
 
-    public void SetWeaponSpot(Transform weaponSpot) {
-      this.weapon = weaponSpot;
+    public void SetWeaponSpot(Transform weapon) {
+      this.weapon = weapon;
     }
   }
 }
