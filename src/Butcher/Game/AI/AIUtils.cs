@@ -89,7 +89,7 @@ namespace Butcher.Game.AI {
 					var colliders = Physics.OverlapSphere(ownActor.SightPosition, sensingRange, ownActor.hostileLayer);
 					var sightPos = ownActor.SightPosition3;
 					if (colliders.Length > 0) {
-						float max = float.PositiveInfinity;
+						float nearestDist = float.PositiveInfinity;
 						PlatformerActor selected = null;
 						for (int i = 0; i < colliders.Length; i++) {
 							var c = colliders[i];
@@ -98,7 +98,7 @@ namespace Butcher.Game.AI {
 								continue;
 							}
 							float dist = (sightPos - pos).sqrMagnitude;
-							if (dist < max) {
+							if (dist < nearestDist) {
 								var pa = c.attachedRigidbody.GetComponent<PlatformerActor>();
 								if (pa != ownActor && !pa.isHiding) {
 									if (!pa.IsCorpse || canAttackCorpses) {
@@ -106,7 +106,7 @@ namespace Butcher.Game.AI {
 											float realDist = (pa.SightPosition3 - sightPos).magnitude;
 											RaycastHit hit;
 											if (IsVictimVisible(sightPos, out hit, pa, realDist)) {
-												max = dist;
+												nearestDist = dist;
 												selected = pa;
 											}
 										}

@@ -17,7 +17,7 @@ namespace Butcher.Game.AI
     private static WaypointManager instance;
     private static int levelLayerMask;
 
-    private static int[] layerMasks;
+    private static int[] layers;
 
     private WaypointGroup[] groups;
 
@@ -80,7 +80,7 @@ namespace Butcher.Game.AI
 
       // Cache layer masks
 
-      layerMasks = new int[] {
+      layers = new int[] {
         LayerMask.NameToLayer("WaypointWalking"),
         LayerMask.NameToLayer("WaypointFlying"),
         LayerMask.NameToLayer("WaypointNinja"),
@@ -103,7 +103,7 @@ namespace Butcher.Game.AI
 
     private void setupGroup(GroupType groupType, Color nodeColor, Color linkColor)
     {
-      groups[(int)groupType] = WaypointGroup.Create(layerMasks[(int)groupType], transform, nodeColor, linkColor);
+      groups[(int)groupType] = WaypointGroup.Create(layers[(int)groupType], transform, nodeColor, linkColor);
     }
 
     public Waypoint AddWaypoint(GroupType type, Vector2 position)
@@ -115,7 +115,7 @@ namespace Butcher.Game.AI
     {
       float minMagnitude = float.PositiveInfinity;
 
-      Collider[] out_colliders = Physics.OverlapSphere(position, radius, 1 << layerMasks[(int)type]);
+      Collider[] out_colliders = Physics.OverlapSphere(position, radius, 1 << layers[(int)type]);
 
       Waypoint nearestWaypoint = null;
       for (int i = 0; i < out_colliders.Length; i++)
@@ -141,7 +141,7 @@ namespace Butcher.Game.AI
       if (Physics.Raycast(new Ray((Vector3)position + Vector3.back * 256, Vector3.forward), 
           out result,
           2048f,
-          1 << layerMasks[(int)type]))
+          1 << layers[(int)type]))
       {
         return result.collider.GetComponent<Waypoint>();
       }
