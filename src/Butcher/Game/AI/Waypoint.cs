@@ -211,8 +211,7 @@ namespace Butcher.Game.AI
       collider.isTrigger = true;
       collider.size = new Vector3(16, 16, 64);
 
-      var waypoint = gobj.AddComponent<Waypoint>();
-      return waypoint;
+      return gobj.AddComponent<Waypoint>();
     }
 
     /*
