@@ -21,7 +21,7 @@ namespace UnityShared.Common {
 	}
 }
 
-// Named by `using` in GameManager, Boss1 and BehaviorParticleEmitter; no type of the game lives there.
+// Named by `using` in GameManager, Boss1AI and BehaviorParticleEmitter; no type of the game lives there.
 namespace UnityShared.Core { }
 namespace UnityShared.DataConatiners { }
 namespace UnityShared.GameObjects { }
