@@ -59,29 +59,28 @@ namespace Butcher.Game.Components
 
 		private void OnTriggerEnter(Collider c)
 		{
-			bool flag = c.sharedMaterial == PhysicsManager.Instance.materials.flesh;
-			if (!flag || !(c.attachedRigidbody != null))
+			if (c.sharedMaterial != PhysicsManager.Instance.materials.flesh || c.attachedRigidbody == null)
 			{
 				return;
 			}
-			PlatformerActor component = c.attachedRigidbody.GetComponent<PlatformerActor>();
-			if (!(component == null) && !component.isHooked && (component.canBeHooked || killAll) && component.canBeSpiked)
+			PlatformerActor actor = c.attachedRigidbody.GetComponent<PlatformerActor>();
+			if (actor != null && !actor.isHooked && (actor.canBeHooked || killAll) && actor.canBeSpiked)
 			{
-				if (component.IsCorpse)
+				if (actor.IsCorpse)
 				{
-					AttachCorpse(component);
+					AttachCorpse(actor);
 				}
-				else if (killAll || component.isMeleeKicked)
+				else if (killAll || actor.isMeleeKicked)
 				{
 					if (steamStat)
 					{
 						SteamWrapper.GrowStat(statName, 1);
 					}
-					component.corpseProbability = 1f;
-					component.KillMessage(Vector2.up);
-					if (component.spawnedCorpse != null)
+					actor.corpseProbability = 1f;
+					actor.KillMessage(Vector2.up);
+					if (actor.spawnedCorpse != null)
 					{
-						AttachCorpse(component.spawnedCorpse);
+						AttachCorpse(actor.spawnedCorpse);
 					}
 				}
 			}
@@ -89,7 +88,7 @@ namespace Butcher.Game.Components
 
 		private void Update()
 		{
-			if (!(fix == null) && !isStationary)
+			if (fix != null && !isStationary)
 			{
 				velocity += gravity;
 				position += velocity;
@@ -99,14 +98,14 @@ namespace Butcher.Game.Components
 
 		public void PositionPlatformer(Platformer p)
 		{
-			Vector2 vector = position + p.hookOffset;
+			Vector2 hangPosition = position + p.hookOffset;
 			if (isStationary)
 			{
-				UnityShared.Common.MathExt.FixedVerlet(vector, ref p.position, ref p.velocity, 1f, 0.5f);
+				UnityShared.Common.MathExt.FixedVerlet(hangPosition, ref p.position, ref p.velocity, 1f, 0.5f);
 				return;
 			}
-			UnityShared.Common.MathExt.Verlet(ref p.position, ref vector, ref p.velocity, ref velocity, 1f, 1f);
-			position = vector - p.hookOffset;
+			UnityShared.Common.MathExt.Verlet(ref p.position, ref hangPosition, ref p.velocity, ref velocity, 1f, 1f);
+			position = hangPosition - p.hookOffset;
 		}
 
 		private void LateUpdate()
@@ -125,16 +124,16 @@ namespace Butcher.Game.Components
 			}
 			else
 			{
-				Vector2 zero = position + pa.platformer.hookOffset;
-				pa.transform.position = zero;
-				pa.platformer.position = zero;
+				Vector2 hangPosition = position + pa.platformer.hookOffset;
+				pa.transform.position = hangPosition;
+				pa.platformer.position = hangPosition;
 			}
 			pa.platformer.hook = this;
 			pa.isHooked = true;
-			Corpse component = pa.GetComponent<Corpse>();
-			if (component != null)
+			Corpse corpse = pa.GetComponent<Corpse>();
+			if (corpse != null)
 			{
-				component.rotateAirborne = false;
+				corpse.rotateAirborne = false;
 			}
 			MakeNonSparse();
 			attachedActors.AddLast(pa);

@@ -48,18 +48,18 @@ namespace Butcher.Game.Components
 			{
 				return;
 			}
-			float num = verticalAcceleration;
+			float acceleration = verticalAcceleration;
 			if (controller.feed.run)
 			{
-				num *= runMultiplier;
+				acceleration *= runMultiplier;
 			}
 			if (controller.feed.jump)
 			{
-				platformer.velocity.y += num;
+				platformer.velocity.y += acceleration;
 			}
 			if (controller.feed.jumpOff)
 			{
-				platformer.velocity.y -= num;
+				platformer.velocity.y -= acceleration;
 			}
 		}
 	}

@@ -35,14 +35,14 @@ namespace Butcher.Game.Components
 			near = 0f;
 			if (Physics.Raycast(actor.CenterPosition + Vector3.back * 1000f, Vector3.forward, out RaycastHit hitInfo, 2000f, othersMask))
 			{
-				float num = hitInfo.collider.transform.position.x - actor.transform.position.x;
-				if (num == 0f)
+				float offsetX = hitInfo.collider.transform.position.x - actor.transform.position.x;
+				if (offsetX == 0f)
 				{
 					locked = true;
 				}
-				float num2 = Mathf.Sign(num);
-				near = ((!(Mathf.Abs(num) < 2f)) ? 0f : num2);
-				left = num2 > 0f;
+				float side = Mathf.Sign(offsetX);
+				near = Mathf.Abs(offsetX) < 2f ? side : 0f;
+				left = side > 0f;
 				result = true;
 			}
 			ignoreCollider.gameObject.layer = layer;
@@ -53,7 +53,7 @@ namespace Butcher.Game.Components
 		{
 			if (locked)
 			{
-				actor.platformer.position.x -= ((!(Random.value > 0.5f)) ? 1 : (-1));
+				actor.platformer.position.x -= Random.value > 0.5f ? -1 : 1;
 			}
 			else if (Mathf.Sign(near) * actor.platformer.velocity.x > 0f)
 			{
