@@ -73,8 +73,8 @@ namespace Butcher.Game.Components
 		private void Update()
 		{
 			float angle = rotatingPart.rotation.eulerAngles.z;
-			float anglereverse = angle * Mathf.Deg2Rad;
-			platformer.velocity += new Vector2(Mathf.Cos(anglereverse), Mathf.Sin(anglereverse)) * thrust;
+			float radians = angle * Mathf.Deg2Rad;
+			platformer.velocity += new Vector2(Mathf.Cos(radians), Mathf.Sin(radians)) * thrust;
 			SetRotation(angle + rotationSpeed);
 
 			if (harmless == 0)

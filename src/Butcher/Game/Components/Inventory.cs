@@ -20,9 +20,9 @@ namespace Butcher.Game.Components
 		[SerializeField]
 		private AmountConfig[] amounts;
 
-		private int[] items = new int[32];
+		private int[] items = new int[maxItemTypes];
 
-		private int[] maxAmounts = new int[32];
+		private int[] maxAmounts = new int[maxItemTypes];
 
 		private void Awake()
 		{
@@ -42,17 +42,17 @@ namespace Butcher.Game.Components
 		{
 			get
 			{
-				int[] array = new int[32];
-				System.Array.Copy(items, array, 32);
-				return array;
+				int[] copy = new int[maxItemTypes];
+				System.Array.Copy(items, copy, maxItemTypes);
+				return copy;
 			}
 			set
 			{
-				if (value.Length != 32)
+				if (value.Length != maxItemTypes)
 				{
 					throw new System.Exception("This is not a valid item array!");
 				}
-				for (int i = 0; i < 32; i++)
+				for (int i = 0; i < maxItemTypes; i++)
 				{
 					items[i] = value[i];
 				}
@@ -61,14 +61,14 @@ namespace Butcher.Game.Components
 
 		public bool IsMax(InventoryItem key)
 		{
-			int num = (int)key;
-			return items[num] >= maxAmounts[num];
+			int index = (int)key;
+			return items[index] >= maxAmounts[index];
 		}
 
 		public int GetMax(InventoryItem key)
 		{
-			int num = (int)key;
-			return maxAmounts[num];
+			int index = (int)key;
+			return maxAmounts[index];
 		}
 
 		public int this[InventoryItem key]
@@ -79,8 +79,8 @@ namespace Butcher.Game.Components
 			}
 			set
 			{
-				int num = (int)key;
-				items[num] = Mathf.Clamp(value, 0, maxAmounts[num]);
+				int index = (int)key;
+				items[index] = Mathf.Clamp(value, 0, maxAmounts[index]);
 			}
 		}
 

@@ -120,12 +120,12 @@ namespace Butcher.Game.Components
 		{
 			if (autoMount.Length > 0 && !InGameEditor.EditorManager.Instance.IsEditorMode)
 			{
-				var vehicles = autoMount.Split(new[]{';'});
+				var spawnerNames = autoMount.Split(new[]{';'});
 				var list = new List<PlatformerActor>();
 				
-				for (int i = 0; i < vehicles.Length; i++)
+				for (int i = 0; i < spawnerNames.Length; i++)
 				{
-					Spawner spawner = LevelManager.Instance.FindSpawner(new Regex(vehicles[i]));
+					Spawner spawner = LevelManager.Instance.FindSpawner(new Regex(spawnerNames[i]));
 
 					if (spawner != null)
 					{

@@ -34,10 +34,10 @@ public class VehicleEngines : PausableMonoBehaviour
 			engineSound.enabled = true;
 	}
 	
-	void Exhaust(int num)
+	void Exhaust(int index)
 	{
-		Vector3 position = exhausts[num].position;
-		Vector2 dir = exhaustVelocities[num];
+		Vector3 position = exhausts[index].position;
+		Vector2 dir = exhaustVelocities[index];
 		for(int i=0; i<particles.Length; i++)
 		{
 			ParticleDefinition particle = particles[i];
