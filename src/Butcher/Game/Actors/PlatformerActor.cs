@@ -228,7 +228,7 @@ namespace Butcher.Game.Actors {
             vulnerable = false;
 
             while (totalFrames < maxFrames) {
-                if (!silent && totalFrames % flameImmunityFrames == 0 && invulnerabilityVisual != null) {
+                if (!silent && totalFrames % 4 == 0 && invulnerabilityVisual != null) {
                     invulnerabilityVisual.SetActive(!invulnerabilityVisual.activeSelf);
                 }
                
@@ -323,8 +323,8 @@ namespace Butcher.Game.Actors {
                     connectedHud.UpdateValue("ammo_list", (int) item, 0f);
                 }
 
-                connectedHud.UpdateValue("item", 9, (float) inventory[InventoryItem.YELLOW_KEY]);
-                connectedHud.UpdateValue("item", 7, (float) inventory[InventoryItem.BLUE_KEY]);
+                connectedHud.UpdateValue("item", (int) InventoryItem.YELLOW_KEY, (float) inventory[InventoryItem.YELLOW_KEY]);
+                connectedHud.UpdateValue("item", (int) InventoryItem.BLUE_KEY, (float) inventory[InventoryItem.BLUE_KEY]);
 
                 SendWeaponInfoToHUD();
                 UpdateHealthStatus();

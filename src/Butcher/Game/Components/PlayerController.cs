@@ -122,7 +122,7 @@ namespace Butcher.Game.Components
 			if (GameInput.IsDown(Config.playerSuicide.Value))
 			{
 				player.HurtMessage(2000, player.CenterPosition, Vector2.up);
-				GameManager.Instance.Explosion(player.CenterPosition, 2f, aimRadius);
+				GameManager.Instance.Explosion(player.CenterPosition, 2f, 48f);
 			}
 
 			if (gamepad)
@@ -140,11 +140,11 @@ namespace Butcher.Game.Components
 			}
 			else
 			{
-				for (int i = 0; i < dashingFrameMax; i++)
+				for (int i = 0; i < 10; i++)
 				{
 					if (GameInput.IsDown((GameKeyCode)(48 + i)))
 					{
-						player.UserSwitchToWeapon(WeaponManager.GetRankFromHUDIndex((i + 9) % dashingFrameMax));
+						player.UserSwitchToWeapon(WeaponManager.GetRankFromHUDIndex((i + 9) % 10));
 					}
 				}
 			}
