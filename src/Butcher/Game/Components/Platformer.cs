@@ -454,12 +454,12 @@ namespace Butcher.Game.Components
 			bool isGroundedNow = false;
 			Rigidbody groundBody = null;
 
-			downOrigin = (Vector2)position + Vector2.up * slopeHeight;
+			downOrigin = position + Vector2.up * slopeHeight;
 			downLeftOrigin = downOrigin + Vector2.left * feetRange;
 			downRightOrigin = downOrigin + Vector2.right * feetRange;
-			downDirection = (Vector2)position + Vector2.down * detectionRange - downOrigin;
-			downLeftDirection = (Vector2)position + Vector2.left * feetRange + Vector2.down * detectionRange - downLeftOrigin;
-			downRightDirection = (Vector2)position + Vector2.right * feetRange + Vector2.down * detectionRange - downRightOrigin;
+			downDirection = position + Vector2.down * detectionRange - downOrigin;
+			downLeftDirection = position + Vector2.left * feetRange + Vector2.down * detectionRange - downLeftOrigin;
+			downRightDirection = position + Vector2.right * feetRange + Vector2.down * detectionRange - downRightOrigin;
 			downSqueezePoint = float.NegativeInfinity;
 
 			bool slopeSlidesLeft = false;
@@ -579,8 +579,8 @@ namespace Butcher.Game.Components
 		void CollideWithCeiling()
 		{
 			
-			upOrigin = (Vector2)position + Vector2.up * slopeHeight;
-			upDirection = (Vector2)position + Vector2.up * slopeHeight + Vector2.up * ceilingHeight - upOrigin;
+			upOrigin = position + Vector2.up * slopeHeight;
+			upDirection = position + Vector2.up * slopeHeight + Vector2.up * ceilingHeight - upOrigin;
 			upSqueezePoint = float.PositiveInfinity;
 
 			if(Physics.Raycast(upOrigin, upDirection.normalized, out raycastHit, upDirection.magnitude, jumpingOffLayer)) {
