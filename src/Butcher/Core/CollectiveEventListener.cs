@@ -5,6 +5,6 @@ namespace Butcher.Core {
     public delegate void CollectiveEventListener();
 }
 
-// Named by `using` in SharedParticleSystem, SpecialParticleEmitter and PaintSystem; no type of the game lives there.
+// Named by `using` in ParticleSystemData, ParticleDefinition and PaintSystem; no type of the game lives there.
 namespace Butcher.Core.Extensions { }
 namespace Butcher.Core.Pooling.MonoBehaviours { }

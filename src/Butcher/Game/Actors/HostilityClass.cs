@@ -19,7 +19,7 @@ namespace Butcher.Game.Actors
     }
 }
 
-// Named by `using` in CharacterFlames, RailgunBullet and Boss1; no type of the game lives there.
+// Named by `using` in HurtingFlames, RailgunBullet and Boss1; no type of the game lives there.
 namespace Butcher.Game.Actors.Components { }
 namespace Butcher.Game.Actors.Influences { }
 namespace Butcher.Game.Actors.Props { }
