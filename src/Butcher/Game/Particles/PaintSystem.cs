@@ -138,14 +138,14 @@ namespace Butcher.Game.Particles
                 {
                     Vector3 pos = vertices[i];
                     Color32 visualColor = colors[i];
-                    bool refangular = false;
+                    bool inForeground = false;
                     anything = true;
 
                     cParticle.life--;
 
-                    refangular = foregroundLayer.CheckMask(pos, this.foreground);
+                    inForeground = foregroundLayer.CheckMask(pos, this.foreground);
 
-                    if (refangular)
+                    if (inForeground)
                     {
                         if (!foregroundLayer.CheckMask(pos + Vector3.up, this.foreground) || !foregroundLayer.CheckMask(pos + Vector3.down, this.foreground) || !foregroundLayer.CheckMask(pos + Vector3.right, this.foreground) || !foregroundLayer.CheckMask(pos + Vector3.left, this.foreground))
                         {
@@ -156,7 +156,7 @@ namespace Butcher.Game.Particles
                             cParticle.collisionTime++;
                         }
                     }
-                    else if (!refangular)
+                    else if (!inForeground)
                     {
                         cParticle.collisionTime = 0;
                     }
@@ -176,7 +176,7 @@ namespace Butcher.Game.Particles
                         cParticle.colorY = ((cParticle.colorY + 1) % cParticle.stainHeight) + cParticle.stainTop;
                     }
 
-                    if (refangular)
+                    if (inForeground)
                     {
                             foregroundLayer.PutPixel(pos, cParticle.colorX + cParticle.collisionTime, cParticle.colorY);
                             if (!cParticle.collided)
@@ -195,7 +195,7 @@ namespace Butcher.Game.Particles
                     cParticle.speed += this.paintGravity;
                     pos += (Vector3) cParticle.speed;
 
-                    if (!refangular && cParticle.child)
+                    if (!inForeground && cParticle.child)
                     {
                         if (cParticle.life % 10 == 0)
                         {

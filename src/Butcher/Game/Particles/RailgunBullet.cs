@@ -162,11 +162,11 @@ namespace Butcher.Game.Particles
                 }
                 else
                 {
-                    Vector2 rad = direction * particleSpeed;
+                    Vector2 particleVelocity = direction * particleSpeed;
 
                     //Emit the railgun particles.
                     if (wasInWall)
-                        ShootParticles(pos, rad);
+                        ShootParticles(pos, particleVelocity);
 
                     SharedParticleSystem.Emit(
                         this.railgunMarkParticles,
@@ -181,7 +181,7 @@ namespace Butcher.Game.Particles
                             this.railgunImpactParticles,
                             1,
                             pos,
-                            ((UnityEngine.Random.value) * (rad * 0.04f + UnityEngine.Random.insideUnitCircle * 0.5f) / Time.fixedDeltaTime),
+                            ((UnityEngine.Random.value) * (particleVelocity * 0.04f + UnityEngine.Random.insideUnitCircle * 0.5f) / Time.fixedDeltaTime),
                             1,
                             UnityEngine.Random.value > 0.90f ? (1.0f) : ((0.2f) + UnityEngine.Random.value * (0.3f)),
                             new Color(1f, 0.8f, 0.4f, 1f)
@@ -192,7 +192,7 @@ namespace Butcher.Game.Particles
                             this.explosionSparkParticles,
                             1,
                             pos,
-                            ((UnityEngine.Random.value) * (rad * 0.04f + UnityEngine.Random.insideUnitCircle * 0.5f) / Time.fixedDeltaTime),
+                            ((UnityEngine.Random.value) * (particleVelocity * 0.04f + UnityEngine.Random.insideUnitCircle * 0.5f) / Time.fixedDeltaTime),
                             1,
                             UnityEngine.Random.value > 0.90f ? (1.0f) : ((0.2f) + UnityEngine.Random.value * (0.3f)),
                             new Color(1f, 0.8f, 0.4f, 1f)

@@ -107,13 +107,13 @@ namespace Butcher.Game.Weapons
 				bool fleshIsHit = hit.collider.sharedMaterial == PhysicsManager.Instance.materials.flesh;
 				// Flesh cut...
 				if (fleshIsHit) {
-					var owner = hit.collider.attachedRigidbody.GetComponent<PlatformerActor>();
-					if (owner != null) {
-						if (owner.immuneToHarm || !weapon.owner.IsHostile(owner))
+					var victim = hit.collider.attachedRigidbody.GetComponent<PlatformerActor>();
+					if (victim != null) {
+						if (victim.immuneToHarm || !weapon.owner.IsHostile(victim))
 							continue;
-						owner.attacker = weapon.owner;
-						owner.KickMessage(velocity * kickStrength);
-						owner.HurtMessage(weapon.bulletHurt, hit.point, velocity);
+						victim.attacker = weapon.owner;
+						victim.KickMessage(velocity * kickStrength);
+						victim.HurtMessage(weapon.bulletHurt, hit.point, velocity);
 						weapon.owner.KickMessage(-velocity * kickStrength);
 						// Change blood mode
 						animator.SetBool(bloodHash, true);

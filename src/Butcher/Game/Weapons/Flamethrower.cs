@@ -81,7 +81,7 @@ namespace Butcher.Game.Weapons
 		}
 		#endregion
 
-		private MonoBehaviour ShootCallback (Vector2 velocity, Vector3 sightPosition, int num, float dist) {
+		private MonoBehaviour ShootCallback (Vector2 velocity, Vector3 sightPosition, int index, float distribution) {
 			oneShotPeriod = maxShotPeriod;
 			return null;
 		}

@@ -20,7 +20,7 @@ namespace Butcher.Game.Weapons
 			weapon.shootingCallback = this.ShootGrenade;
 		}
 
-		private MonoBehaviour ShootGrenade (Vector2 velocity, Vector3 sightPosition, int flameIndex, float distribution) {
+		private MonoBehaviour ShootGrenade (Vector2 velocity, Vector3 sightPosition, int index, float distribution) {
 			var bullet = ObjectPool.Next( grenadePrefab );
 			bullet.physical.RealPosition = sightPosition;
 			bullet.physical.velocity = velocity;
