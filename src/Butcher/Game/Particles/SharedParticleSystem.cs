@@ -34,12 +34,12 @@ namespace Butcher.Game.Particles
 
 		public static void Emit(string type, int count, Vector2 position, float speedMul, float lifeMul, Color32 color)
 		{
-			Emit(type, count, position, Vector2.zero, speedMul, lifeMul, (Color) color);
+			Emit(type, count, position, Vector2.zero, speedMul, lifeMul, color);
 		}
 
 		public static void Emit(ParticleSystemData s, int count, Vector2 position, float speedMul, float lifeMul, Color32 color)
 		{
-			Emit(s, count, position, Vector2.zero, speedMul, lifeMul, (Color) color);
+			Emit(s, count, position, Vector2.zero, speedMul, lifeMul, color);
 		}
 
 		public static void Emit(string type, int count, Vector2 position, float speedMul, float lifeMul)
@@ -146,7 +146,7 @@ namespace Butcher.Game.Particles
 			particle.lifetime = particle.startLifetime;
 
 			var velocity = UnityEngine.Random.insideUnitCircle;
-			particle.velocity = (Vector3) (generalVelocity + velocity * psd.StartSpeed * speedMul);
+			particle.velocity = generalVelocity + velocity * psd.StartSpeed * speedMul;
 
 			particle.position = position;
 			particle.color = color;

@@ -61,7 +61,7 @@ namespace Butcher.Game.Weapons
 
 		public void ShootTo (PlatformerActor targetActor) {
 			if (isReady) {
-				target = (Vector2)(targetActor.CenterPosition - transform.position);
+				target = targetActor.CenterPosition - transform.position;
 				targetOrientation = -Mathf.Sign (MathExt.Cross2D (target, targetActor.platformer.velocity));
 				shootTime = 0;
 				loadProgress = loadTime;

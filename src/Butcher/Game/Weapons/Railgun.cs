@@ -197,13 +197,13 @@ namespace Butcher.Game.Weapons
 			loading.SetParameter(0, energy - 0.5f + (float)feedbackCount / (2 * feedbackCountPerLevel));
 			flameLight.color = Color.Lerp(Color.black, originalLightColor, energy * Random.Range(0.8f, 1.8f));
 			flameSphere.localScale = Vector3.Lerp(Vector3.zero, Vector3.one * (Random.Range(0.8f, 1.2f)), energy);
-			SharedParticleSystem.Emit(sparkParticles, 2, weapon.muzzle.position, 400 * energyLevel / (float)maxEnergyLevels, speed, (Color32)new Color(1, 0, 0));
+			SharedParticleSystem.Emit(sparkParticles, 2, weapon.muzzle.position, 400 * energyLevel / (float)maxEnergyLevels, speed, new Color(1, 0, 0));
 
 		}
 
 		private void EnergyLevelChangeZap()
 		{
-			SharedParticleSystem.Emit(sparkParticles, 14, weapon.muzzle.position, 400f, speed, (Color32)new Color(1f, 0.9f, 0.6f));
+			SharedParticleSystem.Emit(sparkParticles, 14, weapon.muzzle.position, 400f, speed, new Color(1f, 0.9f, 0.6f));
 		}
 
 		private void Shoot()

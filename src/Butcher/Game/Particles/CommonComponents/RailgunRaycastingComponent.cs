@@ -55,9 +55,9 @@ namespace Butcher.Game.Particles.CommonComponents
 				}
 			}
 			
-			return CheckStartingPoint(Physics.RaycastAll(new Ray((Vector3)vOldPosition + Vector3.back * 1000, Vector3.forward), 2000, usedLayers), pseudoNormal)
-					|| CheckStartingPoint(Physics.RaycastAll(new Ray((Vector3)vOldPositionF + Vector3.back * 1000, Vector3.forward), 2000, usedLayers), pseudoNormal)
-					|| CheckStartingPoint(Physics.RaycastAll(new Ray((Vector3)vOldPositionR + Vector3.back * 1000, Vector3.forward), 2000, usedLayers), pseudoNormal);
+			return CheckStartingPoint(Physics.RaycastAll(new Ray(vOldPosition + Vector3.back * 1000, Vector3.forward), 2000, usedLayers), pseudoNormal)
+					|| CheckStartingPoint(Physics.RaycastAll(new Ray(vOldPositionF + Vector3.back * 1000, Vector3.forward), 2000, usedLayers), pseudoNormal)
+					|| CheckStartingPoint(Physics.RaycastAll(new Ray(vOldPositionR + Vector3.back * 1000, Vector3.forward), 2000, usedLayers), pseudoNormal);
 		}
 
 		bool CheckStartingPoint(RaycastHit[] hits, Vector2 pseudoNormal)
@@ -90,9 +90,9 @@ namespace Butcher.Game.Particles.CommonComponents
 				Vector2 normDiff = diff / distance;
 				Vector2 offset = new Vector2(-normDiff.y, normDiff.x) * sphereRadius;
 
-				CheckHits(Physics.RaycastAll(new Ray((Vector3)(oldPosition - normDiff * 0.1f + offset), normDiff), distance + 0.1f, inGameMask), -offset, ref finalHit, ref distanceHit, ref collided);
-				CheckHits(Physics.RaycastAll(new Ray((Vector3)(oldPosition - normDiff * 0.1f), normDiff), distance + 0.1f, inGameMask), Vector2.zero, ref finalHit, ref distanceHit, ref collided);
-				CheckHits(Physics.RaycastAll(new Ray((Vector3)(oldPosition - normDiff * 0.1f - offset), normDiff), distance + 0.1f, inGameMask), offset, ref finalHit, ref distanceHit, ref collided);
+				CheckHits(Physics.RaycastAll(new Ray(oldPosition - normDiff * 0.1f + offset, normDiff), distance + 0.1f, inGameMask), -offset, ref finalHit, ref distanceHit, ref collided);
+				CheckHits(Physics.RaycastAll(new Ray(oldPosition - normDiff * 0.1f, normDiff), distance + 0.1f, inGameMask), Vector2.zero, ref finalHit, ref distanceHit, ref collided);
+				CheckHits(Physics.RaycastAll(new Ray(oldPosition - normDiff * 0.1f - offset, normDiff), distance + 0.1f, inGameMask), offset, ref finalHit, ref distanceHit, ref collided);
 				
 				if (collided)
 				{

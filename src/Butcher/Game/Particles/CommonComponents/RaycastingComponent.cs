@@ -66,7 +66,7 @@ namespace Butcher.Game.Particles.CommonComponents
 				float distanceHit = Mathf.Infinity;
 				Vector2 normDiff = diff / distance;
 
-				foreach (RaycastHit vHit in Physics.RaycastAll(new Ray((Vector3)(oldPosition - normDiff * 0.1f), normDiff), distance + 0.1f, inGameMask))
+				foreach (RaycastHit vHit in Physics.RaycastAll(new Ray(oldPosition - normDiff * 0.1f, normDiff), distance + 0.1f, inGameMask))
 				{
 					if (vHit.distance < distanceHit && prepareCollision(vHit.normal, vHit.point, vHit.collider))
 					{
