@@ -62,9 +62,8 @@ namespace Butcher.Core {
             instance = this;
             pool = new Dictionary<GameObject, Pool>();
 
-            ObjectPool.TypeCount[] array = types;
-            for (int i = 0; i < array.Length; i++) {
-                ObjectPool.TypeCount typeCount = array[i];
+            for (int i = 0; i < types.Length; i++) {
+                ObjectPool.TypeCount typeCount = types[i];
                 Transform parent = new GameObject(typeCount.obj.name + " : " + typeCount.obj.GetType()).transform;
                 parent.parent = base.transform;
 
@@ -72,12 +71,11 @@ namespace Butcher.Core {
 
                 Pool newPool = new Pool(typeCount.obj, typeCount.amount);
                 this.pool[typeCount.obj] = newPool;
-                Pool current = newPool;
-                for (int i2 = 0; i2 < typeCount.amount; i2++) {
-                    GameObject gameObject = Instantiate(typeCount.obj, Vector3.zero, Quaternion.identity) as GameObject;
-                    gameObject.transform.parent = parent;
-                    gameObject.gameObject.SetActive(false);
-                    current.objects.Add(gameObject);
+                for (int j = 0; j < typeCount.amount; j++) {
+                    GameObject pooled = Instantiate(typeCount.obj, Vector3.zero, Quaternion.identity);
+                    pooled.transform.parent = parent;
+                    pooled.gameObject.SetActive(false);
+                    newPool.objects.Add(pooled);
                 }
             }
         }
@@ -91,8 +89,8 @@ namespace Butcher.Core {
         }
 
         T NextObj<T>(T prefab) where T : MonoBehaviour {
-            GameObject gameObject = NextObj(prefab.gameObject);
-            if (gameObject != null) return gameObject.GetComponent<T>();
+            GameObject next = NextObj(prefab.gameObject);
+            if (next != null) return next.GetComponent<T>();
             return null;
         }
 
