@@ -40,14 +40,14 @@ public static class EnumExt
     public static T[] GetConvertedValues<T>(Type t)
     {
         Array values = Enum.GetValues(t);
-        T[] array = new T[values.Length];
+        T[] result = new T[values.Length];
         int i = 0;
-        int length = array.Length;
+        int length = result.Length;
         while (i < length) {
-            array[i] = (T)((object)values.GetValue(i));
+            result[i] = (T)values.GetValue(i);
             i++;
         }
-        return array;
+        return result;
     }
 }
 
@@ -97,10 +97,10 @@ public static class StringExtensionMethods
         });
         StringBuilder stringBuilder = new StringBuilder();
         for (int i = 0; i < split.Length; i++) {
-            string text = split[i];
-            if (text.Length > 0) {
-                stringBuilder.Append(char.ToUpper(text[0]));
-                stringBuilder.Append(text, 1, text.Length - 1);
+            string word = split[i];
+            if (word.Length > 0) {
+                stringBuilder.Append(char.ToUpper(word[0]));
+                stringBuilder.Append(word, 1, word.Length - 1);
             }
         }
         return stringBuilder.ToString();
