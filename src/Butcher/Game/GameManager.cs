@@ -153,8 +153,7 @@ namespace Butcher.Game {
             set {
                 if (this.state != value) {
 
-                    var run = PrepareStateChange();
-                    if(run) {
+                    if(PrepareStateChange()) {
                         this.state = value;
                         PrepareNewState();
                     }
@@ -359,9 +358,9 @@ namespace Butcher.Game {
             SaveGame.Save();
         }
 
-        public void SetupPalette(int num) {
-            if (num >= 0 && num < palettes.Length) {
-                Texture texture = palettes[num];
+        public void SetupPalette(int index) {
+            if (index >= 0 && index < palettes.Length) {
+                Texture texture = palettes[index];
                 Pixelation.Instance.SetPalette(texture);
             }
         }
@@ -557,7 +556,7 @@ namespace Butcher.Game {
 
             Collider[] hitted = Physics.OverlapSphere(position, outerRadius2);
             foreach(var collider in hitted) {
-                Vector2 closest = (Vector2)collider.ClosestPointOnBounds(position);
+                Vector2 closest = collider.ClosestPointOnBounds(position);
                 Vector2 diff = closest - position;
                 Vector2 direction = diff.normalized;
                 float distance = diff.magnitude;
@@ -637,19 +636,19 @@ namespace Butcher.Game {
         }
 
         public void RunIntro() {
-            var intro = Instantiate(introCutscenePrefab) as Cutscene;
+            var intro = Instantiate(introCutscenePrefab);
 
             BeginBeforeGameFix();
             RunCutscene(intro);
         }
 
         public void RunGameIntro() {
-            var gameIntro = Instantiate(gameIntroCutscenePrefab) as Cutscene;
+            var gameIntro = Instantiate(gameIntroCutscenePrefab);
             RunCutscene(gameIntro);
         }
 
         public void RunOutro() {
-            var outro = Instantiate(outroCutscenePrefab) as Cutscene;
+            var outro = Instantiate(outroCutscenePrefab);
             RunCutscene(outro);
         }
 

@@ -29,7 +29,6 @@ namespace Butcher.Game
             this.beatCallback = this.BeatEventCallback;
             this.system = FMOD_StudioSystem.instance;
             this.transform.position = Vector3.zero;
-            this.transform.position = Vector3.zero;
             this.attributes = new FMOD.Studio.ATTRIBUTES_3D
             {
                 forward = new FMOD.VECTOR { z = 1 },
