@@ -86,7 +86,7 @@ namespace Butcher.CameraUtils {
         {
             world -= SideScroller.Instance.offset;
 
-            Vector2 screen = gameCamera.WorldToScreenPoint((Vector3)world);
+            Vector2 screen = gameCamera.WorldToScreenPoint(world);
             screen.x *= (float)scaledWidth / pixelWidth;
             screen.y = pixelHeight - screen.y;
             screen.y *= (float)scaledHeight / pixelHeight;

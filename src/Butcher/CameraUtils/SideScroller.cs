@@ -87,8 +87,7 @@ namespace Butcher.CameraUtils {
             else {
                 shakeOffset = Vector2.zero;
             }
-            Vector2 directionsShake = directionalShake.Value;
-            if (directionsShake.sqrMagnitude > 0) {
+            if (directionalShake.Value.sqrMagnitude > 0) {
                 shakeOffset += directionalShake.Value;
             }
             transform.position = position;
