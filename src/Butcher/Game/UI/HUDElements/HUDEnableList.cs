@@ -28,9 +28,9 @@ namespace Butcher.Game.UI.HUDElements {
 		}
 
 		public override void SetValue(int index, string value) {
-			int index2;
-			if (int.TryParse(value, out index2)) {
-				SetValue(index, index2);
+			int v;
+			if (int.TryParse(value, out v)) {
+				SetValue(index, v);
 			}
 		}
 	}

@@ -86,7 +86,7 @@ namespace Butcher.Game.UI.HUDElements
 			int intVal;
 			if (int.TryParse(value, out intVal))
 			{
-				SetValue(index, (float)intVal);
+				SetValue(index, intVal);
 			}
 		}
 
