@@ -18,7 +18,7 @@ namespace Butcher.Game.Cutscenes
 
 		private void Update () {
 			if (currentFrame < frames) {
-				position = Mathf.Lerp (from, from + distance, (float)(currentFrame + 1) / (float)frames);	
+				position = Mathf.Lerp (from, from + distance, (float)(currentFrame + 1) / frames);	
 				target.position = new Vector3 (target.position.x, (int)position, target.position.z);
 				currentFrame++;
 			}

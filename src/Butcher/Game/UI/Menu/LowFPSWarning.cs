@@ -44,19 +44,19 @@ namespace Butcher.Game.UI.Menu
 			
 			oldTicks = stopwatch.ElapsedTicks;
 			
-			double d = 0;
-			double temp = 0;
+			double average = 0;
+			double sample = 0;
 			for (int i = 0; i < maxData - 1; i++) {
-				temp = data[i + 1];
-				data[i] = temp;
-				d += temp;
+				sample = data[i + 1];
+				data[i] = sample;
+				average += sample;
 			}
-			temp = fps;
-			data[maxData - 1] = temp;
-			d += temp;
-			d /= maxData;
+			sample = fps;
+			data[maxData - 1] = sample;
+			average += sample;
+			average /= maxData;
 
-			bool valid = d < acceptableFPS;
+			bool valid = average < acceptableFPS;
 			if(!valid)
 			{
 				toleranceMS = stopwatch.ElapsedMilliseconds;
