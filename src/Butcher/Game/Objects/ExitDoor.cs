@@ -32,7 +32,7 @@ namespace Butcher.Game.Objects
 		#endregion Internals (Unity Editor variables)
 
 		#region Privates
-		bool hasExitSign;
+		bool exitSignHidden;
 		int variant;
 		PlatformerActor player;
 		#endregion Privates
@@ -42,11 +42,11 @@ namespace Butcher.Game.Objects
 		[Spawner(true)]
 		public bool HasExitSign
 		{
-			get { return !hasExitSign; }
+			get { return !exitSignHidden; }
 			set
 			{
 				exitSign.SetActive(value);
-				hasExitSign = !value;
+				exitSignHidden = !value;
 			}
 		}
 
@@ -126,12 +126,12 @@ namespace Butcher.Game.Objects
 					MoveToPos(ref animationPosition, closedOffset);
 				}
 
-				float val = Mathf.PingPong(Time.time, 0.5f)*2;
-				unlockedLight.color = new Color(initialLightColor.r*val, initialLightColor.g*val,
-					initialLightColor.b*val, 1);
+				float pulse = Mathf.PingPong(Time.time, 0.5f)*2;
+				unlockedLight.color = new Color(initialLightColor.r*pulse, initialLightColor.g*pulse,
+					initialLightColor.b*pulse, 1);
 
 				unlockedLightRenderer.sprite = unlockedLightAnimation[
-					Mathf.RoundToInt((unlockedLightAnimation.Length - 1)*val)];
+					Mathf.RoundToInt((unlockedLightAnimation.Length - 1)*pulse)];
 			}
 			else
 			{

@@ -35,8 +35,8 @@ namespace Butcher.Game.Objects
 				Color originalColor = GUI.color;
 				GUI.color = Color.cyan;
 				for(int i = 0; i < points.Count; i++){
-					Vector2 screenPoint = spawner.transform.position + points[i];
-					DrawPoint(screenPoint);
+					Vector2 point = spawner.transform.position + points[i];
+					DrawPoint(point);
 				}
 				HandleEvents();
 				GUI.color = originalColor;
@@ -463,7 +463,7 @@ namespace Butcher.Game.Objects
 			}
 		}
 		
-		private Piranha CreatePiranha (Vector2 pos, int num) {
+		private Piranha CreatePiranha (Vector2 pos, int index) {
 			GameObject go = new GameObject("piranha");
 			Piranha pir = go.AddComponent<Piranha>();
 			SpriteRenderer rend = go.AddComponent<SpriteRenderer>();
@@ -480,7 +480,7 @@ namespace Butcher.Game.Objects
 			go.transform.SetParent(transform, false);
 			go.transform.localPosition = pos;
 			go.layer = LayerMask.NameToLayer("Destroyable");
-			pir.num = 4*num/piranhas.Length;
+			pir.num = 4*index/piranhas.Length;
 			return pir;
 		}
 		

@@ -72,8 +72,8 @@ namespace Butcher.Game.Objects
 		}
 		
 		public void HurtCollider (Collider collider) {
-			Vector2 vec = ((Vector2)collider.transform.position - (Vector2)transform.position).normalized;
-			Vector2 force = new Vector2(-vec.y, vec.x) * (int)SawDirection;
+			Vector2 toCollider = ((Vector2)collider.transform.position - (Vector2)transform.position).normalized;
+			Vector2 force = new Vector2(-toCollider.y, toCollider.x) * (int)SawDirection;
 			if((1 << collider.gameObject.layer & actorLayer) > 0){
 				PlatformerActor actor = collider.attachedRigidbody.GetComponent<PlatformerActor>();
 				if(actor != null){
@@ -88,7 +88,7 @@ namespace Butcher.Game.Objects
 					}
 					actor.HurtMessage(HurtAmount, transform.position, Vector2.up);
 					GameManager.Instance.FlashExplosion((Vector2)transform.position, 5.0f, 0.0f);
-					paintableObject.PaintBlood((Vector2)transform.position + vec * radius * 0.9f);
+					paintableObject.PaintBlood((Vector2)transform.position + toCollider * radius * 0.9f);
 					cutSounds.PlayOneShot(transform.position);
 					actor.lastSawHurtTime = Time.time;
 					if(!actor.IsPlayer && actor.IsDead){
@@ -103,7 +103,7 @@ namespace Butcher.Game.Objects
 				collider.attachedRigidbody.AddForce(force * playerForce / Time.deltaTime, ForceMode.Impulse);
 				// Gib add blood
 				if(collider.sharedMaterial == PhysicsManager.Instance.materials.gib && GameManager.LevelFrames % 10 == 0){
-					paintableObject.PaintBlood((Vector2)transform.position + vec * radius * 0.9f);
+					paintableObject.PaintBlood((Vector2)transform.position + toCollider * radius * 0.9f);
 				}
 			}
 			if(canDestroyDestroyable && (1 << collider.gameObject.layer & GameManager.destroyableMask) > 0){
