@@ -87,7 +87,7 @@ namespace Butcher.Game.Objects
 
 		private void Start()
 		{
-			if (Difficulty.Normal <= SaveGame.saveData.storyDifficulty && !EditorManager.Instance.IsEditorMode) {
+			if (disableOnDifficulty <= SaveGame.saveData.storyDifficulty && !EditorManager.Instance.IsEditorMode) {
 				Destroy(gameObject);
 				return;
 			}

@@ -61,8 +61,7 @@ namespace Butcher.Game.Objects
 				variant = value;
 				if (variant >= 0 && variant < variants.Length)
 				{
-					var tmp = ownSpriteRenderer.sprite;
-					if (tmp != variants[variant])
+					if (ownSpriteRenderer.sprite != variants[variant])
 					{
 						ownSpriteRenderer.sprite = variants[variant];
 						UpdateParts();
@@ -173,8 +172,8 @@ namespace Butcher.Game.Objects
 					var speed = data.force/rigidbody.mass;
 					var linearSpeed = (Vector3) speed/Time.fixedDeltaTime;
 					var angularSpeed =
-						Vector3.Cross((Vector3) (data.point - (Vector2) rigidbody.worldCenterOfMass),
-							(Vector3) data.force).z/rigidbody.inertiaTensor.z/Time.fixedDeltaTime;
+						Vector3.Cross(data.point - (Vector2) rigidbody.worldCenterOfMass,
+							data.force).z/rigidbody.inertiaTensor.z/Time.fixedDeltaTime;
 					rigidbody.velocity += linearSpeed;
 					rigidbody.angularVelocity= new Vector3(rigidbody.angularVelocity.x,rigidbody.angularVelocity.y,rigidbody.angularVelocity.z+angularSpeed);
 				}

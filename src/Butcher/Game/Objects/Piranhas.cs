@@ -485,7 +485,7 @@ namespace Butcher.Game.Objects
 		}
 		
 		public void DrawGizmo () {
-			Utils.DrawAreaGizmo((Vector2)transform.position, new Vector2(Width, Height), new Color(1.0f, 0.5f, 0.0f, 0.7f));
+			Utils.DrawAreaGizmo(transform.position, new Vector2(Width, Height), new Color(1.0f, 0.5f, 0.0f, 0.7f));
 		}
 		
 		private void OnTriggerEnter (Collider c) {

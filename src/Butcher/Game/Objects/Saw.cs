@@ -87,7 +87,7 @@ namespace Butcher.Game.Objects
 						actor.platformer.velocity += force * playerForce;
 					}
 					actor.HurtMessage(HurtAmount, transform.position, Vector2.up);
-					GameManager.Instance.FlashExplosion((Vector2)transform.position, 5.0f, 0.0f);
+					GameManager.Instance.FlashExplosion(transform.position, 5.0f, 0.0f);
 					paintableObject.PaintBlood((Vector2)transform.position + toCollider * radius * 0.9f);
 					cutSounds.PlayOneShot(transform.position);
 					actor.lastSawHurtTime = Time.time;
@@ -110,7 +110,7 @@ namespace Butcher.Game.Objects
 				collider.SendMessage("DestroyMessage", new DestructionData() {
 					hurt = HurtAmount,
 					force = force,
-					point = (Vector2)collider.transform.position
+					point = collider.transform.position
 				}, SendMessageOptions.DontRequireReceiver);
 			}
 		}
@@ -132,17 +132,16 @@ namespace Butcher.Game.Objects
 				return;
 			}
 			Vector2 delta = (Vector2)transform.position - oldPosition;
-			float d = delta.magnitude;
+			float speed = delta.magnitude;
 			
-			if(d == 0.0f){
+			if(speed == 0.0f){
 				engineAnimator.SetFloat(speedXHash, 0.0f);
 				engineAnimator.SetFloat(speedYHash, 0.0f);
 			} else {
-				engineAnimator.SetFloat(speedXHash, delta.x / d);
-				engineAnimator.SetFloat(speedYHash, delta.y / d);
+				engineAnimator.SetFloat(speedXHash, delta.x / speed);
+				engineAnimator.SetFloat(speedYHash, delta.y / speed);
 			}
 			
-			float speed = d;
 			engineAnimator.speed = Mathf.Max(0.00001f, speed);
 			
 			oldPosition = transform.position;
