@@ -184,7 +184,7 @@ namespace Butcher.Game.Level {
             set { Camera.main.backgroundColor = value; }
         }
 
-        public bool Light2DingOn {
+        public bool LightingOn {
             get { return lightingOn; }
             set {
                 if (value != lightingOn) {
@@ -284,10 +284,10 @@ namespace Butcher.Game.Level {
         }
 
         public Light2D CreateEmptyLight() {
-            var obj = UnityShared.Common.Utils.Create<Light2D>(lightPrefab, lightsContainer);
-            obj.gameObject.isStatic = true;
-            obj.transform.position = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, 0);
-            return obj;
+            var light = UnityShared.Common.Utils.Create<Light2D>(lightPrefab, lightsContainer);
+            light.gameObject.isStatic = true;
+            light.transform.position = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, 0);
+            return light;
         }
 
         private void Awake() {
@@ -311,11 +311,11 @@ namespace Butcher.Game.Level {
             if (spawnerPrefab == null) {
                 spawnerPrefab = Resources.Load<Spawner>("Prefabs/Levels/Spawner");
             }
-            var instGo = UnityShared.Common.Utils.Create<Spawner>(spawnerPrefab, transform);
-            instGo.gameObject.name = "New spawner";
-            instGo.SetEditorMode(spawnersEditMode);
-            spawners.Add(instGo);
-            return instGo;
+            var spawner = UnityShared.Common.Utils.Create<Spawner>(spawnerPrefab, transform);
+            spawner.gameObject.name = "New spawner";
+            spawner.SetEditorMode(spawnersEditMode);
+            spawners.Add(spawner);
+            return spawner;
         }
 
         public void RemoveSpawner(Spawner sp) {
