@@ -69,8 +69,7 @@ namespace Butcher.Game.Level
 				for (int i = 0; i < pixels.Length; i++)
 				{
 					Color32 color = pixels[i];
-					LayerMaterialType value = (LayerMaterialType)(((int)color.r << 16) + ((int)color.g << 8) + (int)color.b);
-					this.textureToMaterial[i] = value;
+					this.textureToMaterial[i] = (LayerMaterialType)((color.r << 16) + (color.g << 8) + color.b);
 				}
 				this.materialMap = new Dictionary<LayerMaterialType, LevelLayer.LayerMaterial>();
 				for (int j = 0; j < this.materials.Length; j++)
@@ -157,8 +156,8 @@ namespace Butcher.Game.Level
 		{
 			this.tilesX = tileMap.width;
 			this.tilesY = tileMap.height;
-			int pixelWidth = this.tilesX * 8;
-			int pixelHeight = this.tilesY * 8;
+			int pixelWidth = this.tilesX * LevelLayer.tileSize;
+			int pixelHeight = this.tilesY * LevelLayer.tileSize;
 			this.chunksX = Mathf.CeilToInt((float)pixelWidth / (float)this.chunkSize);
 			this.chunksY = Mathf.CeilToInt((float)pixelHeight / (float)this.chunkSize);
 			this.totalChunks = this.chunksX * this.chunksY;
@@ -172,22 +171,22 @@ namespace Butcher.Game.Level
 			this.tileMap = tileMap;
 			this.layers = layers;
 			this.tileSprites = LevelManager.Instance.TileSprites;
-			if (this.chunkSize % 8 != 0)
+			if (this.chunkSize % LevelLayer.tileSize != 0)
 			{
 				throw new UnityException("Chunk size is not divisible by tile size!");
 			}
-			this.tilesInChunk = this.chunkSize / 8;
+			this.tilesInChunk = this.chunkSize / LevelLayer.tileSize;
 			this.PrepareRenderers(Utils.InitializeAutoResize<Renderer>(ref this.chunkRenderers, this.totalChunks));
 			this.PrepareTextures(Utils.InitializeAutoResize<Texture2D>(ref this.chunkAppearances, this.totalChunks));
 			this.RefreshTiles();
 		}
 		public void ResetTileColor(int x, int y)
 		{
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < LevelLayer.tileSize; i++)
 			{
-				for (int j = 0; j < 8; j++)
+				for (int j = 0; j < LevelLayer.tileSize; j++)
 				{
-					this.PutPixel(j + x * 8, i + y * 8, 0, 0);
+					this.PutPixel(j + x * LevelLayer.tileSize, i + y * LevelLayer.tileSize, 0, 0);
 				}
 			}
 		}
@@ -195,8 +194,7 @@ namespace Butcher.Game.Level
 		{
 			if (x >= 0 && y >= 0 && x < this.totalWidth && y < this.totalHeight)
 			{
-				ref LayerMask ptr = ref this.layerMask[x + y * this.totalWidth];
-				ptr |= layer;
+				this.layerMask[x + y * this.totalWidth] |= layer;
 			}
 		}
 		public void PaintLayer(Vector2 pos, LayerMask layer)
@@ -204,8 +202,7 @@ namespace Butcher.Game.Level
 			pos.y += (float)this.totalHeight;
 			if (pos.x >= 0f && pos.y >= 0f && pos.x < (float)this.totalWidth && pos.y < (float)this.totalHeight)
 			{
-				ref LayerMask ptr = ref this.layerMask[(int)pos.x + (int)pos.y * this.totalWidth];
-				ptr |= layer;
+				this.layerMask[(int)pos.x + (int)pos.y * this.totalWidth] |= layer;
 			}
 		}
 		public bool CheckMask(Vector2 point, LayerMask layer)
@@ -414,8 +411,8 @@ namespace Butcher.Game.Level
 			int chunkMask = this.chunkSize - 1;
 			while (reader.ReadBoolean())
 			{
-				int chunkX = (int)reader.ReadByte();
-				int chunkY = (int)reader.ReadByte();
+				int chunkX = reader.ReadByte();
+				int chunkY = reader.ReadByte();
 				int chunkIndex = chunkX + this.chunksX * chunkY;
 				this.EnableChunk(chunkIndex);
 				Color32[] chunkColors = this.textureColors[chunkIndex];
@@ -454,7 +451,7 @@ namespace Butcher.Game.Level
 		}
 		private void Update()
 		{
-			if (GameManager.LevelFrames % 2L == 0L)
+			if (GameManager.LevelFrames % 2 == 0)
 			{
 				this.UpdateTexture();
 			}
@@ -477,18 +474,18 @@ namespace Butcher.Game.Level
 		{
 			for (int i = from; i < this.totalChunks; i++)
 			{
-				GameObject gameObject = new GameObject("RendererChunk_" + i);
-				gameObject.isStatic = true;
-				gameObject.transform.parent = base.transform;
-				gameObject.transform.position = new Vector3((float)(i % this.chunksX) + 0.5f, (float)(i / this.chunksX) + 0.5f - (float)this.chunksY) * (float)this.chunkSize + base.transform.position;
-				gameObject.transform.localScale = new Vector3((float)this.chunkSize, (float)this.chunkSize, 1f);
-				MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
+				GameObject chunk = new GameObject("RendererChunk_" + i);
+				chunk.isStatic = true;
+				chunk.transform.parent = base.transform;
+				chunk.transform.position = new Vector3((float)(i % this.chunksX) + 0.5f, (float)(i / this.chunksX) + 0.5f - (float)this.chunksY) * (float)this.chunkSize + base.transform.position;
+				chunk.transform.localScale = new Vector3((float)this.chunkSize, (float)this.chunkSize, 1f);
+				MeshFilter meshFilter = chunk.AddComponent<MeshFilter>();
 				meshFilter.mesh = LevelLayer.chunkMesh;
-				MeshRenderer component = gameObject.AddComponent<MeshRenderer>();
-				component.sharedMaterial = this.chunkMaterial;
-				component.sortingLayerName = this.sortingLayer;
-				component.sortingOrder = this.sortingOrder;
-				this.chunkRenderers[i] = component;
+				MeshRenderer meshRenderer = chunk.AddComponent<MeshRenderer>();
+				meshRenderer.sharedMaterial = this.chunkMaterial;
+				meshRenderer.sortingLayerName = this.sortingLayer;
+				meshRenderer.sortingOrder = this.sortingOrder;
+				this.chunkRenderers[i] = meshRenderer;
 			}
 			for (int j = 0; j < this.chunkRenderers.Length; j++)
 			{
@@ -604,7 +601,7 @@ namespace Butcher.Game.Level
 		}
 		public void UpdateTile(Vector2 pos, bool resetMask)
 		{
-			this.UpdateTile((int)pos.x / 8, (int)(pos.y + (float)this.totalHeight) / 8, resetMask);
+			this.UpdateTile((int)pos.x / LevelLayer.tileSize, (int)(pos.y + (float)this.totalHeight) / LevelLayer.tileSize, resetMask);
 		}
 		public void UpdateTile(int x, int y, bool resetMask)
 		{
@@ -624,8 +621,8 @@ namespace Butcher.Game.Level
 				this.EnableChunk(chunkIndex);
 			}
 			Color32[] chunkColors = this.textureColors[chunkIndex];
-			int texX = x % this.tilesInChunk * 8;
-			int texY = y % this.tilesInChunk * 8;
+			int texX = x % this.tilesInChunk * LevelLayer.tileSize;
+			int texY = y % this.tilesInChunk * LevelLayer.tileSize;
 			Color[] colors = this.clearColors;
 			LayerMask mask = 0;
 			for (int i = 0; i < this.layers.Length; i++)
@@ -653,14 +650,14 @@ namespace Butcher.Game.Level
 		}
 		private void PaintPixelCollision(int x, int y, Color[] c, int texX, int texY, Color32[] texColors, LayerMask mask, bool resetMask)
 		{
-			int pixelX = x * 8;
-			int pixelY = y * 8;
+			int pixelX = x * LevelLayer.tileSize;
+			int pixelY = y * LevelLayer.tileSize;
 			LayerMask pixelMask = 0;
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < LevelLayer.tileSize; i++)
 			{
-				for (int j = 0; j < 8; j++)
+				for (int j = 0; j < LevelLayer.tileSize; j++)
 				{
-					byte alpha = (byte)c[j + i * 8].a;
+					byte alpha = (byte)c[j + i * LevelLayer.tileSize].a;
 					int texIndex = j + texX + (i + texY) * this.chunkSize;
 					byte solid = 0;
 					if (resetMask)
