@@ -46,16 +46,16 @@ namespace Butcher.Game.Level
             this.newPropertyName = newPropertyName;
         }
 
-        public bool Convert(object obj, object value, out object value2)
+        public bool Convert(object obj, object value, out object newValue)
         {
             MethodInfo info = obj.GetType().GetMethod(converterFunction);
             if (info == null)
                 throw new Exception("No converter found: " + converterFunction + " in type " + obj.GetType());
 
-            object[] list =  new object[] { value, null };
-            bool r = (bool)info.Invoke(obj, list);
+            object[] args =  new object[] { value, null };
+            bool r = (bool)info.Invoke(obj, args);
 
-            value2 = list[1];
+            newValue = args[1];
             return r;
         }
     }

@@ -73,7 +73,7 @@ namespace Butcher.Game.Level
         {
             if (spawnEffect != null)
             {
-                spawnEffect = (SpawnEffect)Instantiate(spawnEffect);
+                spawnEffect = Instantiate(spawnEffect);
                 spawnEffect.gameObject.SetActive(false);
                 spawnEffect.transform.parent = transform;
             }

@@ -516,29 +516,29 @@ namespace Butcher.Game.Level
 
             GUILayout.BeginHorizontal();
             GUILayout.Label("Name:", GUILayout.Width(80));
-            var n1 = GUILayout.TextField(gameObject.name);
-            if (GUI.changed && n1 != gameObject.name) {
+            var newName = GUILayout.TextField(gameObject.name);
+            if (GUI.changed && newName != gameObject.name) {
                 changed = true;
-                gameObject.name = n1;
+                gameObject.name = newName;
             }
             GUILayout.EndHorizontal();
 
             GUILayout.BeginHorizontal();
             GUILayout.Label("Prefab:", GUILayout.Width(80));
-            var n2 = Butcher.InGameEditor.CommonGUI.DropDown<Spawn>(prefabDropDownID, prefabs, Prefab, ConvertPrefabToString);
-            if (GUI.changed && n2 != Prefab)
+            var newPrefab = Butcher.InGameEditor.CommonGUI.DropDown<Spawn>(prefabDropDownID, prefabs, Prefab, ConvertPrefabToString);
+            if (GUI.changed && newPrefab != Prefab)
             {
                 changed = true;
-                Prefab = n2;
+                Prefab = newPrefab;
             }
             GUILayout.EndHorizontal();
 
             GUILayout.BeginHorizontal();
-            var n3 = GUILayout.Toggle(Static, "static");
-            if (GUI.changed && n3 != Static)
+            var newStatic = GUILayout.Toggle(Static, "static");
+            if (GUI.changed && newStatic != Static)
             {
                 changed = true;
-                Static = n3;
+                Static = newStatic;
             }
             GUILayout.EndHorizontal();
 
