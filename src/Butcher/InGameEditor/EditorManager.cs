@@ -224,11 +224,11 @@ namespace Butcher.InGameEditor
             for (int i = 0; i < panels.Length; i++)
             {
                 panels[i].gameObject.SetActive(false);
-                EditorPanel panelObj = (EditorPanel)Instantiate(panels[i]);
-                panelObj.transform.parent = transform;
-                panelObj.transform.position = Vector3.zero;
-                panelObj.gameObject.SetActive(false);
-                panels[i] = panelObj;
+                EditorPanel panel = Instantiate(panels[i]);
+                panel.transform.parent = transform;
+                panel.transform.position = Vector3.zero;
+                panel.gameObject.SetActive(false);
+                panels[i] = panel;
             }
             GameObject camCursor = new GameObject("CameraCursor");
             camCursor.transform.parent = transform;

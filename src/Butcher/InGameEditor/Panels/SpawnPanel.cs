@@ -93,7 +93,7 @@ namespace Butcher.InGameEditor.Panels
 				var color = GUI.color;
 				GUI.color = new Color(0f, 1f, 0f, 0.25f);
 				Vector2 target = CameraUtils.Pixelation.Instance.GameWorldToScreen(selected.transform.position);
-				var safeZone = 64f * Vector2.one * 2f * CameraUtils.Pixelation.Instance.Scale;
+				var safeZone = Game.Level.Spawner.maxAlternativeSpawnDistance * Vector2.one * 2f * CameraUtils.Pixelation.Instance.Scale;
 				GUI.Box(new Rect(target - safeZone*0.5f, safeZone), string.Empty);
 				GUI.color = Color.green;
 				for (int i = 0; i < selected.alternateSpawnPoints.Count; i++)
@@ -171,7 +171,7 @@ namespace Butcher.InGameEditor.Panels
 			GUILayout.Space(10f);
 
 			GUILayout.Label("Grid");
-			grid = (int)CommonGUI.NumberSliderField((float)grid, 1f, 8f);
+			grid = (int)CommonGUI.NumberSliderField(grid, 1f, 8f);
 			GUILayout.Space(10f);
 
 			if (alternateSpawnPointsEdit)
@@ -268,8 +268,7 @@ namespace Butcher.InGameEditor.Panels
 			{
 				return;
 			}
-			bool flag = !area.Contains(Event.current.mousePosition) && !EditorManager.Instance.IsPositionOnMenu(Event.current.mousePosition);
-			if (flag)
+			if (!area.Contains(Event.current.mousePosition) && !EditorManager.Instance.IsPositionOnMenu(Event.current.mousePosition))
 			{
 				if (Event.current.button == 0)
 				{
@@ -440,13 +439,13 @@ namespace Butcher.InGameEditor.Panels
 			}
 		}
 
-		private void SaveUndo(string text)
+		private void SaveUndo(string changeName)
 		{
 			if (undoSaveCoroutine != null)
 			{
 				StopCoroutine(undoSaveCoroutine);
 			}
-			SaveUndoOnMouseUp(text);
+			SaveUndoOnMouseUp(changeName);
 		}
 
 		private void UpdateSpawnList()
@@ -456,7 +455,7 @@ namespace Butcher.InGameEditor.Panels
 
 		private void ProbeSpawnPoint(Vector2 position)
 		{
-			float num = float.PositiveInfinity;
+			float closestSqrDistance = float.PositiveInfinity;
 			if (alternateSpawnPointsEdit && selected != null)
 			{
 				alternatePointSelected = selected.alternateSpawnPoints.ChooseClosest(position, 8f);
@@ -464,20 +463,20 @@ namespace Butcher.InGameEditor.Panels
 			else
 			{
 				selected = null;
-				RaycastHit[] array = Physics.RaycastAll(new Ray((Vector3)position + Vector3.back * 256f, Vector3.forward), 2048f);
-				for (int i = 0; i < array.Length; i++)
+				RaycastHit[] hits = Physics.RaycastAll(new Ray((Vector3)position + Vector3.back * 256f, Vector3.forward), 2048f);
+				for (int i = 0; i < hits.Length; i++)
 				{
-					Transform transform = array[i].collider.transform.parent;
-					if (transform == null) continue;
-					Game.Level.Spawner component = transform.GetComponent<Game.Level.Spawner>();
-					if (component != null)
+					Transform parent = hits[i].collider.transform.parent;
+					if (parent == null) continue;
+					Game.Level.Spawner spawner = parent.GetComponent<Game.Level.Spawner>();
+					if (spawner != null)
 					{
-						float sqrMagnitude = ((Vector2)component.transform.position - position).sqrMagnitude;
-						if (num > sqrMagnitude && sqrMagnitude < 8f)
+						float sqrDistance = ((Vector2)spawner.transform.position - position).sqrMagnitude;
+						if (closestSqrDistance > sqrDistance && sqrDistance < 8f)
 						{
-							num = sqrMagnitude;
+							closestSqrDistance = sqrDistance;
 							Game.Level.Spawner.currentEditor = null;
-							selected = component;
+							selected = spawner;
 							return;
 						}
 					}

@@ -256,7 +256,7 @@ namespace Butcher.InGameEditor.Panels
 				GUILayout.Space(10);
 				GUILayout.BeginHorizontal();
 				GUILayout.Label("Brush size");
-				size = Mathf.Clamp(Mathf.RoundToInt(CommonGUI.NumberSliderField(size, 1, 32 * 4) / 8) * 8, 8, maxSize);
+				size = Mathf.Clamp(Mathf.RoundToInt(CommonGUI.NumberSliderField(size, 1, maxSize) / 8) * 8, 8, maxSize);
 				GUILayout.EndHorizontal();
 
 				if (drawingMode != DrawingMode.RESET_ALPHA)
@@ -483,9 +483,9 @@ namespace Butcher.InGameEditor.Panels
 		private void DrawLevelTexture(Vector2 position, int size)
 		{
             Sprite texture = textures[currentTexture];
-            Sprite texture2 = textures[currentOutline];
+            Sprite outline = textures[currentOutline];
 			Rect rect = texture.textureRect;
-			Rect rect2 = texture2.textureRect;
+			Rect outlineRect = outline.textureRect;
 
 			int ox = (int)position.x;
 			int oy = (int)position.y;
@@ -520,15 +520,15 @@ namespace Butcher.InGameEditor.Panels
                         Vector2 normal = GetEdgeNormal(localPos + new Vector2(ox, oy));
                         if (canDrawEdgesLighting && (normal.x != 0.0f || normal.y != 0.0f))
                         {
-                            x = Mathf.Abs(i + ox) % (int)rect2.width;
-                            y = Mathf.Abs(j + oy + 1) % (int)rect2.height;
+                            x = Mathf.Abs(i + ox) % (int)outlineRect.width;
+                            y = Mathf.Abs(j + oy + 1) % (int)outlineRect.height;
 
-                            textX = (int)rect2.x;
-                            textY = (int)rect2.y;
-                            height = (int)rect2.height;
+                            textX = (int)outlineRect.x;
+                            textY = (int)outlineRect.y;
+                            height = (int)outlineRect.height;
 
                             int index = Mathf.RoundToInt(8 * (Mathf.Atan2(normal.y, normal.x) / (2 * Mathf.PI) + 0.5f));
-                            x += (int)rect2.width * index;
+                            x += (int)outlineRect.width * index;
                         }
                         else if (drawOnlyEdgesLighting)
                         {

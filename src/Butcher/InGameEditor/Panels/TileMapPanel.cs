@@ -250,12 +250,12 @@ namespace Butcher.InGameEditor.Panels {
 					hoverTile = level.GetTile(tileX, tileY, 2);
 				}
 
-				tileBox.position = level.GetTilePosition(tileX, tileY) + Vector3.up * 8f;
+				tileBox.position = level.GetTilePosition(tileX, tileY) + Vector3.up * Game.Level.LevelLayer.tileSize;
 			} else {
 				tileBox.position = Pixelation.Instance.EditorCursorPosition;
 			}
 
-			editedTilesBox.position = tileBox.position - new Vector3(8 * (realRangeWidth / 2), -8 * (realRangeWidth / 2), 0f);
+			editedTilesBox.position = tileBox.position - new Vector3(Game.Level.LevelLayer.tileSize * (realRangeWidth / 2), -Game.Level.LevelLayer.tileSize * (realRangeWidth / 2), 0f);
 			editedTilesBox.localScale = new Vector3(realRangeWidth, realRangeWidth, 1f);
 		}
 	}

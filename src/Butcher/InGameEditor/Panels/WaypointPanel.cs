@@ -57,7 +57,7 @@ namespace Butcher.InGameEditor.Panels {
 			Array enumValues = Enum.GetValues(typeof(Game.AI.WaypointManager.GroupType));
 			groups = new WaypointGroupWrapper[enumValues.Length];
 			for (int i = 0; i < enumValues.Length; i++) {
-				groups[i] = new WaypointGroupWrapper((Game.AI.WaypointManager.GroupType)(int)enumValues.GetValue(i));
+				groups[i] = new WaypointGroupWrapper((Game.AI.WaypointManager.GroupType)enumValues.GetValue(i));
 			}
 			currentGroup = groups[0];
 		}
