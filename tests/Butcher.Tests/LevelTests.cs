@@ -12,10 +12,7 @@ namespace Butcher.Tests {
 	public class LevelTests : EngineTest {
 		[Fact]
 		public void SavedLevelLoadsBackWithItsTilesLightsSpawnersAndParallax() {
-			Start.Scene.Build();
-			Frames(1);
-			GameManager.Instance.EditEmptyLevel();
-			Frames(1);
+			EditEmptyLevel();
 			LevelManager level = LevelManager.Instance;
 			level.TileMap.SetTile(3, 2, 0, 5);
 			level.TileMap.SetTile(7, 1, 2, 9);
@@ -66,10 +63,7 @@ namespace Butcher.Tests {
 
 		[Fact]
 		public void ACopyOfASpawnerSpawnsItsPrefabAndASettingReadAsUnknownSavesAgain() {
-			Start.Scene.Build();
-			Frames(1);
-			GameManager.Instance.EditEmptyLevel();
-			Frames(1);
+			EditEmptyLevel();
 			LevelManager level = LevelManager.Instance;
 			Spawner grass = level.AddNewSpawner();
 			grass.Prefab = Resources.Load<Spawn>("Prefabs/Spawns/Grass");
@@ -99,10 +93,7 @@ namespace Butcher.Tests {
 
 		[Fact]
 		public void ALayerPaintedInTheLevelIsMaskedThereAndTallTilesKeepAllTheirRows() {
-			Start.Scene.Build();
-			Frames(1);
-			GameManager.Instance.EditEmptyLevel();
-			Frames(1);
+			EditEmptyLevel();
 			LevelLayer layer = LevelManager.Instance.Foreground;
 			Vector2 at = new Vector2(20, 12 - layer.TotalHeight);
 			LayerMask painted = 1 << 20;
@@ -182,6 +173,14 @@ namespace Butcher.Tests {
 			} finally {
 				File.WriteAllBytes(file, original);
 			}
+		}
+
+		/// <summary>The scene, with the editor open on an empty level.</summary>
+		static void EditEmptyLevel() {
+			Start.Scene.Build();
+			Frames(1);
+			GameManager.Instance.EditEmptyLevel();
+			Frames(1);
 		}
 
 		/// <summary>From the main menu, the level editor's spawn panel, and a spawner added there by a Ctrl-click.</summary>
